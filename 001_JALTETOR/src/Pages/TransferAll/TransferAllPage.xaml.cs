@@ -1,0 +1,11 @@
+using JALTETOR.Pages.Base;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace JALTETOR.Pages.TransferAll
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class TransferAllPage : BasePage
+    {
+    }
+}
