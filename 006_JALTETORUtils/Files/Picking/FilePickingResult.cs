@@ -1,0 +1,18 @@
+namespace JALTETOR.Utils.Files.Picking
+{
+    public class FilePickingResult
+    {
+        public FilePickingResult(string path, string fileName, long lengthInBytes, string dirPath)
+        {
+            Path = path;
+            FileName = fileName;
+            LenghtInBytes = lengthInBytes;
+            DirPath = dirPath;
+        }
+
+        public string Path { get; }
+        public string FileName { get; }
+        public long LenghtInBytes { get; }
+        public string DirPath { get; }
+    }
+}

@@ -1,0 +1,58 @@
+using System.Globalization;
+using System.Threading;
+using JALTETOR.Controls.Inputs;
+using Xamarin.Forms;
+using Xunit;
+
+namespace JALTETOR.Tests.Controls
+{
+    /// <summary>
+    /// Typed values go through NumericEntryEffect and the Extensions.Types rules.
+    /// </summary>
+    public class NumericInputTests
+    {
+        public NumericInputTests()
+        {
+            TestPlatformServices.EnsureSet();
+            Thread.CurrentThread.CurrentUICulture = CultureInfo.InvariantCulture;
+        }
+
+        private static void Type(Element view, string entryName, string text)
+        {
+            var entry = view.FindByName<Entry>(entryName);
+            entry.Text = text;
+            ((IEntryController) entry).SendCompleted();
+        }
+
+        [Fact]
+        public void SliderViewSnapsTypedIntegerToStepAndRevertsOutOfRangeText()
+        {
+            object sent = null;
+            var view = new SliderView { Max = 20, IntegerStep = 5, ValueChangedCommand = new Command(p => sent = p) };
+
+            Type(view, "Entry", "12");
+            Assert.Equal(10d, view.Value);
+            Assert.Equal(10, sent);
+
+            Type(view, "Entry", "25");
+            Assert.Equal(10d, view.Value);
+            Assert.Equal("10", view.FindByName<Entry>("Entry").Text);
+        }
+
+        [Fact]
+        public void RangeSliderViewKeepsTypedLowerValueAtOrBelowUpperValue()
+        {
+            object sent = null;
+            var view = new RangeSliderView { Max = 100, LowerValueChangedCommand = new Command(p => sent = p) };
+            view.UpperValue = 50;
+
+            Type(view, "EntryLowerValue", "70");
+            Assert.Equal(0d, view.LowerValue);
+            Assert.Equal("0", view.FindByName<Entry>("EntryLowerValue").Text);
+
+            Type(view, "EntryLowerValue", "20");
+            Assert.Equal(20d, view.LowerValue);
+            Assert.Equal(20, sent);
+        }
+    }
+}
