@@ -123,6 +123,45 @@ namespace LORVINOR.VsxDriver
         public event Action<DeviceStatusScope, List<StatusItem>> OnDeviceStatusReceived;
 
         /// <summary>
+        /// Creates the factory and the firmware state channel and subscribes the handlers that Dispose removes. No connection is
+        /// made here: InitTcpDevice or InitSerialDevice set up the link and Connect opens it.
+        /// </summary>
+        public VsxProtocolDriver(string pluginName)
+        {
+            _deviceType = pluginName;
+            _vsxFactory = new PFVsxFactoryVC();
+            _parameterList = new List<Parameter>();
+            _firmwareUpdateError = new Error();
+            _firmwareStateChannel = Channel.CreateUnbounded<FirmwareState>();
+            WaitTimeout = DEFAULT_ETHERNET_TIMEOUT_MS;
+            _vsxFactory.GetAllDataReceived += _vsxFactory_GetAllDataReceived;
+            _vsxFactory.GetSingleDataReceived += _vsxFactory_GetSingleDataReceived;
+            _vsxFactory.AcceptDataReceived += _vsxFactory_AcceptDataReceived;
+            _vsxFactory.GetNetworkReceived += _vsxFactory_GetNetworkReceived;
+            _vsxFactory.VersionReceived += _vsxFactory_VersionReceived;
+            _vsxFactory.TestSystemDataReceived += _vsxFactory_TestSystemDataReceived;
+            _vsxFactory.SaveDataOnHddReceived += _vsxFactory_SaveDataOnHddReceived;
+            _vsxFactory.SaveDataOnSensorReceived += _vsxFactory_SaveDataOnSensorReceived;
+            _vsxFactory.DisconnectReceived += _vsxFactory_DisconnectReceived;
+            _vsxFactory.DeviceStatusDataReceived += _vsxFactory_DeviceStatusDataReceived;
+            _vsxFactory.GetConfigDataReceived += _vsxFactory_GetConfigDataReceived;
+            _vsxFactory.ErrorReceived += _vsxFactory_ErrorReceived;
+        }
+
+        /// <summary>
+        /// Parses an enum member name as the device writes it (exact case); a value that names no member throws.
+        /// </summary>
+        private static T GetEnumFromStringWithException<T>(string value) where T : struct, Enum
+        {
+            if (Enum.TryParse(value, out T result) && Enum.IsDefined(typeof(T), result))
+            {
+                return result;
+            }
+
+            throw new ArgumentException($"'{value}' is no {typeof(T).Name}");
+        }
+
+        /// <summary>
         /// Erstellt die Liste der Ger辰te im Ethernet. 
         /// Bei dieser Methode werden Broadcast UDP Telegramme ausgesendet. Die vorhandenen Ger辰te antworten auf dieses Telegramm. Jede IP-Adresse wird 
         /// in der Liste gespeichert. 
@@ -1010,6 +1049,7 @@ namespace LORVINOR.VsxDriver
             }
 
             _getAllDataTcs = new TaskCompletionSource<(XmlNode, DataModifier)>();
+            _vsxFactory.sendXmlCommand(resultCreateXml.parameterListElement.ToString());
             _vsxFactory.GetAllParametersFromSensor();
 
             await Task.WhenAny(_getAllDataTcs.Task, Task.Delay(WaitTimeout)).ConfigureAwait(false);
@@ -1270,12 +1310,13 @@ namespace LORVINOR.VsxDriver
         /// <summary>
         /// One incoming settings message completes both the full-set request and a pending
         /// single-value write, because a write may be answered with a full settings block.
-        /// TrySetResult ignores a source that has already completed.
+        /// TrySetResult ignores a source that has already completed. The write is completed first,
+        /// because completing the full-set request runs its caller on, which may start a new write.
         /// </summary>
         private void _vsxFactory_GetAllDataReceived(XmlNode structureNode, XmlNode settingsNode, DataModifier modifier)
         {
-            _getAllDataTcs?.TrySetResult((settingsNode, modifier));
             _setSingleDataTcs?.TrySetResult(settingsNode);
+            _getAllDataTcs?.TrySetResult((settingsNode, modifier));
         }
 
         private Parameter CreateParameter(XmlNode settingsNode, XmlNode configNode, XElement r)
@@ -1447,9 +1488,7 @@ namespace LORVINOR.VsxDriver
                 statusItem.Value = SetValueType(statusItem.ValueType, (string)r.Attribute(Attributes.Value.ToString()));
                 statusItem.Items = new List<ItemTuple>();
 
-                // Comparison against the uppercased enum name; a ValueType whose name differs only
-                // in case from Enumeration would not match.
-                if (statusItem.ValueType.ToString().ToUpper(CultureInfo.InvariantCulture) == ValueTypes.Enumeration.ToString())
+                if (statusItem.ValueType == ValueTypes.Enumeration)
                 {
                     statusItem.Items.AddRange(r.Descendants(Elements.Item.ToString()).Select(s => new ItemTuple
                     {

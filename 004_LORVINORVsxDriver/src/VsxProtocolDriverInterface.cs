@@ -19,6 +19,8 @@ namespace LORVINOR.VsxDriver
     {
         FULL = 0,
         MULTI = 1,
+        Get = FULL,
+        Subscribe = MULTI,
     }
 
     /// <summary>
@@ -57,49 +59,49 @@ namespace LORVINOR.VsxDriver
         /// Establishes a connection and loads parameters from the sensor. If you want to load a setting from a file you need to call LoadParameterSetOnDevice() after successfully calling ConnectDevice().
         /// </summary>
         /// <returns>Returns (true, null) on success, (false,error) otherwise.</returns>
-        Task<(bool, Error)> Connect(int timeout = 3000);
+        Task<(bool state, Error error)> Connect(int timeout = 3000);
 
         /// <summary>
         /// Disconnect a normal connection from the driver.
         /// Any pending containers or log messages can be accessed afterwards.
         /// </summary>
-        Task<(bool, Error)> Disconnect();
+        Task<(bool state, Error error)> Disconnect();
 
         /// <summary>
         /// No default for port here. The blocking wrapper supplies 50005 when the caller omits it.
         /// </summary>
-        Task<(bool, Error)> ReConnectTcpDevice(string ipAddress, int port);
+        Task<(bool state, Error error)> ReConnectTcpDevice(string ipAddress, int port);
 
         /// <summary>
         /// Takes no sensorType, unlike InitSerialDevice. Only the link settings are given again.
         /// </summary>
-        Task<(bool, Error)> ReConnectSerialDevice(string serialPort, int baudrate, SerialConnectionType connectionType);
+        Task<(bool state, Error error)> ReConnectSerialDevice(string serialPort, int baudrate, SerialConnectionType connectionType);
 
-        Task<(bool, Device, Error)> GetDeviceInformation();
+        Task<(bool state, Device device, Error error)> GetDeviceInformation();
 
-        Task<(bool, float, Hashtable, Error)> GetFeatureList();
+        Task<(bool state, float version, Hashtable featureList, Error error)> GetFeatureList();
 
-        Task<(bool, List<Parameter>, Error)> GetParameterList();
+        Task<(bool state, List<Parameter> parameterSet, Error error)> GetParameterList();
 
         /// <summary>
         /// Retrieves the value from the device for the parameter that is given as argument.
         /// </summary>
         /// <param name="parameter">Parameter whose value should be loaded from the device</param>
         /// <returns>Returns (true, value),(false,null), if there was a problem finding the value</returns>
-        Task<(bool, object, Error)> GetSingleParameterValue(Parameter parameter);
+        Task<(bool state, object value, Error error)> GetSingleParameterValue(Parameter parameter);
 
         /// <summary>
         /// Retrieves the value from the device for the parameter that is given as argument.
         /// </summary>
         /// <param name="parameterId">ID of the parameter whose value should be loaded from the device</param>
         /// <returns>Returns the value found ror the given paramter ID</returns>
-        Task<(bool, object, Error)> GetSingleParameterValue(string parameterId);
+        Task<(bool state, object value, Error error)> GetSingleParameterValue(string parameterId);
 
         /// <summary>
         /// Same lookup, addressed by explicit settings and config versions plus a config id. Being
         /// ushort, both versions are limited to 0 through 65535.
         /// </summary>
-        Task<(bool, object, Error)> GetSingleParameterValue(ushort settingsVersion, ushort configVersion, string configId, string parameterId);
+        Task<(bool state, object value, Error error)> GetSingleParameterValue(ushort settingsVersion, ushort configVersion, string configId, string parameterId);
 
         /// <summary>
         /// Sets the device parameter given as argument to the corresponding value and returns the updated parameter list on success. Returns an error otherwise.
@@ -107,22 +109,22 @@ namespace LORVINOR.VsxDriver
         /// <param name="parameter">Parameter whose value should be set on the device and in the local cache.</param>
         /// <param name="value">Value that should be set in the paraemter and on the device</param>
         /// <returns>Returns a vailid list of Parameters (true,List<Parameters>) for successfully updated device parameter, (false, new List<Parameters>) otherwise.</returns>
-        Task<(bool, List<Parameter>, Error)> SetSingleParameterValue(Parameter parameter, object value);
+        Task<(bool state, List<Parameter> parameterSet, Error error)> SetSingleParameterValue(Parameter parameter, object value);
 
-        Task<(bool, List<Parameter>, Error)> SetSingleParameterValue(string parameterId, object value);
+        Task<(bool state, List<Parameter> parameterSet, Error error)> SetSingleParameterValue(string parameterId, object value);
 
         /// <summary>
         /// Versions are ushort here too, so each is limited to 0 through 65535.
         /// </summary>
-        Task<(bool, List<Parameter>, Error)> SetSingleParameterValue(ushort settingsVersion, ushort configVersion, string configId, string parameterId, object value);
+        Task<(bool state, List<Parameter> parameterSet, Error error)> SetSingleParameterValue(ushort settingsVersion, ushort configVersion, string configId, string parameterId, object value);
 
         /// <summary>
         /// Per the summary on the blocking wrapper, only one firmware update can be actuated or
         /// processed at a time.
         /// </summary>
-        Task<(bool, Error)> SendFirmware(string filename);
+        Task<(bool state, Error error)> SendFirmware(string filename);
 
-        Task<(bool, Error)> SetNetworkSettings(string ipAddress, string networkMask, string gateway);
+        Task<(bool state, Error error)> SetNetworkSettings(string ipAddress, string networkMask, string gateway);
 
         /// <summary>
         /// Send a command to the sensor. A input_value can be be passed after the command.
@@ -135,38 +137,38 @@ namespace LORVINOR.VsxDriver
         /// <param name="command">Command.</param>
         /// <param name="inputValue">Optional input after command.</param>
         /// <param name="timeout">Timeout in seconds.</param>
-        Task<(bool, string, string, string, Error)> SendTestSystemCommand(string command, string inputValue, int timeout = 3000);
+        Task<(bool state, string command, string outputValue, string status, Error error)> SendTestSystemCommand(string command, string inputValue, int timeout = 3000);
 
         /// <summary>
         /// Replaces the parameter configuration of the device with one read from the given file. The file must be XML formatted and must contain the list of parameters expected by the device
         /// </summary>
         /// <param name="destinationFileName">Name of ecisting XML file that contain the parameter configuration</param>
         /// <returns>Returns (true, null) on success, (false, error) otherwise.</returns>
-        Task<(bool, Error)> DownloadParameterSet(string destinationFileName);
+        Task<(bool state, Error error)> DownloadParameterSet(string destinationFileName);
 
         /// <summary>
         /// Replaces the parameter configuration of the device with one read from the given file. The file must be XML formatted and must matches the device settings version
         /// </summary>
         /// <param name="sourceFileName">Name of ecisting XML file that contain the parameter configuration</param>
         /// <returns>Returns (true, null) on success, otherwise (false,error) is returned.</returns>
-        Task<(bool, Error)> UploadParameterSet(string sourceFileName);
+        Task<(bool state, Error error)> UploadParameterSet(string sourceFileName);
 
         /// <summary>
         /// Overload taking a parameter set already in memory instead of an XML file.
         /// </summary>
-        Task<(bool, Error)> UploadParameterSet(List<Parameter> parameterSet);
+        Task<(bool state, Error error)> UploadParameterSet(List<Parameter> parameterSet);
 
-        Task<(bool, Error)> SaveParameterSetOnDevice();
+        Task<(bool state, Error error)> SaveParameterSetOnDevice();
 
         /// <summary>
         /// Returns the parameter list after loading, so callers can replace any copy they hold.
         /// </summary>
-        Task<(bool, List<Parameter>, Error)> LoadParameterSetOnDevice();
+        Task<(bool state, List<Parameter> parameterSet, Error error)> LoadParameterSetOnDevice();
         
         /// <summary>
         /// Also returns the resulting parameter list, as LoadParameterSetOnDevice does.
         /// </summary>
-        Task<(bool, List<Parameter>, Error)> LoadDefaultParameterSetOnDevice();
+        Task<(bool state, List<Parameter> parameterSet, Error error)> LoadDefaultParameterSetOnDevice();
 
         /// <summary>
         /// Reset the dynamic container grabber and associated container buffer.
@@ -200,7 +202,7 @@ namespace LORVINOR.VsxDriver
         ///  - number of remaining containers in the container queue or -1 if no container is available
         ///  - Error or null
         /// </returns>
-        Task<(bool, IVsxDynamicContainer, int, Error)> GetDynamicContainer(int timeoutMs = -1, CancellationTokenSource cts = null);
+        Task<(bool state, IVsxDynamicContainer container, int missingFrames, Error error)> GetDynamicContainer(int timeoutMs = -1, CancellationTokenSource cts = null);
 
         /// <summary>
         /// Returns the container on position pos from the internal cache. 
@@ -224,7 +226,7 @@ namespace LORVINOR.VsxDriver
         /// The return shape matches GetDynamicContainer: a success flag, the item, an int count and
         /// an Error. The timeoutMs default of -1 is the same.
         /// </summary>
-        Task<(bool, VsxLogMessage, int, Error)> GetLogMessage(int timeoutMs = -1, CancellationTokenSource cts = null);
+        Task<(bool state, VsxLogMessage logMessage, int missingFrames, Error error)> GetLogMessage(int timeoutMs = -1, CancellationTokenSource cts = null);
 
         /// <summary>
         /// Reads a VSX data container from file and sets it as next available message in the
@@ -238,9 +240,9 @@ namespace LORVINOR.VsxDriver
         /// 
         /// Reading data from a file is especially useful for debugging and testing.
         /// </summary>
-        Task<(bool, Error)> UploadData(string filename);
+        Task<(bool state, Error error)> UploadData(string filename);
 
-        Task<(bool, Error)> SendXmlDataMessage(string xml);
+        Task<(bool state, Error error)> SendXmlDataMessage(string xml);
 
         /// <summary>
         /// Polls data for all known status variables via a StatusRequestContainer. 
@@ -250,18 +252,18 @@ namespace LORVINOR.VsxDriver
         /// The optional argument **timeout ** can be used to define the timeout for the requests 
         /// and return false in case of a communication error, i.e. timeout.       
         /// </summary> 
-        Task<(bool, List<StatusItem>, Error)> GetAllDeviceStatusData();
+        Task<(bool state, List<StatusItem> statusItems, Error error)> GetAllDeviceStatusData();
 
         /// <summary>
         /// Subscribes to all status variables of the device and pushes the result as dedicated vsx messages 
         /// to the driver. For each status a separate data message is created. The callback event OnDeviceStatusChanged then returns a
         /// Key:Value pairs of all changed status variables.   
         /// </summary>
-        Task<(bool, Error)> SubscribeToDeviceStatusData();
+        Task<(bool state, Error error)> SubscribeToDeviceStatusData();
 
         /// <summary>
         /// Unsubscribes from the device status..
         /// </summary>
-        Task<(bool, Error)> UnsubscribeToDeviceStatusData();
+        Task<(bool state, Error error)> UnsubscribeToDeviceStatusData();
     }
 }
