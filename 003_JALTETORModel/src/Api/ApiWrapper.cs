@@ -1,7 +1,7 @@
 using Microsoft.Extensions.Logging;
 
-using PF.Foundation.Communication.Vsx.Message;
-using PF.Types;
+using LORVINOR.Foundation.Communication.Vsx.Message;
+using LORVINOR.Types;
 using LORVINOR.VsxDriver;
 
 using Serilog;
@@ -15,6 +15,8 @@ using System.Threading.Tasks;
 
 namespace JALTETOR.Model.Api
 {
+    using Device = LORVINOR.Types.Device;
+
     /// <summary>
     /// Owns one driver connection to a sensor and turns its results into (success, ..., error
     /// message) tuples. The connection is replaced when network settings change, so callers should
@@ -148,7 +150,7 @@ namespace JALTETOR.Model.Api
             int timeoutMs = -1)
         {
             var res = await _connection.GetDynamicContainer(timeoutMs);
-            return (res.success, res.result, res.timestamp, res.error.Message);
+            return (res.state, res.container, res.missingFrames, res.error.Message);
         }
 
         /// <summary>
@@ -486,12 +488,12 @@ namespace JALTETOR.Model.Api
             }
 
             var res = await _connection.GetDeviceInformation();
-            if (res.success)
+            if (res.state)
             {
                 Model.FirmwareVersion = res.device?.FirmwareVersion;
             }
 
-            return (res.success, res.error.Message);
+            return (res.state, res.error.Message);
         }
 
         public static (bool success, string error) SaveData(string filename, IVsxMessage message)
@@ -517,7 +519,7 @@ namespace JALTETOR.Model.Api
         /// </summary>
         public bool ResetGrabber()
         {
-            _connection.ResetDynamicContainerGrabber();
+            _connection.ResetDynamicContainerGrabber(_connection.DynamicContainerQueueSize);
             return true;
         }
 
@@ -555,8 +557,8 @@ namespace JALTETOR.Model.Api
 
             // Grabbers are reset on every new connection, so data buffered from earlier is not
             // handed out as new.
-            connection.ResetDynamicContainerGrabber();
-            connection.ResetLogMessageGrabber();
+            connection.ResetDynamicContainerGrabber(connection.DynamicContainerQueueSize);
+            connection.ResetLogMessageGrabber(connection.LogMessageQueueSize, -1);
 
             return (true, connection, deviceInfo, "");
         }

@@ -76,32 +76,32 @@ namespace JALTETOR.Model.Device
         public bool SetupModified => CurrentParameterCache != null && CurrentParameterCache.SetupModified;
         public bool CurrentModified => CurrentParameterCache != null && CurrentParameterCache.CurrentModified;
 
-        public async Task<(bool success, string error)> SetParameter(eParameterSet parameterSet, ParameterModel parameter, object value)
+        public async Task<(bool success, string message)> SetParameter(eParameterSet parameterSet, ParameterModel parameter, object value)
         {
             return CurrentParameterCache != null ? await CurrentParameterCache.SetParameter(parameterSet, parameter, value) : (false, NO_DEVICE_ERROR);
         }
 
-        public async Task<(bool success, string error)> SetParameter(eParameterSet parameterSet, ParameterId id, object value)
+        public async Task<(bool success, string message)> SetParameter(eParameterSet parameterSet, ParameterId id, object value)
         {
             return CurrentParameterCache != null ? await CurrentParameterCache?.SetParameter(parameterSet, id, value) : (false, NO_DEVICE_ERROR);
         }
 
-        public async Task<(bool success, string error)> UploadParameterSet(string sourceFileName)
+        public async Task<(bool success, string message)> UploadParameterSet(string sourceFileName)
         {
             return CurrentParameterCache != null ? await CurrentParameterCache?.UploadParameterSet(sourceFileName) : (false, NO_DEVICE_ERROR);
         }
 
-        public async Task<(bool success, string error)> UploadParameterSet(eParameterSet parameterSet)
+        public async Task<(bool success, string message)> UploadParameterSet(eParameterSet parameterSet)
         {
             return CurrentParameterCache != null ? await CurrentParameterCache?.UploadParameterSet(parameterSet) : (false, NO_DEVICE_ERROR);
         }
 
-        public async Task<(bool success, string error)> DownloadParameterSet(string destinationFileName)
+        public async Task<(bool success, string message)> DownloadParameterSet(string destinationFileName)
         {
             return CurrentParameterCache != null ? await CurrentParameterCache?.DownloadParameterSet(destinationFileName) : (false, NO_DEVICE_ERROR);
         }
 
-        public async Task<(bool success, string error)> LoadDefaultParameterSetOnDevice()
+        public async Task<(bool success, string message)> LoadDefaultParameterSetOnDevice()
         {
             return CurrentParameterCache != null ? await CurrentParameterCache?.LoadDefaultParameterSetOnDevice() : (false, NO_DEVICE_ERROR);
         }
@@ -110,7 +110,7 @@ namespace JALTETOR.Model.Device
         /// Unlike most members, no error text is returned here; a false flag with a null list is
         /// the only no-device signal.
         /// </summary>
-        public (bool success, System.Collections.Generic.List<ParameterModel> parameters) GetParameters(eParameterSet parameterSet) =>  CurrentParameterCache != null ?
+        public (bool success, System.Collections.Generic.List<ParameterModel> list) GetParameters(eParameterSet parameterSet) =>  CurrentParameterCache != null ?
             CurrentParameterCache.GetParameters(parameterSet) : (false, null);
 
         /// <summary>
@@ -124,49 +124,49 @@ namespace JALTETOR.Model.Device
         /// On no device the value is default(T), so for value types a zero or false comes back
         /// alongside the false flag.
         /// </summary>
-        public (bool success, T value, string error) GetParameter<T>(eParameterSet parameterSet, ParameterId id)
+        public (bool success, T value, string message) GetParameter<T>(eParameterSet parameterSet, ParameterId id)
             => CurrentParameterCache != null ? CurrentParameterCache.GetParameter<T>(parameterSet, id) : (false, default(T), NO_DEVICE_ERROR);
         
 
 
-        public async Task<(bool success, string error)> SaveParameters(eParameterSet setToSave)
+        public async Task<(bool success, string message)> SaveParameters(eParameterSet setToSave)
         {
             return CurrentParameterCache != null ? await CurrentParameterCache.SaveParameters(setToSave) : (false, NO_DEVICE_ERROR);
         }
 
-        public async Task<(bool success, string error)> CopyParameter(eParameterSet sourceParameterSet, eParameterSet targetParameterSet, ParameterId id)
+        public async Task<(bool success, string message)> CopyParameter(eParameterSet sourceParameterSet, eParameterSet targetParameterSet, ParameterId id)
         {
             return CurrentParameterCache != null ? await CurrentParameterCache.CopyParameter(sourceParameterSet, targetParameterSet, id) : (false, NO_DEVICE_ERROR);
         }
 
 
-        public async Task<(bool success, string error)> Cancel()
+        public async Task<(bool success, string message)> Cancel()
         {
             return CurrentParameterCache != null ? await CurrentParameterCache.Cancel() : (false, NO_DEVICE_ERROR);
         }
         #endregion
         #region - Implementation of IJobService -
 
-        public async Task<(bool success, string error)> CreateJob(string name, TemplateModel template)
+        public async Task<(bool success, string message)> CreateJob(string name, TemplateModel template)
         {
             return CurrentDevice != null ? await CurrentDevice.CreateJob(name, template) : (false, NO_DEVICE_ERROR);
         }
 
-        public async Task<(bool success, string error)> DeleteJob(JobModel job)
+        public async Task<(bool success, string message)> DeleteJob(JobModel job)
         {
             if (CurrentDevice != null) return await CurrentDevice?.DeleteJob(job);
 
             return (false, NO_DEVICE_ERROR);
         }
 
-        public async Task<(bool success, string error)> DuplicateJob(JobModel job)
+        public async Task<(bool success, string message)> DuplicateJob(JobModel job)
         {
             if (CurrentDevice != null) return await CurrentDevice?.DuplicateJob(job);
 
             return (false, NO_DEVICE_ERROR);
         }
 
-        public async Task<(bool success, JobModel job, string error)> GetCurrentJob()
+        public async Task<(bool success, JobModel job, string message)> GetCurrentJob()
         {
             return CurrentDevice != null ? await JobsRepository.GetCurrentJobModel(CurrentDevice) : (false, null, NO_DEVICE_ERROR);
         }
@@ -174,7 +174,7 @@ namespace JALTETOR.Model.Device
         #endregion
         #region - Implementation of IUserService -
 
-        public (bool success, UserModel user, string error) GetCurrentUser()
+        public (bool success, UserModel user, string message) GetCurrentUser()
         {
             // The device is captured once, so the null check and the repository call use the same
             // instance.
@@ -191,24 +191,24 @@ namespace JALTETOR.Model.Device
             return (false, string.Empty, NO_DEVICE_ERROR);
         }
 
-        public async Task<(bool success, System.Collections.Generic.List<JobModel> jobs, string error)> GetJobs()
+        public async Task<(bool success, System.Collections.Generic.List<JobModel> joblist, string message)> GetJobs()
         {
             if (CurrentDevice != null) return await JobsRepository.GetJobModels(CurrentDevice);
 
             return (false, null, NO_DEVICE_ERROR);
         }
 
-        public async Task<(bool success, System.Collections.Generic.List<TemplateModel> templates, string error)> GetTemplates()
+        public async Task<(bool success, System.Collections.Generic.List<TemplateModel> templateList, string message)> GetTemplates()
         {
             return CurrentDevice != null ? await JobsRepository.GetTemplateModels(CurrentDevice) : (false, null, NO_DEVICE_ERROR);
         }
 
-        public (bool success, string error) IsLoggedIn()
+        public (bool success, string message) IsLoggedIn()
         {
             return CurrentDevice != null ? UsersRepository.IsLoggedIn(CurrentDevice) : (false, NO_DEVICE_ERROR);
         }
 
-        public async Task<(bool success, string error)> Login(string username)
+        public async Task<(bool success, string message)> Login(string username)
         {
             return CurrentDevice != null ? await CurrentDevice.SetCurrentUser(username) : (false, NO_DEVICE_ERROR);
         }
@@ -216,13 +216,13 @@ namespace JALTETOR.Model.Device
         /// <summary>
         /// Returns NO_DEVICE_ERROR when no device is open, like Login.
         /// </summary>
-        public async Task<(bool success, string error)> Logout()
+        public async Task<(bool success, string message)> Logout()
         {
             // Logging out sets the current user to null on the device.
             return CurrentDevice != null ? await CurrentDevice.SetCurrentUser(null) : (false, NO_DEVICE_ERROR);
         }
 
-        public async Task<(bool success, string error)> RenameJob(JobModel job, string name)
+        public async Task<(bool success, string message)> RenameJob(JobModel job, string name)
         {
             return CurrentDevice != null ? await CurrentDevice.RenameJob(job, name) : (false, NO_DEVICE_ERROR);
         }
@@ -237,7 +237,7 @@ namespace JALTETOR.Model.Device
             return CurrentDevice != null ? await CurrentDevice.RefreshFirmwareVersion() : (false, NO_DEVICE_ERROR);
         }
 
-        public async Task<(bool success, string error)> SetCurrentJob(JobModel job)
+        public async Task<(bool success, string message)> SetCurrentJob(JobModel job)
         {
             return CurrentDevice != null ? await JobsRepository.SetCurrentJobModel(CurrentDevice, job) : (false, NO_DEVICE_ERROR);
         }
@@ -255,13 +255,13 @@ namespace JALTETOR.Model.Device
         /// Synchronous counterparts of SetParameter and CopyParameter with the same no-device
         /// result.
         /// </summary>
-        public (bool success, string error) SetParameterSync(eParameterSet parameterSet, ParameterModel parameter, object value)
+        public (bool success, string message) SetParameterSync(eParameterSet parameterSet, ParameterModel parameter, object value)
             => CurrentParameterCache != null ? CurrentParameterCache.SetParameterSync(parameterSet, parameter, value) : (false, NO_DEVICE_ERROR);
 
-        public (bool success, string error) SetParameterSync(eParameterSet parameterSet, ParameterId id, object value)
+        public (bool success, string message) SetParameterSync(eParameterSet parameterSet, ParameterId id, object value)
             => CurrentParameterCache != null ? CurrentParameterCache.SetParameterSync(parameterSet, id, value) : (false, NO_DEVICE_ERROR);
 
-        public (bool success, string error) CopyParameterSync(
+        public (bool success, string message) CopyParameterSync(
             eParameterSet sourceParameterSet, eParameterSet targetParameterSet, ParameterId id)
             => CurrentParameterCache != null ? CurrentParameterCache.CopyParameterSync(sourceParameterSet, targetParameterSet, id) : (false, NO_DEVICE_ERROR);
             

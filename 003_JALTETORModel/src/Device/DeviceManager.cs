@@ -6,7 +6,7 @@ using JALTETOR.Model.Services;
 using JALTETOR.Utils.AppState;
 using JALTETOR.Utils.UnitNS;
 using Microsoft.Extensions.Logging;
-using PF.Types;
+using LORVINOR.Types;
 using LORVINOR.VsxDriver;
 using System;
 using System.Collections.Generic;
@@ -88,6 +88,10 @@ namespace JALTETOR.Model.Device
         public async Task<(bool success, DeviceModel device, string error)> CheckConnection(string ipAddress)
         {
             _logger?.LogDebug("[{_function_}] - Enter", nameof(CheckConnection));
+            // A device already open here is reachable; probing it again would add its MAC twice.
+            var open = _connections.Values.FirstOrDefault(a => a.apiWrapper.Model.IpAddress == ipAddress)?.apiWrapper;
+            if (open != null)
+                return (true, open.Model, string.Empty);
             (bool success, DeviceModel deviceModel, string error) = await Connect(ipAddress);
             if (!success)
                 return (success, null, error);

@@ -19,11 +19,11 @@ namespace JALTETOR.Model.Services
         /// <summary>
         /// The tuple holds a success flag, the device and a message.
         /// </summary>
-        Task<(bool, DeviceModel, string)> Connect(string ipAddress);
+        Task<(bool success, DeviceModel device, string error)> Connect(string ipAddress);
         Task<Unit> DisconnectAll();
         Task<Unit> UpdateDeviceList();
         ObservableCollection<DeviceModel> DeviceList { get; }
-        Task<(bool, DeviceModel, string)> CheckConnection(string ipAddress);
-        Task<(bool, string)> Disconnect(DeviceModel device);
+        Task<(bool success, DeviceModel device, string error)> CheckConnection(string ipAddress);
+        Task<(bool success, string error)> Disconnect(DeviceModel device);
     }
 }

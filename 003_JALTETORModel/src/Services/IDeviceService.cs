@@ -11,11 +11,11 @@ namespace JALTETOR.Model.Services
         /// redirect defaults to false, so a plain call leaves that option off.
         /// </summary>
         Task<Unit> CloseDevice(bool redirect = false);
-        Task<(bool, string, string)> GetFirmwareUpdateState(CancellationToken cancellationToken);
-        Task<(bool, string)> SetNetworkSettings(string ipAddress, string networkMask, string gateway);
+        Task<(bool success, string activeFirmwareVersion, string error)> GetFirmwareUpdateState(CancellationToken cancellationToken);
+        Task<(bool success, string error)> SetNetworkSettings(string ipAddress, string networkMask, string gateway);
         DeviceModel DeviceModel { get; }
-        Task<(bool, string)> SendFirmware(string path);
-        Task<(bool, string)> RefreshFirmwareVersion();
+        Task<(bool success, string error)> SendFirmware(string path);
+        Task<(bool success, string error)> RefreshFirmwareVersion();
         bool IsConnected { get; }
         bool ResetGrabber();
         (bool success, int major, int minor) GetFirmwareVersion(string path);

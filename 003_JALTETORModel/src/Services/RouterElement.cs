@@ -100,6 +100,13 @@ namespace JALTETOR.Model.Services
         SetupCamera,
         SplashPage,
         Viewer,
-        Undefined
+        Undefined,
+        Raw,
+        Counting,
+        Fractions,
+        Volume,
+        Cleaning,
+        MeasurementFull,
+        Oxidation
     }
 }

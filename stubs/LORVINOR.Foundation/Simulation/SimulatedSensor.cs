@@ -498,7 +498,7 @@ namespace LORVINOR.Foundation.Simulation
                 else if (_clock.Elapsed >= nextFrame)
                 {
                     nextFrame += TimeSpan.FromSeconds(1 / rate);
-                    Trigger();
+                    Trigger(auto: true);
                 }
 
                 if (_clock.Elapsed >= nextStatus)
@@ -518,7 +518,10 @@ namespace LORVINOR.Foundation.Simulation
             }
         }
 
-        private void Trigger()
+        private void Trigger() => Trigger(auto: false);
+
+        /// <summary>An automatic frame still being computed when the trigger is switched off is dropped.</summary>
+        private void Trigger(bool auto)
         {
             Dictionary<string, string> values;
             ulong frame, changes;
@@ -531,7 +534,15 @@ namespace LORVINOR.Foundation.Simulation
             }
 
             var container = Scene.Render(SensorType, values, frame, _triggerCounter, changes, Time);
-            Clients().ForEach(c => c.Deliver((IVsxDynamicContainer)container.Clone()));
+            lock (_lock)
+            {
+                if (auto && !(_values["TriggerEnabled"] == "1" && _values["TriggerSource"] == "AutoTrigger"))
+                {
+                    return;
+                }
+
+                Clients().ForEach(c => c.Deliver((IVsxDynamicContainer)container.Clone()));
+            }
         }
 
         private XElement Settings(IEnumerable<ParameterDefinition> definitions, bool full)

@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using JALTETOR.Utils.Definitions;
 using PropertyChanged;
 
 namespace JALTETOR.Model.Models.App

@@ -1,12 +1,10 @@
 using JALTETOR.Model.Device;
 using JALTETOR.Model.Services;
-using JALTETOR.Utils.Common;
 using JALTETOR.Utils.UI;
 using JALTETOR.Utils.UnitNS;
 using Microsoft.Extensions.Logging;
 using System.Threading.Tasks;
 using JALTETOR.Model.Api;
-using LORVINOR.VsxDriver.Types;
 
 namespace JALTETOR.Model.Models.App
 {

@@ -1,5 +1,5 @@
-using PF.Foundation.Communication.Vsx.Data;
-using PF.Foundation.Communication.Vsx.Message;
+using LORVINOR.Foundation.Communication.Vsx.Data;
+using LORVINOR.Foundation.Communication.Vsx.Message;
 using System;
 
 namespace JALTETOR.Model.Models.Camera
@@ -114,9 +114,7 @@ namespace JALTETOR.Model.Models.Camera
         /// </summary>
         internal IVsxDynamicContainer GetContainer(int index = -1)
         {
-            // For -1 the null check reads GetElementAt(-1) but the clone is taken from
-            // GetLastElement, so the outcome depends on how the cache treats index -1.
-            if (index == -1) return _containerCache.GetElementAt(index) != null
+            if (index == -1) return _containerCache.GetLastElement() != null
                                         ? ((ICloneable)_containerCache.GetLastElement()).Clone() as IVsxDynamicContainer
                                         : null;
 

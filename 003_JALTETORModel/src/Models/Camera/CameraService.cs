@@ -4,12 +4,12 @@ using JALTETOR.Model.Models.App;
 using JALTETOR.Model.Models.Parameter;
 using JALTETOR.Model.Services;
 using Microsoft.Extensions.Logging;
-using PF.Foundation.Communication.Vsx.Message;
+using LORVINOR.Foundation.Communication.Vsx.Message;
 using System;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
-using static JALTETOR.Model.Models.Camera.PointModel;
+using static JALTETOR.Model.Models.PointModel;
 
 namespace JALTETOR.Model.Models.Camera
 {
@@ -158,7 +158,7 @@ namespace JALTETOR.Model.Models.Camera
       _grabberThread = null;
     }
 
-    public (bool success, string info) SaveContainer(int index, string filename)
+    public (bool success, string message) SaveContainer(int index, string filename)
     {
       // The container is disposed after saving, even though it also stays in the cache.
       using (var container = _cameraModel.GetContainer(index) as IVsxDynamicContainer)

@@ -1,4 +1,4 @@
-using PF.Foundation.Communication.Vsx.Data;
+using LORVINOR.Foundation.Communication.Vsx.Data;
 using System;
 using System.Linq;
 

@@ -1,5 +1,5 @@
-using PF.Foundation.Communication.Vsx.Data;
-using PF.Foundation.Communication.Vsx.Message;
+using LORVINOR.Foundation.Communication.Vsx.Data;
+using LORVINOR.Foundation.Communication.Vsx.Message;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -103,7 +103,7 @@ namespace JALTETOR.Model.Models.Camera
 
             var image = new Image()
             {
-                Format = imageDataMessage.Format,
+                Format = (ImageFormat)imageDataMessage.Format,
                 Width = imageDataMessage.Width,
                 Height = imageDataMessage.Height,
                 LinePitch = imageDataMessage.LinePitch,

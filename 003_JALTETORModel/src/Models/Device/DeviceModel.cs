@@ -107,7 +107,7 @@ namespace JALTETOR.Model.Models.Device
             }
 
             // Only an OK status is downgraded, so an existing problem keeps its own description.
-            if (Status == DeviceStatus.OK && NeedsFirmwareUpdate == true)
+            if (Status == DeviceStatus.Ok && NeedsFirmwareUpdate == true)
             {
                 Status = DeviceStatus.Warning;
                 StatusDescription = "Firmware is outdated.";
@@ -154,7 +154,11 @@ namespace JALTETOR.Model.Models.Device
         {
             SR3D_STEREO,
             SR3D_TOF,
-            UNKNOWN
+            UNKNOWN,
+            Flow,
+            Flat,
+            torch_ToF_16Bit,
+            torch_ToF_13Bit
         }
     }
 }

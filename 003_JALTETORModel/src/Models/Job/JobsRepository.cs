@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using JALTETOR.Utils;
 
 namespace JALTETOR.Model.Models.Job
 {
@@ -66,7 +65,7 @@ namespace JALTETOR.Model.Models.Job
         {
             // Built before the null check, so a null job or a job without a template throws here
             // even when device is null.
-            var jobInfo = new { job.Id, job.Name, TemplateId = job.Template.Id };
+            var jobInfo = new { job.Id, DisplayName = job.Name, TemplateId = job.Template.Id };
             if (device == null)
                 return (false, string.Empty);
 
@@ -88,11 +87,11 @@ namespace JALTETOR.Model.Models.Job
             // Re-queried once per job, so listing n jobs costs n extra device calls; the
             // current-job result is discarded on failure, leaving currentJob null so every job is
             // marked inactive.
-            var (_, currentJob, _) = await device.GetCurrentJob();
+            (_, dynamic currentJob, _) = await device.GetCurrentJob();
 
             JobModel jobModel = new JobModel(
                 job.Id,
-                job.Name,
+                job.DisplayName,
                 currentJob?.Id == job.Id,
                 CreateTemplateModel(template)
             );

@@ -9,18 +9,9 @@ using JALTETOR.Model.Models.Parameter;
 using JALTETOR.Model.Services;
 using Microsoft.Extensions.Logging;
 using LORVINOR.VsxDriver;
-using LORVINOR.VsxDriver.Scanner;
 
 namespace JALTETOR.Model.Models.Parameter
 {
-    public enum eParameterSet
-    {
-        Backup,
-        Setup,
-        Current,
-        Default
-    }
-
     public interface IParameterCache
     {
         #region Setup
@@ -110,24 +101,24 @@ namespace JALTETOR.Model.Models.Parameter
             return differenceFound;
         }
 
-        public Task<(bool success, string error)> SetParameter(eParameterSet set, ParameterModel parameter, object value)
+        public Task<(bool success, string message)> SetParameter(eParameterSet set, ParameterModel parameter, object value)
         {
             return SetParametersImpl(set, parameter.Id, parameter.ConfigId, value);
         }
 
-        public Task<(bool success, string error)> SetParameter(eParameterSet set, ParameterId id, object value)
+        public Task<(bool success, string message)> SetParameter(eParameterSet set, ParameterId id, object value)
         {
             return SetParametersImpl(set, id.ToString(), null, value);
         }
 
-        public (bool success, string error) SetParameterSync(eParameterSet set, ParameterModel parameter, object value)
+        public (bool success, string message) SetParameterSync(eParameterSet set, ParameterModel parameter, object value)
         {
             // Blocks on the task with .Result; with sync set, the device call is SetParameterSync,
             // so the inner method never awaits.
             return SetParametersImpl(set, parameter.Id, parameter.ConfigId, value, true).Result;
         }
 
-        public (bool success, string error) SetParameterSync(eParameterSet set, ParameterId id, object value)
+        public (bool success, string message) SetParameterSync(eParameterSet set, ParameterId id, object value)
         {
             return SetParametersImpl(set, id.ToString(), null, value, true).Result;
         }
@@ -204,11 +195,13 @@ namespace JALTETOR.Model.Models.Parameter
                 }
                
                 // The device may answer a write with a list of parameters it changed as a side
-                // effect. Those values and enable flags are copied into all three lists, Backup
-                // included, so the baseline follows device-side dependencies. If no device call
-                // was made, this list is whatever the last operation left in the field.
+                // effect. Those values and enable flags are copied into all three lists; Backup
+                // takes only values the device changed on its own (not the written one or others
+                // Current already holds), so the baseline follows device-side dependencies. If no
+                // device call was made, this list is whatever the last operation left in the field.
                 foreach(var newParam in VsxParameters ?? new List<LORVINOR.VsxDriver.Parameter>())
                 {
+                    var changedByDevice = !Equals(CurrentParameters.FirstOrDefault(x => x.Id == newParam.ParameterId && (configId == null || x.ConfigId == newParam.ConfigId))?.Value, newParam.Value);
                     // When configId is null the ConfigId test is skipped, so each returned value
                     // goes to the first entry with the same Id, whatever its configuration.
                     var param = SetupParameters.FirstOrDefault(x => x.Id == newParam.ParameterId && (configId == null || x.ConfigId == newParam.ConfigId));
@@ -231,7 +224,7 @@ namespace JALTETOR.Model.Models.Parameter
 
                     if (param != null)
                     {
-                        param.Value = newParam.Value;
+                        if (changedByDevice) param.Value = newParam.Value;
                         param.IsEnabled = newParam.Enable;
                     }
                 }                
@@ -259,7 +252,7 @@ namespace JALTETOR.Model.Models.Parameter
             return parameters?.FirstOrDefault(x => x.Id == id.ToString());
         }
 
-        public (bool Success, T value, string Error) GetParameter<T>(eParameterSet parameterSet, ParameterId id)
+        public (bool success, T value, string message) GetParameter<T>(eParameterSet parameterSet, ParameterId id)
         {
             try
             {
@@ -289,7 +282,7 @@ namespace JALTETOR.Model.Models.Parameter
             }
         }        
 
-        public async Task<(bool, string)> UploadParameterSet(eParameterSet parameterSet)
+        public async Task<(bool success, string message)> UploadParameterSet(eParameterSet parameterSet)
         {
             var parameters = GetParameters(parameterSet);
 
@@ -363,7 +356,7 @@ namespace JALTETOR.Model.Models.Parameter
                 toList.Remove(modelToRemove);
         }       
 
-        public async Task<(bool success, string error)> UploadParameterSet(string sourceFileName)
+        public async Task<(bool success, string message)> UploadParameterSet(string sourceFileName)
         {
             if (CurrentDevice == null)
                 return (false, "No device selected");
@@ -381,7 +374,7 @@ namespace JALTETOR.Model.Models.Parameter
             return (success, error);
         }
 
-        public async Task<(bool success, string error)> DownloadParameterSet(string destinationFileName)
+        public async Task<(bool success, string message)> DownloadParameterSet(string destinationFileName)
         {
             if (CurrentDevice == null)
                 return (false, "No device selected");
@@ -391,7 +384,7 @@ namespace JALTETOR.Model.Models.Parameter
             return (success, error);
         }
 
-        public async Task<(bool success, string error)> LoadDefaultParameterSetOnDevice()
+        public async Task<(bool success, string message)> LoadDefaultParameterSetOnDevice()
         {
             if (CurrentDevice == null)
                 return (false, "No device selected");
@@ -418,7 +411,7 @@ namespace JALTETOR.Model.Models.Parameter
         /// changes only after both device steps succeed. The other two lists are brought into line
         /// with the saved set.
         /// </summary>
-        public async Task<(bool success, string error)> SaveParameters(eParameterSet setToSave)
+        public async Task<(bool success, string message)> SaveParameters(eParameterSet setToSave)
         {
             if (CurrentDevice == null)
                 return (false, "No device selected");
@@ -469,7 +462,7 @@ namespace JALTETOR.Model.Models.Parameter
         /// Cancel pushes the Backup baseline to the device, then resets Setup and Current to it. If
         /// the upload fails, the local edits are kept.
         /// </summary>
-        public async Task<(bool success, string error)> Cancel()
+        public async Task<(bool success, string message)> Cancel()
         {                  
             var (success, error) = await UploadParameterSet(eParameterSet.Backup);
 
@@ -482,7 +475,7 @@ namespace JALTETOR.Model.Models.Parameter
             return (success, error);            
         }
 
-        public async Task<(bool Success, string Error)> CopyParameter(eParameterSet sourceParameterSet, eParameterSet targetParameterSet, ParameterId id)
+        public async Task<(bool success, string message)> CopyParameter(eParameterSet sourceParameterSet, eParameterSet targetParameterSet, ParameterId id)
         {
             dynamic sourceParameter = GetParameter(sourceParameterSet, id);
             dynamic targetParameter = GetParameter(targetParameterSet, id);
@@ -498,7 +491,7 @@ namespace JALTETOR.Model.Models.Parameter
             return await SetParameter(targetParameterSet, id, sourceParameter);
         }
 
-        public (bool Success, string Error) CopyParameterSync(eParameterSet sourceParameterSet, eParameterSet targetParameterSet, ParameterId id)
+        public (bool success, string message) CopyParameterSync(eParameterSet sourceParameterSet, eParameterSet targetParameterSet, ParameterId id)
         {
             dynamic sourceParameter = GetParameter(sourceParameterSet, id);
             dynamic targetParameter = GetParameter(targetParameterSet, id);

@@ -107,7 +107,14 @@ namespace JALTETOR.Model.Models.Parameter
             EXPLORE_SUMMARY,
             MEASUREMENT,
             FILTER,
-            OUTPUT
+            OUTPUT,
+            Lighting,
+            Extraction,
+            Preparation,
+            Fluidics,
+            Acquisition,
+            LaserCharacterization,
+            Oxidation
         }
 
         /// <summary>

@@ -4,6 +4,8 @@ using System.Diagnostics;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using LORVINOR.VsxDriver;
+using LORVINOR.Foundation.Protocol.Xml.Vsx;
+using VsxValueTypes = LORVINOR.Foundation.Protocol.Xml.Vsx.ValueTypes;
 
 namespace JALTETOR.Model.Models.Parameter
 {
@@ -76,7 +78,13 @@ namespace JALTETOR.Model.Models.Parameter
 
     public string Name => VsxParameter.Name;
 
-    public Types Type => VsxParameter.Type;
+    public Types Type => VsxParameter.Type switch
+    {
+      ParameterTypes.CheckBox => Types.Checkbox,
+      ParameterTypes.TextField => Types.Textbox,
+      ParameterTypes.IntegerField or ParameterTypes.RealField => Types.Slider,
+      _ => Types.Combobox
+    };
 
     public string Unit => VsxParameter.Unit;
 
@@ -98,7 +106,19 @@ namespace JALTETOR.Model.Models.Parameter
 
     public object DefaultValue => VsxParameter.DefaultValue;
 
-    public ValueTypes ValueType => VsxParameter.ValueType;
+    public ValueTypes ValueType => VsxParameter.ValueType switch
+    {
+      VsxValueTypes.Boolean => ValueTypes.BOOL,
+      VsxValueTypes.Integer16 => ValueTypes.INT16,
+      VsxValueTypes.Integer32 => ValueTypes.INT,
+      VsxValueTypes.Integer64 => ValueTypes.LONG,
+      VsxValueTypes.Unsigned32 => ValueTypes.UINT,
+      VsxValueTypes.Single => ValueTypes.FLOAT,
+      VsxValueTypes.Double => ValueTypes.DOUBLE,
+      VsxValueTypes.Enumeration => ValueTypes.ENUM,
+      VsxValueTypes.String => ValueTypes.STRING,
+      _ => ValueTypes.UNKNOWN
+    };
 
     public eParameterSet ParameterSet { get; }
 

@@ -26,7 +26,7 @@ namespace JALTETOR.Model.Models.Parameter
             // tagged with the current parameter set.
             var parameterResult = await device.GetParameters(false);     
             var success = parameterResult.success;
-            var parameters = parameterResult.parameterList;
+            var parameters = parameterResult.parameters;
             var error = parameterResult.error;
 
             if (!success)
@@ -64,7 +64,7 @@ namespace JALTETOR.Model.Models.Parameter
             // models are tagged with the default set.
             var parameterResult = await device.LoadDefaultParameterSetOnDevice();     
             var success = parameterResult.success;
-            var parameters = parameterResult.parameterList;
+            var parameters = parameterResult.parameters;
             var error = parameterResult.error;
 
             if (!success)

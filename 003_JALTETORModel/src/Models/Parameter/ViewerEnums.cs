@@ -8,7 +8,8 @@ namespace JALTETOR.Model.Models.Parameter
         Setup = 0,
         Current = 1,
         Backup = 2,
-        Default = 3
+        Default = 3,
+        Application = 4
     }
     /// <summary>
     /// Split is a layout choice rather than a single image type.

@@ -1,0 +1,249 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Autofac;
+using JALTETOR.Model.AppModules;
+using JALTETOR.Model.Models.Device;
+using JALTETOR.Model.Models.Parameter;
+using JALTETOR.Model.Models.ViewerControl;
+using JALTETOR.Model.Services;
+using JALTETOR.Tests.Driver;
+using JALTETOR.Utils.Akavache;
+using JALTETOR.Utils.Akavache.ContainerWrappers.Memory;
+using JALTETOR.Utils.Akavache.ContainerWrappers.Secure;
+using JALTETOR.Utils.AppState;
+using JALTETOR.Utils.AppState.ReadBuffering;
+using JALTETOR.Utils.UnitNS;
+using LORVINOR.VsxDriver;
+using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Logging.Abstractions;
+using Xunit;
+
+namespace JALTETOR.Tests.Model
+{
+    /// <summary>The model's jobs through its services as ModelModule registers them, on the simulated sensors.</summary>
+    [Collection(DriverCollection.Name)]
+    public class ModelTests : SimulatedSensorTest, IDisposable
+    {
+        private readonly IContainer _container = Build();
+
+        private static IContainer Build()
+        {
+            var builder = new ContainerBuilder();
+            builder.RegisterModule(new ModelModule());
+            builder.RegisterModule(new AkavacheModule());
+            builder.Register(c => new ReadBuffer(c.Resolve<IAkavacheInMemoryBlobCache>())).As<IReadBuffer>();
+            builder.Register(c => new AkavacheAppState(c.Resolve<IAkavacheSecureBlobCache>(), c.Resolve<IReadBuffer>())).As<IAppState>().SingleInstance();
+            builder.RegisterInstance(NullLoggerFactory.Instance).As<ILoggerFactory>();
+            builder.RegisterGeneric(typeof(Logger<>)).As(typeof(ILogger<>));
+            builder.RegisterType<TestRouter>().AsSelf().As<IRouter>().SingleInstance();
+            return builder.Build();
+        }
+
+        private T Get<T>() => _container.Resolve<T>();
+
+        private async Task<DeviceModel> Open(string ipAddress)
+        {
+            var (success, device, error) = await Get<IDeviceManagerService>().CheckConnection(ipAddress);
+            Assert.True(success, error);
+            await Get<IDeviceService>().ConnectDevice(device);
+            Assert.True(Get<IDeviceService>().IsConnected);
+            return Get<IDeviceService>().DeviceModel;
+        }
+
+        private static async Task<object> SensorValue(string ipAddress, string parameterId)
+        {
+            using var driver = await Connect(ipAddress);
+            return await Value(driver, parameterId);
+        }
+
+        [Fact]
+        public async Task UpdateDeviceListListsBothSensorsAlsoWhileOneIsOpen()
+        {
+            await Open(Stereo);
+            var manager = Get<IDeviceManagerService>();
+
+            await manager.UpdateDeviceList();
+
+            Assert.Equal(new[] { (Stereo, DeviceModel.Sensortype.SR3D_STEREO), (Tof, DeviceModel.Sensortype.SR3D_TOF) },
+                manager.DeviceList.Select(d => (d.IpAddress, d.Type)).OrderBy(d => d.IpAddress));
+            Assert.All(manager.DeviceList, d => Assert.True(d.IsReachable));
+            Assert.True(Get<IDeviceService>().IsConnected);
+        }
+
+        [Theory]
+        [InlineData(Stereo, "Username")]
+        [InlineData(Tof, "FirmwareUpdateUser")]
+        public async Task ConnectDeviceLogsInAsTheUserTheFirmwareImplies(string ipAddress, string user)
+        {
+            var device = await Open(ipAddress);
+
+            Assert.Equal(ipAddress, device.IpAddress);
+            Assert.Equal(user, Get<IUserService>().GetCurrentUser().user.Name);
+            Assert.Equal(eTaskId.Dashboard, Get<TestRouter>().Page);
+        }
+
+        [Fact]
+        public async Task SetParameterReachesTheSensorSaveKeepsItCancelRestoresIt()
+        {
+            await Open(Stereo);
+            var parameters = Get<IParameterService>();
+
+            Assert.True((await parameters.SetParameter(eParameterSet.Current, ParameterId.ExposureTime, 6000)).success);
+            Assert.Equal(6000, await SensorValue(Stereo, "ExposureTime"));
+            Assert.True(parameters.CurrentModified);
+            Assert.True((await parameters.SaveParameters(eParameterSet.Current)).success);
+            Assert.False(parameters.CurrentModified);
+
+            await parameters.SetParameter(eParameterSet.Current, ParameterId.ExposureTime, 7000);
+            Assert.True((await parameters.Cancel()).success);
+
+            Assert.Equal(6000, parameters.GetParameter(eParameterSet.Current, ParameterId.ExposureTime));
+            Assert.Equal(6000, await SensorValue(Stereo, "ExposureTime"));
+            using var driver = await Connect(Stereo);
+            Assert.Equal(6000, (await driver.LoadParameterSetOnDevice()).parameterSet.Single(p => p.ParameterId == "ExposureTime").Value);
+        }
+
+        [Fact]
+        public async Task ParameterSetIsDownloadedToAFileAndUploadedFromIt()
+        {
+            await Open(Stereo);
+            var parameters = Get<IParameterService>();
+            var file = TempFile(".xml");
+            await parameters.SetParameter(eParameterSet.Current, ParameterId.ExposureTime, 6000);
+
+            Assert.True((await parameters.DownloadParameterSet(file)).success);
+            await parameters.SetParameter(eParameterSet.Current, ParameterId.ExposureTime, 7000);
+            Assert.True((await parameters.UploadParameterSet(file)).success);
+
+            Assert.Equal(6000, await SensorValue(Stereo, "ExposureTime"));
+            Assert.Equal(6000, parameters.GetParameter(eParameterSet.Current, ParameterId.ExposureTime));
+            File.Delete(file);
+        }
+
+        [Fact]
+        public async Task LoadDefaultParameterSetOnDeviceRestoresTheDefaults()
+        {
+            await Open(Stereo);
+            var parameters = Get<IParameterService>();
+            await parameters.SetParameter(eParameterSet.Current, ParameterId.ExposureTime, 6000);
+
+            Assert.True((await parameters.LoadDefaultParameterSetOnDevice()).success);
+
+            Assert.Equal(4000, await SensorValue(Stereo, "ExposureTime"));
+            Assert.Equal(4000, parameters.GetParameter(eParameterSet.Current, ParameterId.ExposureTime));
+        }
+
+        [Fact]
+        public async Task SetNetworkSettingsReconnectsAtTheNewAddress()
+        {
+            await Open(Tof);
+            var device = Get<IDeviceService>();
+
+            Assert.True((await device.SetNetworkSettings("127.0.0.5", "255.0.0.0", "127.0.0.254")).success);
+
+            Assert.True(device.IsConnected);
+            Assert.Equal(("127.0.0.5", "255.0.0.0"), (device.DeviceModel.IpAddress, device.DeviceModel.NetworkMask));
+            Assert.True((await Get<IParameterService>().SetParameter(eParameterSet.Current, ParameterId.ExposureTime, 1000)).success);
+            Assert.Equal(1000, await SensorValue("127.0.0.5", "ExposureTime"));
+        }
+
+        [Fact]
+        public async Task SendFirmwareReportsTheUpdateStatesAndTheNewVersion()
+        {
+            await Open(Tof);
+            var device = Get<IDeviceService>();
+            var file = TempFile(".fw");
+            File.WriteAllText(file, "LORVINOR-FIRMWARE\nSensorType=SR3D_TOF\nVersion=1.6.2\npayload");
+
+            Assert.Equal((true, 1, 6), device.GetFirmwareVersion(file));
+            Assert.True((await device.SendFirmware(file)).success);
+            var states = new List<string>();
+            using var cts = new CancellationTokenSource(5000);
+            while (states.LastOrDefault() != "Firmware 1.6.2 installed")
+                states.Add((await device.GetFirmwareUpdateState(cts.Token)).activeFirmwareVersion);
+
+            Assert.True(states.Count > 1);
+            Assert.True((await device.RefreshFirmwareVersion()).success);
+            Assert.Equal("1.6.2", device.DeviceModel.FirmwareVersion);
+            File.Delete(file);
+        }
+
+        [Fact]
+        public async Task PlayAndSnapshotGrabContainersAndSaveContainerWritesAFile()
+        {
+            await Open(Stereo);
+            var viewer = Get<IViewerControlService>();
+            var camera = Get<ICameraService>();
+
+            viewer.SetGrabberMode(GrabberMode.Play);
+            Assert.True(camera.GrabImage(3000));
+            viewer.SetGrabberMode(GrabberMode.Pause);
+            camera.GrabberResetEvent.Reset();
+            viewer.SetGrabberMode(GrabberMode.Snapshot);
+            Assert.True(camera.GrabImage(3000));
+
+            var file = TempFile(".xml");
+            Assert.True(camera.SaveContainer(-1, file).success);
+            Assert.True(new FileInfo(file).Length > 0);
+            Assert.Equal("AutoTrigger", Get<IParameterService>().GetParameter(eParameterSet.Current, ParameterId.TriggerSource));
+            File.Delete(file);
+        }
+
+        [Fact]
+        public async Task JobsAreListedWithTheCurrentOneActiveAndTheCurrentJobIsSwitched()
+        {
+            await Open(Stereo);
+            var jobs = Get<IJobService>();
+
+            var (success, joblist, message) = await jobs.GetJobs();
+            Assert.True(success, message);
+            Assert.Equal(new[] { "3" }, joblist.Where(j => j.IsActive).Select(j => j.Id));
+            Assert.True((await jobs.SetCurrentJob(joblist[0])).success);
+
+            Assert.Equal((joblist[0].Id, joblist[0].Name), ((await jobs.GetCurrentJob()).job.Id, (await jobs.GetCurrentJob()).job.Name));
+            Assert.True((await jobs.SetCurrentJob(joblist[2])).success);
+        }
+
+        public new void Dispose()
+        {
+            Get<IDeviceManagerService>().DisconnectAll().Wait();
+            _container.Dispose();
+            base.Dispose();
+        }
+
+        /// <summary>IRouter is implemented in the app; this one only records where the model sends the user.</summary>
+        internal class TestRouter : IRouter
+        {
+            public eTaskId Page { get; private set; } = eTaskId.Undefined;
+            public DeviceModel.Sensortype CurrentSensortype { get; set; }
+            public IRouterElement CurrentPage => null;
+            public IRouterElement CurrentParentPage => null;
+            public bool CurrentPageHasParentPage => false;
+            public IRouterElement CurrentNavigationParentPage => null;
+            public bool CurrentPageHasNavigationParentPage => false;
+            public bool CurrentPageHasNextElement => false;
+            public bool CurrentPageHasPreviousElement => false;
+            public List<IRouterElement> MainTaskList => new();
+            public List<IRouterElement> SubTaskList => new();
+            public List<IRouterElement> MetaTaskList => new();
+            public IRouterElement GetFirstChildElement(eTaskId id) => null;
+            public List<IRouterElement> TaskList(eTaskId taskId) => new();
+            public Task<Unit> GoToRootPage() => GoTo(eTaskId.DeviceOverview);
+            public Task<Unit> GoPageUp(bool saveWithoutDialog = false) => GoTo(Page);
+            public Task<Unit> GoPageDown(eTaskId id = eTaskId.Undefined) => GoTo(id);
+            public Task<Unit> MovePageBackward() => GoTo(Page);
+            public Task<Unit> MovePageForward() => GoTo(Page);
+            public Task<Unit> MoveToDifferentTask(eTaskId id) => GoTo(id);
+
+            private Task<Unit> GoTo(eTaskId id)
+            {
+                Page = id;
+                return Task.FromResult(Unit.Default);
+            }
+        }
+    }
+}
