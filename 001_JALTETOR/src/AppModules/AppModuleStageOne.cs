@@ -56,7 +56,6 @@ using JALTETOR.Utils.Xamarin.Threading.MainThreadNS;
 using JALTETOR.ViewModels;
 using Microsoft.Extensions.Logging;
 using Serilog;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 
 namespace JALTETOR.AppModules

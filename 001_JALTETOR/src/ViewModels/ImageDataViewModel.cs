@@ -11,7 +11,8 @@ using SkiaSharp;
 using System;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
-using static JALTETOR.Model.Models.Parameter;
+using JALTETOR.Model.Models.Parameter;
+using JALTETOR.Model.Models.ViewerControl;
 using static JALTETOR.Model.Models.PointModel;
 
 namespace JALTETOR.ViewModels
@@ -131,7 +132,7 @@ namespace JALTETOR.ViewModels
         }
         public void ViewerMouseClick()
         {
-            _viewerControlService.ViewerControlModel.Current3DCameraPosition = e3DCameraPosition.FrontView;
+            _viewerControlService.ViewerControlModel.Current3DCameraPosition = e3DCameraPosition.Front;
         }
         private void ViewerControlModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
@@ -231,13 +232,13 @@ namespace JALTETOR.ViewModels
         }
         private void Create3DImage(CameraModel model, int index)
         {
-            var disparityData = model.GetImage(DataTagNames.ScalarFloat32Disparity, index);
+            var disparityData = model.GetImage(DataTagNames.DisparityC, index);
             var transform = model.GetTransformation(index);
             var disparityDescriptor = model.GetDisparityDescriptor(index);
 
-            var calibratedA = model.GetImage(DataTagNames.VectorFloat3DCalibratedA, index);
-            var calibratedB = model.GetImage(DataTagNames.VectorFloat3DCalibratedB, index);
-            var calibratedC = model.GetImage(DataTagNames.VectorFloat3DCalibratedC, index);
+            var calibratedA = model.GetImage(DataTagNames.CalibratedA, index);
+            var calibratedB = model.GetImage(DataTagNames.CalibratedB, index);
+            var calibratedC = model.GetImage(DataTagNames.CalibratedC, index);
 
             var captureInfoModel = model.GetCaptureInformation(index);
 
@@ -263,7 +264,7 @@ namespace JALTETOR.ViewModels
                 _viewerControlService.ViewerControlModel.CurrentFrameCounter = calibratedA.FrameCounter;
 
                 // A device parameter, when present, fixes the 3D range to 0..parameter.
-                var MaxCalibInt = _parameterService.GetParameter(eParameterSet.Device, ParameterId.RangeCalibratedImageMax);
+                var MaxCalibInt = _parameterService.GetParameter(eParameterSet.Current, ParameterId.RangeCalibratedImageMax);
                 if (MaxCalibInt != null)
                 {
                     SetColorRange(0, int.Parse(MaxCalibInt.ToString()));
@@ -315,7 +316,7 @@ namespace JALTETOR.ViewModels
             switch (_viewerControlService.ViewerControlModel.Current2DImageFormat)
             {
                 case e2DViewerImageTypes.Amplitude:
-                    selectedImage = model.GetImage(DataTagNames.GrayAmplitude, index);
+                    selectedImage = model.GetImage(DataTagNames.Amplitude, index);
                     DrawDisparityImage(selectedImage);
                     break;
 
@@ -325,7 +326,7 @@ namespace JALTETOR.ViewModels
                     break;
 
                 case e2DViewerImageTypes.Disparity:
-                    selectedImage = model.GetImage(DataTagNames.ScalarFloat32Disparity, index);
+                    selectedImage = model.GetImage(DataTagNames.DisparityC, index);
                     DrawDisparityImage(selectedImage);
                     break;
 
@@ -333,10 +334,10 @@ namespace JALTETOR.ViewModels
 
                     // Distance falls back to the calibrated C image when no scalar distance image
                     // exists.
-                    if (model.HasImage(DataTagNames.ScalarDistance, index))
-                        selectedImage = model.GetImage(DataTagNames.ScalarDistance, index);
-                    else if (model.HasImage(DataTagNames.VectorFloat3DCalibratedC, index))
-                        selectedImage = model.GetImage(DataTagNames.VectorFloat3DCalibratedC, index);
+                    if (model.HasImage(DataTagNames.Distance, index))
+                        selectedImage = model.GetImage(DataTagNames.Distance, index);
+                    else if (model.HasImage(DataTagNames.CalibratedC, index))
+                        selectedImage = model.GetImage(DataTagNames.CalibratedC, index);
                     DrawDisparityImage(selectedImage);
                     break;
                 case e2DViewerImageTypes.Colorized:
@@ -452,7 +453,7 @@ namespace JALTETOR.ViewModels
             {
                 // For distance images, a device parameter, when present, fixes the range to
                 // 0..parameter, and the image axes are ignored.
-                var MaxCalibInt = _parameterService.GetParameter(eParameterSet.Device, ParameterId.RangeCalibratedImageMax);
+                var MaxCalibInt = _parameterService.GetParameter(eParameterSet.Current, ParameterId.RangeCalibratedImageMax);
                 if (MaxCalibInt != null)
                     SetColorRange(0, int.Parse(MaxCalibInt.ToString()));
                 else
@@ -522,7 +523,7 @@ namespace JALTETOR.ViewModels
 
                     #region CheckTurboMode
 
-                    if (_viewerControlService.ViewerControlModel.Current2DColorFormat == ColorFormatId.Grayscale)   //grayscale
+                    if (_viewerControlService.ViewerControlModel.Current2DColorFormat == ColorFormatId.Gray)   //grayscale
                     {
                         // Invalid pixels get a fixed marker colour so they stand apart from the
                         // black and white clamp colours.

@@ -16,7 +16,9 @@ namespace JALTETOR.Model.Services
         SubTask,
         MetaTask,
         Task,
-        Undefined
+        Undefined,
+        GoBackButtonContent,
+        MyTools
     }
     /// <summary>
     /// Values are implicit; adding a member other than at the end renumbers every later page.

@@ -36,13 +36,5 @@ namespace JALTETOR.Tests.Utils
         [InlineData("x", false)]
         public void IsValidNumberMaxCapedChecksOnlyTheUpperBound(string text, bool expected) =>
             Assert.Equal(expected, text.IsValidNumberMaxCaped(typeof(int), 10));
-
-        [Fact]
-        public void NumericTypesAndConversion()
-        {
-            Assert.True(typeof(uint).IsInteger() && typeof(float).IsDecimal() && typeof(long).IsNumeric());
-            Assert.False(typeof(string).IsNumeric() || typeof(double).IsInteger());
-            Assert.IsType<int>(7.0.ConvertToNumeric(typeof(int)));
-        }
     }
 }

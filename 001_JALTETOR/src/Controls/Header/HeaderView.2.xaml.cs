@@ -343,19 +343,19 @@ public class HeaderViewModel : BaseViewModel
         _deviceManagerService.PropertyChanged += OnAppPropertyChanged;
 
         // Get Tags
-        var result = _parameterService.GetParameters(eParameterSet.Settings);
-        // When result.Data is null, both tags keep their previous values.
+        var result = _parameterService.GetParameters(eParameterSet.Setup);
+        // When result.list is null, both tags keep their previous values.
         try
         {
-            if (result.Data != null)
+            if (result.list != null)
             {
                 // First throws if a tag is missing, and the catch swallows it. If the
                 // application-specific tag is absent, LocationTag is not set either, because its
                 // lookup comes after.
-                var parameter = result.Data.First(parameter => parameter.Id == ParameterId.ApplicationSpecificTag.ToString());
+                var parameter = result.list.First(parameter => parameter.Id == ParameterId.ApplicationSpecificTag.ToString());
                 ApplicationSpecificTag = _parameterViewModelFactory.Invoke(parameter);
 
-                var parameterTemp = result.Data.First(parameter => parameter.Id == ParameterId.LocationTag.ToString());
+                var parameterTemp = result.list.First(parameter => parameter.Id == ParameterId.LocationTag.ToString());
                 LocationTag = _parameterViewModelFactory.Invoke(parameterTemp);
             }
         }
@@ -393,10 +393,10 @@ public class HeaderViewModel : BaseViewModel
         // user stays logged in on that path.
         if (ParentTitle is "NavigationItem_DeviceOverview")
             // shutdown connection
-            await _deviceService.CloseDevice(forceLogoutUser: false);
+            await _deviceService.CloseDevice(redirect: false);
 
         await _router.GoPageUp(
-            withAnimation: false
+            saveWithoutDialog: false
         );
 
         _logger?.LogDebug("[{_function_}] - Exit", nameof(GoToParentPageCommandExecute));
@@ -410,7 +410,7 @@ public class HeaderViewModel : BaseViewModel
         // Closing the device with forceLogoutUser set is the whole logout. No routing happens
         // here.
         await _deviceService.CloseDevice(
-            forceLogoutUser: true
+            redirect: true
         );
 
         _logger?.LogDebug("[{_function_}] - Exit", nameof(LogoutCommandExecute));
@@ -450,9 +450,9 @@ public class HeaderViewModel : BaseViewModel
 
         // apply into settings
         var settings = await _settingsService.ReadSettingsFromCache();
-        // Only the exact name "en" is stored as Languages.en_EN. Every other name is saved as
-        // Languages.de_DE, including null and names whose culture could not be set above.
-        settings.Language = languageName == "en" ? Languages.en_EN : Languages.de_DE;
+        // Only the exact name "en" is stored as Languages.en. Every other name is saved as
+        // Languages.de, including null and names whose culture could not be set above.
+        settings.Language = languageName == "en" ? Languages.en : Languages.de;
         await _settingsService.ApplySettings(settings);
 
         _logger?.LogDebug("[{_function_}] - Exit", nameof(SetLanguage));

@@ -13,6 +13,7 @@ namespace JALTETOR.Controls.Header
         public HeaderView()
         {
             InitializeComponent();
+            BindableLayout.SetItemTemplate(LanguageList, CreateLanguageItemTemplate());
 
             // The hover effects are attached only on the WPF build, so on other platforms these
             // handlers never run and the dropdowns do not open on hover.

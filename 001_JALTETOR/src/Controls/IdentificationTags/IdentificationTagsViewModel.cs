@@ -2,11 +2,8 @@ using JALTETOR.Model.Models.Parameter;
 using JALTETOR.Model.Services;
 using JALTETOR.ViewModels;
 using Microsoft.Extensions.Logging;
-using Serilog;
-using Serilog.Events;
 using System;
 using System.Linq;
-using Xamarin.Essentials;
 
 namespace JALTETOR.Controls.IdentificationTags
 {
@@ -90,17 +87,17 @@ namespace JALTETOR.Controls.IdentificationTags
             IsSaveSuccess = false;
             // Called outside the try, so an exception from the service itself is not swallowed and
             // propagates to the caller.
-            var parameters = _parameterService.GetParameters();
+            var parameters = _parameterService.GetParameters(eParameterSet.Setup);
             try
             {
                 // First throws when no parameter has this id; the catch below swallows it, so
                 // later tags keep their previous values and the page shows a partial or stale set
                 // without any log entry.
-                var parameter = parameters.parameters.First(parameter => parameter.Id == ParameterId.K_RfTDOsApplSpecificTag.ToString());
+                var parameter = parameters.list.First(parameter => parameter.Id == ParameterId.ApplicationSpecificTag.ToString());
                 ApplicationSpecificTag = _parameterViewModelFactory(parameter);
-                var parameter2 = parameters.parameters.First(parameter => parameter.Id == ParameterId.K_RfTDOsFunctionTag.ToString());
+                var parameter2 = parameters.list.First(parameter => parameter.Id == ParameterId.FunctionTag.ToString());
                 FunctionTag = _parameterViewModelFactory(parameter2);
-                var parameter3 = parameters.parameters.First(parameter => parameter.Id == ParameterId.K_RfTDOsLocationTag.ToString());
+                var parameter3 = parameters.list.First(parameter => parameter.Id == ParameterId.LocationTag.ToString());
                 LocationTag = _parameterViewModelFactory(parameter3);
             }
             catch (Exception)

@@ -10,6 +10,8 @@ namespace JALTETOR.Controls.MainNavigation
 {
     public partial class MainNavigationView : ContentView
     {
+        private Grid MainNavigationViewContainer;
+
         /// <summary>
         /// Resource lookup checks this view's dictionary before application resources, so local
         /// keys shadow app-wide ones.
@@ -160,7 +162,7 @@ namespace JALTETOR.Controls.MainNavigation
                         }
                     },
                     new Setter { Property = View.HorizontalOptionsProperty, Value = LayoutOptions.FillAndExpand },
-                    new Setter { Property = Layout.PaddingProperty, Value = new Thickness(8, 0) }
+                    new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(8, 0) }
                 }
             });
 
@@ -177,55 +179,10 @@ namespace JALTETOR.Controls.MainNavigation
             });
 
             // MenuItemTemplate
-            resources.Add("MenuItemTemplate", new DataTemplate(() =>
-            {
-                var menuItemView = new MenuItemView();
-                menuItemView.SetBinding(MenuItemView.IconProperty, "Icon");
-                menuItemView.SetBinding(MenuItemView.TextProperty, "Text");
-                menuItemView.SetValue(MenuItemView.TextSizeProperty, 16d);
-                menuItemView.SetBinding(View.MarginProperty, "Margin");
-                menuItemView.SetBinding(VisualElement.IsVisibleProperty, "IsDataAvailable");
-                menuItemView.SetBinding(MenuItemView.CommandProperty, new Binding("BindingContext.NavigationCommand", source: this));
-                return menuItemView;
-            }));
+            resources.Add("MenuItemTemplate", CreateMenuItemTemplate());
 
             // DrawerItemTemplate
-            resources.Add("DrawerItemTemplate", new DataTemplate(() =>
-            {
-                var drawerItem = new StackLayout { Style = (Style)Resource("Menu") };
-
-                var drawerItemLogo = new Image();
-                drawerItemLogo.SetBinding(Image.SourceProperty, ImageBinding("Path", "logoIcon.png"));
-                drawerItemLogo.Style = (Style)Resource("Logo");
-                drawerItem.Children.Add(drawerItemLogo);
-
-                var drawerItemContent = new StackLayout { Margin = new Thickness(0, 1, 0, 0) };
-                drawerItemContent.SetBinding(VisualElement.IsVisibleProperty, "IsHeaderDataAvailable");
-                drawerItemContent.Children.Add(new BoxView { Style = (Style)Resource("Divider") });
-
-                var drawerItemSubTasks = new StackLayout { Style = (Style)Resource("Menu") };
-                drawerItemSubTasks.SetBinding(BindableLayout.ItemsSourceProperty, "SubTasks");
-                drawerItemSubTasks.SetValue(BindableLayout.ItemTemplateProperty, Resource("MenuItemTemplate"));
-                drawerItemContent.Children.Add(drawerItemSubTasks);
-
-                drawerItemContent.Children.Add(new BoxView { Style = (Style)Resource("Divider") });
-
-                var drawerItemMetaTasks = new StackLayout { Style = (Style)Resource("EndMenu") };
-                drawerItemMetaTasks.SetBinding(BindableLayout.ItemsSourceProperty, "MetaTasks");
-                drawerItemMetaTasks.SetValue(BindableLayout.ItemTemplateProperty, Resource("MenuItemTemplate"));
-                drawerItemContent.Children.Add(drawerItemMetaTasks);
-
-                drawerItem.Children.Add(drawerItemContent);
-
-                var drawerItemLogout = new DrawerItemView();
-                drawerItemLogout.SetValue(DrawerItemView.IconProperty, Icons.LogOut);
-                drawerItemLogout.SetBinding(DrawerItemView.TextProperty, Translate("NavigationItem_Logout"));
-                drawerItemLogout.SetBinding(DrawerItemView.TextProperty, "Text");
-                drawerItemLogout.SetBinding(DrawerItemView.LinkProperty, "LogoutCommand");
-                drawerItem.Children.Add(drawerItemLogout);
-
-                return drawerItem;
-            }));
+            resources.Add("DrawerItemTemplate", CreateDrawerItemTemplate());
 
             Resources = resources;
 
@@ -294,7 +251,7 @@ namespace JALTETOR.Controls.MainNavigation
             drawerHeadlineRow.SetValue(Grid.RowProperty, 0);
             drawerHeadlineRow.SetValue(View.HorizontalOptionsProperty, LayoutOptions.Start);
             drawerHeadlineRow.SetValue(StackLayout.OrientationProperty, StackOrientation.Horizontal);
-            drawerHeadlineRow.SetValue(Layout.PaddingProperty, new Thickness(0));
+            drawerHeadlineRow.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(0));
             drawerHeadlineRow.SetValue(StackLayout.SpacingProperty, 0d);
             drawerHeadlineRow.SetValue(View.MarginProperty, new Thickness(0));
 

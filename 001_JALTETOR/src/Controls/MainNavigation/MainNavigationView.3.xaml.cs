@@ -1,12 +1,9 @@
-using System;
 using JALTETOR.Controls.MainNavigation.Controls;
 using JALTETOR.Helper;
-using JALTETOR.Model.Services;
 using JALTETOR.Utils.Commanding;
 using JALTETOR.Utils.UnitNS;
 using Microsoft.Extensions.Logging;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 
 namespace JALTETOR.Controls.MainNavigation {
   public partial class MainNavigationView : ContentView {

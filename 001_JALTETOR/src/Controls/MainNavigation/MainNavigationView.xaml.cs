@@ -1,4 +1,3 @@
-using SkiaScene;
 using TouchTracking.Forms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using JALTETOR.Helper;
 using JALTETOR.Model.Models.App;
 using JALTETOR.Model.Models.Device;
 using JALTETOR.Model.Models.Menu;
@@ -13,7 +11,6 @@ using JALTETOR.Utils.Commanding;
 using JALTETOR.Utils.UnitNS;
 using JALTETOR.ViewModels;
 using Microsoft.Extensions.Logging;
-using Xamarin.Forms;
 
 namespace JALTETOR.Controls.MainNavigation {
   public class MainNavigationViewModel : BaseViewModel {

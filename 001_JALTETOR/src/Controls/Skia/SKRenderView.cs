@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics;
-using JALTETOR.Utils;
 using JALTETOR.ViewModels;
-using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using Xamarin.Forms;
 
@@ -46,7 +44,8 @@ namespace JALTETOR.Controls.Skia
             Device.BeginInvokeOnMainThread(InvalidateSurface);
         }
         public void Dispose() {
-            PaintImageBuffer?.Dispose();
+            // The buffer belongs to the shared ImageDataViewModel, so it is only let go here.
+            PaintImageBuffer = null;
             if (_viewModel != null) _viewModel.CameraDataChanged -= _viewModel_CameraDataChanged;
         }
     }

@@ -1,17 +1,13 @@
 using System;
-using System.Reactive.Linq;
-using System.Runtime.CompilerServices;
 using JALTETOR.Utils;
 using JALTETOR.ViewModels;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using SkiaScene;
 using SkiaScene.TouchManipulation;
-using TouchTracking;
 using JALTETOR.Model.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Point = Xamarin.Forms.Point;
 
 namespace JALTETOR.Controls.Skia
 {

@@ -1,7 +1,5 @@
-using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Linq.Expressions;
 using System.Threading.Tasks;
 using JALTETOR.Model.Models.App;
 using JALTETOR.Model.Models.Device;
@@ -43,7 +41,7 @@ public class SubNavigationViewModel : BaseViewModel
     /// A title longer than 30 characters gets height 120; any other title, including a null one,
     /// gets 70.
     /// </summary>
-    public int TaskTitleHeight => TaskTitle?.Length > 30 ? 120 : 70;
+    public Xamarin.Forms.GridLength TaskTitleHeight => TaskTitle?.Length > 30 ? 120 : 70;
     
     public string TaskTitle => _router.CurrentParentPage?.TranslateKey;
 
@@ -128,7 +126,7 @@ public class SubNavigationViewModel : BaseViewModel
 
         // The device is closed only when leaving the start task while logged in, and it is closed
         // before the page changes.
-        if (_router.CurrentNavigationParentPage?.Id == eTaskId.StartTask
+        if (_router.CurrentNavigationParentPage?.Id == eTaskId.DeviceOverview
             && success)
             await _deviceService.CloseDevice(false);
         

@@ -1,4 +1,3 @@
-using JALTETOR.Model.Services;
 using Xamarin.Forms;
 
 namespace JALTETOR.Controls.SubNavigation

@@ -150,15 +150,15 @@ namespace JALTETOR.Pages.AddDevice
             var isIpValid = !string.IsNullOrEmpty(IpAddress) && !string.IsNullOrWhiteSpace(IpAddress);
             var (isDeviceValid, device, errorMessage) = await _deviceManagerService.CheckConnection(IpAddress);
 
-            // A device that answers but is not a peristaltic pump is dropped here, so Device stays
+            // A device that answers but is of no known sensor type is dropped here, so Device stays
             // null and the add command cannot run.
             Device = isDeviceValid
-                ? device is {Type: Model.Models.Device.DeviceModel.Sensortype.PeristalticPump}
+                ? device is {Type: not Model.Models.Device.DeviceModel.Sensortype.UNKNOWN}
                     ? device
                     : null
                 : null;
             // Valid only when the text is non-blank, the connection check passed and the device is
-            // a supported pump; any other result disables the add command.
+            // a supported sensor; any other result disables the add command.
             IsIpAddressValid = isIpValid && isDeviceValid && Device != null;
             // A reachable but unsupported device gets this message; for a failed connection the
             // message from CheckConnection is shown as it comes.

@@ -23,9 +23,9 @@ namespace JALTETOR.Pages.Base
             }
         }
         /// <summary>
-        /// NoTab until the page is given an id; the save prompt then checks SetupModified.
+        /// Undefined until the page is given an id; the save prompt then checks SetupModified.
         /// </summary>
-        private Model.Services.eTaskId _pageId = Model.Services.eTaskId.NoTab;
+        private Model.Services.eTaskId _pageId = Model.Services.eTaskId.Undefined;
 
         private readonly BasePageViewModel _viewModel;
 
@@ -80,10 +80,10 @@ namespace JALTETOR.Pages.Base
 
         public async Task<bool> ShowSavePage()
         {
-            // Setup01 pages check and save the current parameter set's dirty flag; every other
+            // SetupCamera pages check and save the current parameter set's dirty flag; every other
             // page uses the setup set. With nothing modified, leaving goes ahead without a prompt.
-            if ((PageId == Model.Services.eTaskId.Setup01 && _viewModel.ParameterService.CurrentModified == false) ||
-                (PageId != Model.Services.eTaskId.Setup01 && _viewModel.ParameterService.SetupModified == false))
+            if ((PageId == Model.Services.eTaskId.SetupCamera && _viewModel.ParameterService.CurrentModified == false) ||
+                (PageId != Model.Services.eTaskId.SetupCamera && _viewModel.ParameterService.SetupModified == false))
                 return true;
 
             // The 3D view is hidden while the action sheet is open and shown again afterwards,
@@ -101,7 +101,7 @@ namespace JALTETOR.Pages.Base
             if (action == cancel)
                 return false;
             else if (action == yes)
-                await _viewModel.ParameterService.SaveParameters(PageId == Model.Services.eTaskId.Setup01 ? Model.Models.Parameter.eParameterSet.SetupParameters : Model.Models.Parameter.eParameterSet.CurrentParameters);
+                await _viewModel.ParameterService.SaveParameters(PageId == Model.Services.eTaskId.SetupCamera ? Model.Models.Parameter.eParameterSet.Setup : Model.Models.Parameter.eParameterSet.Current);
             else if (action == no)
                 await _viewModel.ParameterService.Cancel();
             return true;
@@ -109,12 +109,12 @@ namespace JALTETOR.Pages.Base
 
         /// <summary>
         /// Saves the same set that ShowSavePage would choose, even when nothing is modified, and
-        /// returns only the parSaved flag.
+        /// returns only the success flag.
         /// </summary>
         public async Task<bool> SaveWithoutDialog()
         {
-            var res = await _viewModel.ParameterService.SaveParameters(PageId == Model.Services.eTaskId.Setup01 ? Model.Models.Parameter.eParameterSet.SetupParameters : Model.Models.Parameter.eParameterSet.CurrentParameters);
-            return res.parSaved;
+            var res = await _viewModel.ParameterService.SaveParameters(PageId == Model.Services.eTaskId.SetupCamera ? Model.Models.Parameter.eParameterSet.Setup : Model.Models.Parameter.eParameterSet.Current);
+            return res.success;
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using JALTETOR.ViewModels;
-using JALTETOR.Utils;
 using System.ComponentModel;
 using JALTETOR.Controls.Header;
 using JALTETOR.Controls.MainNavigation;
@@ -94,8 +93,8 @@ namespace JALTETOR.Pages.Base
             _menuModel.HideMenu();
 
             // The parent is read before GoPageUp, since the navigation changes it; the device is
-            // closed only when leaving into the Configuration page.
-            if (Router.CurrentNavigationParentPage?.Id == eTaskId.Configuration)
+            // closed only when leaving into the device overview.
+            if (Router.CurrentNavigationParentPage?.Id == eTaskId.DeviceOverview)
                 await _deviceService.CloseDevice(false);
 
             await Router.GoPageUp(false);

@@ -1,9 +1,3 @@
-using JALTETOR.Helper;
-using JALTETOR.Managers;
-using JALTETOR.Resources;
-using Microsoft.Extensions.Logging;
-using System.Reactive.Linq;
-using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace JALTETOR.Pages.Dashboard

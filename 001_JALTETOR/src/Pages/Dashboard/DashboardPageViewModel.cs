@@ -8,7 +8,6 @@ using JALTETOR.Model.Models.Device;
 using JALTETOR.Model.Models.User;
 using JALTETOR.Model.Services;
 using JALTETOR.Pages.Base;
-using JALTETOR.Utils;
 using JALTETOR.Utils.Commanding;
 using JALTETOR.Utils.UnitNS;
 using Microsoft.Extensions.Logging;
@@ -130,21 +129,21 @@ namespace JALTETOR.Pages.Dashboard
                 {
                     switch (Device.Type)
                     {
-                        case DeviceModel.Sensortype.Ccdbusiness: // 3D stereo
+                        case DeviceModel.Sensortype.SR3D_STEREO: // 3D stereo
                             image = "sr3d_stereo.png";
                             break;
-                        case DeviceModel.Sensortype.Tofbusiness: // 3D toF
+                        case DeviceModel.Sensortype.SR3D_TOF: // 3D toF
                             image = "sr3d_tof.png";
                             break;
                     }
                 }
                 switch (element.Id)
                 {
-                    case eTaskId.Monitoring:
+                    case eTaskId.Monitor:
                         image = $"monitor_{image}";
                         break;
                     
-                    case eTaskId.Maintaining:
+                    case eTaskId.Maintain:
                         image = $"maintain_{image}";
                         break;
                 }

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using JALTETOR.Model.Models.Device;
 using JALTETOR.Model.Services;
 using JALTETOR.Pages.Base;
-using JALTETOR.Utils;
 using JALTETOR.Utils.UnitNS;
 using JALTETOR.ViewModels;
 using Microsoft.Extensions.Logging;
@@ -48,7 +47,7 @@ namespace JALTETOR.Pages.DeviceInformation
         /// <summary>
         /// False when there is no parent page, and for any task other than FullScan.
         /// </summary>
-        public bool IsPaginationVisible => _router.CurrentParentPage?.Id == eTaskId.FullScan;
+        public bool IsPaginationVisible => _router.CurrentParentPage?.Id == eTaskId.SetUp;
         public bool HasNextPage => _router.CurrentPageHasNextElement;
 
         public DeviceInformationPageViewModel(

@@ -5,8 +5,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using JALTETOR.DataSource;
-using JALTETOR.Device;
 using JALTETOR.Model.Models.Device;
 using JALTETOR.Model.Services;
 using JALTETOR.Pages.Base;
@@ -197,7 +195,7 @@ namespace JALTETOR.Pages.DeviceOverview
             //--------------------------------------------------------------------------------
 
             //--------------------------------------------------------------------------------
-            await _router.GoPageDown(eTaskId.AddDeviceTask);
+            await _router.GoPageDown(eTaskId.AddDevice);
             //--------------------------------------------------------------------------------
 
             //--------------------------------------------------------------------------------

@@ -1,14 +1,8 @@
 using System;
 using System.Threading.Tasks;
 using JALTETOR.Helper;
-using JALTETOR.Model;
-using JALTETOR.Model.Param.DeviceConfig;
-using JALTETOR.Model.Param.Grid;
 using JALTETOR.Model.Services;
-using JALTETOR.Model.Services.Implementation;
 using JALTETOR.Pages.Base;
-using JALTETOR.Pages.FrameLog;
-using JALTETOR.Utils;
 using JALTETOR.Utils.Commanding;
 using JALTETOR.Utils.UnitNS;
 using Microsoft.Extensions.Logging;
@@ -39,9 +33,12 @@ namespace JALTETOR.Pages.FactoryReset
             _parameterService = parameterService;
 
             ResetParametersCommand = new AsyncCommand(ResetParametersCommandExecute);
+            ResetToDefaultCommand = new AsyncCommand(ResetToDefaultCommandExecute);
         }
 
         public IAsyncCommand ResetParametersCommand { get; }
+
+        public IAsyncCommand ResetToDefaultCommand { get; }
 
         public string ResetResult
         {
@@ -118,8 +115,8 @@ namespace JALTETOR.Pages.FactoryReset
                 // On failure the translated error text is joined with the service's description,
                 // e.g. "<error text>: <description>".
                 ResetResult = res.success
-                    ? TranslateManager.Instance["Page_FactoryReset_DeviceReset"]
-                    : TranslateManager.Instance["Page_FactoryReset_DeviceResetError"] + ": " + res.errorDescription;
+                    ? TranslateManager.Instance["Page_FactoryReset_ParametersReset"]
+                    : TranslateManager.Instance["Page_FactoryReset_ParametersResetError"] + ": " + res.errorDescription;
 
                 ResetWasSuccessful = res.success;
                 // Set last so that, once the flag turns true, ResetResult and ResetWasSuccessful
@@ -144,8 +141,8 @@ namespace JALTETOR.Pages.FactoryReset
                 (bool success, string errorDescription) res = await _parameterService.LoadDefaultParameterSetOnDevice();
 
                 ResetResult = res.success
-                    ? TranslateManager.Instance["Page_FactoryReset_ParametersReset"]
-                    : TranslateManager.Instance["Page_FactoryReset_ParametersResetError"] + ": " + res.errorDescription;
+                    ? TranslateManager.Instance["Page_FactoryReset_DeviceReset"]
+                    : TranslateManager.Instance["Page_FactoryReset_DeviceResetError"] + ": " + res.errorDescription;
 
                 ResetResultAvailable = true;
             }

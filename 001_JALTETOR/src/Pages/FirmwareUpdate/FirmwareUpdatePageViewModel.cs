@@ -5,7 +5,6 @@ namespace JALTETOR.Pages.FirmwareUpdate
     using System.Threading;
     using System.Threading.Tasks;
     using JALTETOR.Helper;
-    using JALTETOR.Model.Models.App;
     using JALTETOR.Model.Models.Device;
     using JALTETOR.Model.Services;
     using JALTETOR.Pages.Base;
@@ -251,7 +250,7 @@ namespace JALTETOR.Pages.FirmwareUpdate
             {
                 this.RaisePropertyChanged(() => this.Device);
             }
-            else if (args.PropertyName == nameof(this._deviceManagerService.FirmwareVersion))
+            else if (args.PropertyName == nameof(DeviceModel.FirmwareVersion))
             {
                 // Raised with the nested FirmwareVersion member when the device manager reports a
                 // new firmware version.
@@ -274,10 +273,10 @@ namespace JALTETOR.Pages.FirmwareUpdate
                     // becomes "*.sr3d__update".
                     switch (this.Device.Type)
                     {
-                        case DeviceModel.Sensortype.Stereo:
+                        case DeviceModel.Sensortype.SR3D_STEREO:
                             deviceType = "stereo";
                             break;
-                        case DeviceModel.Sensortype.Tof:
+                        case DeviceModel.Sensortype.SR3D_TOF:
                             deviceType = "tof";
                             break;
                     }

@@ -5,14 +5,12 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using JALTETOR.Annotations;
 using JALTETOR.Controls.IdentificationTags;
 using JALTETOR.Model.Models.Device;
 using JALTETOR.Model.Models.Parameter;
 using Xamarin.Forms;
 using JALTETOR.Model.Services;
 using JALTETOR.Pages.Base;
-using JALTETOR.Utils.Settings;
 using Microsoft.Extensions.Logging;
 
 namespace JALTETOR.Pages.Identification
@@ -89,7 +87,7 @@ namespace JALTETOR.Pages.Identification
 			// second copy; if the read fails the list stays empty.
 			Parameters.Clear();
 
-			var (success, parameterModelList) = _parameterService.GetParameters(eParameterSet.READ_ONLY);
+			var (success, parameterModelList) = _parameterService.GetParameters(eParameterSet.Current);
 
 			if (success)
 			{

@@ -4,11 +4,9 @@ using Autofac;
 using JALTETOR.Bootstrapping;
 using JALTETOR.Model.Models;
 using JALTETOR.Model.Services;
-using JALTETOR.Pages.Base;
 using JALTETOR.Services.Settings;
 using JALTETOR.Utils.UnitNS;
 using Microsoft.Extensions.Logging;
-using Serilog;
 using Xamarin.Forms;
 
 namespace JALTETOR.Pages.Splash
@@ -53,7 +51,7 @@ namespace JALTETOR.Pages.Splash
                 Device.BeginInvokeOnMainThread(async () => {
                     try
                     {
-                        await _router.GoPageDown(eTaskId.Main);
+                        await _router.GoPageDown(eTaskId.DeviceOverview);
                     }
                     catch (Exception exception)
                     {

@@ -7,5 +7,9 @@ namespace JALTETOR.Pages.TransferAll
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TransferAllPage : BasePage
     {
+        public TransferAllPage(TransferAllPageViewModel viewModel) : 
+                base(viewModel) {
+            this.InitializeComponent();
+        }
     }
 }

@@ -5,7 +5,6 @@ using JALTETOR.Helper;
 using JALTETOR.Model.Models.Device;
 using JALTETOR.Model.Services;
 using JALTETOR.Utils.AppState;
-using JALTETOR.Utils.Comparing;
 using JALTETOR.Utils.Files.Picking;
 using JALTETOR.Utils.Files.Saving;
 using JALTETOR.Utils.Xamarin.Files.Picking;
@@ -16,7 +15,6 @@ using static System.String;
 using JALTETOR.Model.Models.Parameter;
 using JALTETOR.Pages.Base;
 using JALTETOR.Utils.Commanding;
-using Serilog;
 using JALTETOR.Utils.UnitNS;
 using System.Collections.Generic;
 
@@ -198,10 +196,10 @@ namespace JALTETOR.Pages.TransferAll
             {
                 switch (Device.Type)
                 {
-                    case DeviceModel.Sensortype.Stereo:
+                    case DeviceModel.Sensortype.SR3D_STEREO:
                         deviceType = "stereo";
                         break;
-                    case DeviceModel.Sensortype.ToF:
+                    case DeviceModel.Sensortype.SR3D_TOF:
                         deviceType = "tof";
                         break;
                 }
@@ -278,7 +276,7 @@ namespace JALTETOR.Pages.TransferAll
             // The uploaded set is only saved when the upload succeeds; otherwise the upload error
             // is reported and nothing is saved.
             if (res.ret)
-                res = await _parameterService.SaveParameters(eParameterSet.RamBuffer);
+                res = await _parameterService.SaveParameters(eParameterSet.Current);
 
             ImportWasOk = res.ret;
             ImportResult = res.ret ? TranslateManager.Instance["Page_TransferAllSettings_ConfigurationImported"] : TranslateManager.Instance["Page_TransferAllSettings_ConfigurationImportError"] + ": " + res.err;
@@ -309,10 +307,10 @@ namespace JALTETOR.Pages.TransferAll
                 {
                     switch (Device.Type)
                     {
-                        case DeviceModel.Sensortype.Stereo:
+                        case DeviceModel.Sensortype.SR3D_STEREO:
                             deviceType = "stereo";
                             break;
-                        case DeviceModel.Sensortype.ToF:
+                        case DeviceModel.Sensortype.SR3D_TOF:
                             deviceType = "tof";
                             break;
                     }

@@ -1,6 +1,5 @@
 using System;
 using JALTETOR.Controls.ImageViewer;
-using JALTETOR.MRE;
 using JALTETOR.Pages.Base;
 using Xamarin.Forms.Xaml;
 

@@ -2,13 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using JALTETOR.Controls.ImageViewer;
-using JALTETOR.DataStorage.Settings;
 using JALTETOR.Model.Models.Device;
 using JALTETOR.Model.Models.Parameter;
-using JALTETOR.Model.Models.Parameter.Helper;
 using JALTETOR.Model.Services;
 using JALTETOR.Pages.Base;
-using JALTETOR.Pages.Parameter.Helper;
 using JALTETOR.Utils.Commanding;
 using JALTETOR.Utils.UnitNS;
 using Microsoft.Extensions.Logging;
@@ -83,48 +80,48 @@ public class ViewerTaskPageViewModel : BasePageViewModel
         switch (id)
         {
             case eTaskId.Raw:
-                ImageViewerViewModel.SidebarViewModel.ParameterSet = eParameterSet.Device;
+                ImageViewerViewModel.SidebarViewModel.ParameterSet = eParameterSet.Current;
                 ImageViewerViewModel.SidebarViewModel.ParameterGroups = new List<ParameterGroupModel>
                 {
-                    ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.Camera, Device.Type)
+                    ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.CAMERA, Device.Type)
                 };
                 break;
             case eTaskId.Counting:
-                ImageViewerViewModel.SidebarViewModel.ParameterSet = eParameterSet.Device;
+                ImageViewerViewModel.SidebarViewModel.ParameterSet = eParameterSet.Current;
                 ImageViewerViewModel.SidebarViewModel.ParameterGroups = new List<ParameterGroupModel>
                 {
                     ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.Lighting, Device.Type)
-                    , ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.Camera, Device.Type)
+                    , ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.CAMERA, Device.Type)
                 };
                 break;
             case eTaskId.Fractions:
-                ImageViewerViewModel.SidebarViewModel.ParameterSet = eParameterSet.Device;
+                ImageViewerViewModel.SidebarViewModel.ParameterSet = eParameterSet.Current;
                 ImageViewerViewModel.SidebarViewModel.ParameterGroups = new List<ParameterGroupModel>
                 {
                     ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.Extraction, Device.Type),
                     ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.Lighting, Device.Type),
-                    ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.Camera, Device.Type)
+                    ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.CAMERA, Device.Type)
                 };
                 break;
             case eTaskId.Volume:
-                ImageViewerViewModel.SidebarViewModel.ParameterSet = eParameterSet.Device;
+                ImageViewerViewModel.SidebarViewModel.ParameterSet = eParameterSet.Current;
                 ImageViewerViewModel.SidebarViewModel.ParameterGroups = new List<ParameterGroupModel>
                 {
                     ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.Preparation, Device.Type),
                     ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.Fluidics, Device.Type),
-                    ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.Camera, Device.Type)
+                    ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.CAMERA, Device.Type)
                 };
                 break;
             case eTaskId.Cleaning:
-                ImageViewerViewModel.SidebarViewModel.ParameterSet = eParameterSet.Device;
+                ImageViewerViewModel.SidebarViewModel.ParameterSet = eParameterSet.Current;
                 ImageViewerViewModel.SidebarViewModel.ParameterGroups = new List<ParameterGroupModel>
                 {
                     ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.Fluidics, Device.Type),
-                    ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.Camera, Device.Type)
+                    ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.CAMERA, Device.Type)
                 };
                 break;
             case eTaskId.Measurement:
-                ImageViewerViewModel.SidebarViewModel.ParameterSet = eParameterSet.Device;
+                ImageViewerViewModel.SidebarViewModel.ParameterSet = eParameterSet.Current;
                 // A sensor type other than Flow or Flat sets the parameter set to Device but keeps
                 // the previous groups.
                 switch (Device.Type)
@@ -135,7 +132,7 @@ public class ViewerTaskPageViewModel : BasePageViewModel
                             ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.Acquisition, Device.Type),
                             ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.Extraction, Device.Type),
                             ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.Lighting, Device.Type),
-                            ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.Camera, Device.Type)
+                            ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.CAMERA, Device.Type)
                         };
                         break;
                     case DeviceModel.Sensortype.Flat:
@@ -144,14 +141,14 @@ public class ViewerTaskPageViewModel : BasePageViewModel
                             ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.Acquisition, Device.Type),
                             ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.Preparation, Device.Type),
                             ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.Fluidics, Device.Type),
-                            ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.Camera, Device.Type)
+                            ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.CAMERA, Device.Type)
                         };
                         break;
                 }
 
                 break;
             case eTaskId.MeasurementFull:
-                ImageViewerViewModel.SidebarViewModel.ParameterSet = eParameterSet.Device;
+                ImageViewerViewModel.SidebarViewModel.ParameterSet = eParameterSet.Current;
                 // Same as Measurement with LaserCharacterization added in front.
                 switch (Device.Type)
                 {
@@ -162,7 +159,7 @@ public class ViewerTaskPageViewModel : BasePageViewModel
                             ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.Acquisition, Device.Type),
                             ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.Extraction, Device.Type),
                             ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.Lighting, Device.Type),
-                            ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.Camera, Device.Type)
+                            ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.CAMERA, Device.Type)
                         };
                         break;
                     case DeviceModel.Sensortype.Flat:
@@ -172,7 +169,7 @@ public class ViewerTaskPageViewModel : BasePageViewModel
                             ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.Acquisition, Device.Type),
                             ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.Preparation, Device.Type),
                             ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.Fluidics, Device.Type),
-                            ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.Camera, Device.Type)
+                            ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.CAMERA, Device.Type)
                         };
                         break;
                 }

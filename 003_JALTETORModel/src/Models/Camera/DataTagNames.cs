@@ -34,6 +34,11 @@ namespace JALTETOR.Model.Models.Camera
         CaptureInfo = 25,
         Bootloader = 26,
         Linux = 27,
-        Application = 28
+        Application = 28,
+        GrayValueLowNoise = 29,
+        RGB888intensity = 30,
+        UVWert = 31,
+        CalibratedImageRGB888 = 32,
+        CalibratedImageUVWert = 33
     }
 }

@@ -48,6 +48,7 @@ namespace JALTETOR.Model.Models.Parameter
         UniqueProductID = 35,
         ApplicationSpecificTag = 36,
         FunctionTag = 37,
-        LocationTag = 38
+        LocationTag = 38,
+        RangeCalibratedImageMax = 39
     }
 }

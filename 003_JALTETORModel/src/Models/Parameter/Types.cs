@@ -12,6 +12,7 @@ namespace JALTETOR.Model.Models.Parameter
         Textbox = 7,
         Label = 3,
         Button = 9,
-        Stepper = 4
+        Stepper = 4,
+        CHANGE_NOTIFICATION = 10
     }
 }

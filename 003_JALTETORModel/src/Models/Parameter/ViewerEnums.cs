@@ -22,7 +22,10 @@ namespace JALTETOR.Model.Models.Parameter
         Distance = 3,
         Left = 4,
         Right = 5,
-        Split = 6
+        Split = 6,
+        GrayColors = 7,
+        Colorized = 8,
+        CalibratedImage = 9
     }
     public enum e3DCameraPosition
     {

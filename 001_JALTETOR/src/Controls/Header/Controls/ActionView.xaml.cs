@@ -1,8 +1,6 @@
 using System;
-using System.CodeDom.Compiler;
 using System.Windows.Input;
 
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,19 +1,9 @@
-using Autofac;
-using JALTETOR.Controls.Buttons.MainButtons;
-using JALTETOR.Controls.Styles.StyleNS;
-using JALTETOR.Helper;
-using JALTETOR.Model.Localization.Labels;
 using JALTETOR.Pages.Dashboard.Controls;
-using JALTETOR.Utils;
 using System;
 using System.ComponentModel;
 using System.Windows.Input;
 using TouchTracking;
 using TouchTracking.Forms;
-using Xamarin.CommunityToolkit.Extensions;
-using Xamarin.CommunityToolkit.Helpers;
-using Xamarin.CommunityToolkit.ObjectModel;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

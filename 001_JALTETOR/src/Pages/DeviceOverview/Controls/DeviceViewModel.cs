@@ -2,7 +2,6 @@ using JALTETOR.Model.Models;
 using JALTETOR.Model.Models.Device;
 using JALTETOR.Model.Services;
 using JALTETOR.Utils.Commanding;
-using JALTETOR.Utils.OverengineeredPropertyChangedHandling;
 using JALTETOR.Utils.UnitNS;
 using JALTETOR.ViewModels;
 using Microsoft.Extensions.Logging;
@@ -53,8 +52,8 @@ namespace JALTETOR.Pages.DeviceOverview.Controls
         /// </summary>
         public string Image => Model.Type switch
         {
-            DeviceModel.Sensortype.MdEva => "sr3d_stereo.png",
-            DeviceModel.Sensortype.MdTof => "sr3d_tof.png",
+            DeviceModel.Sensortype.SR3D_STEREO => "sr3d_stereo.png",
+            DeviceModel.Sensortype.SR3D_TOF => "sr3d_tof.png",
             _ => string.Empty
         };
 

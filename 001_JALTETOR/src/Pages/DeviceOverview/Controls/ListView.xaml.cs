@@ -1,5 +1,3 @@
-using Xamarin.CommunityToolkit.Helpers;
-using Xamarin.CommunityToolkit.Markup;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

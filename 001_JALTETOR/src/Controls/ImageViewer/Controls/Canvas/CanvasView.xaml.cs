@@ -1,7 +1,4 @@
 using System;
-using JALTETOR.Utils.Xamarin.Models;
-using JALTETOR.Utils.Xamarin.Removables;
-using SkiaSharp;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

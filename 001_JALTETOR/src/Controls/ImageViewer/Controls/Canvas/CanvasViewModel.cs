@@ -1,16 +1,9 @@
 using Microsoft.Extensions.Logging;
 using System;
 using System.ComponentModel;
-using Xamarin.CommunityToolkit.ObjectModel;
-using JALTETOR.CustomControls;
-using JALTETOR.Model;
 using JALTETOR.Model.Services;
-using JALTETOR.Model.Models.Layout;
-using JALTETOR.Utils;
 using JALTETOR.ViewModels;
 using JALTETOR.Model.Models.Parameter;
-using JALTETOR.Model.Models.Table;
-using System.Runtime.CompilerServices;
 
 namespace JALTETOR.Controls.ImageViewer.Controls.Canvas
 {
@@ -77,8 +70,8 @@ namespace JALTETOR.Controls.ImageViewer.Controls.Canvas
             _viewerControlService.ViewerControlModel.PropertyChanged += _viewerControlModel_PropertyChanged;
             // Flags are read after subscribing, so a dimension change between the two steps is
             // still seen. Any dimension other than Data or Video leaves both panels hidden.
-            this.DataIsActive = _viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.Data;
-            this.CameraIsActive = _viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.Video;
+            this.DataIsActive = _viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.e3D;
+            this.CameraIsActive = _viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.e2D;
             // The setters skip notification when the value is unchanged, so these calls force the
             // view to re-read both flags on every appearance.
             RaisePropertyChanged(() => DataIsActive);
@@ -107,8 +100,8 @@ namespace JALTETOR.Controls.ImageViewer.Controls.Canvas
         {
             if (e.PropertyName == nameof(_viewerControlService.ViewerControlModel.CurrentDimension))
             {
-                this.DataIsActive = _viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.Data;
-                this.CameraIsActive = _viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.Video;
+                this.DataIsActive = _viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.e3D;
+                this.CameraIsActive = _viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.e2D;
                 RaisePropertyChanged(() => DataIsActive);
                 RaisePropertyChanged(() => CameraIsActive);
             }

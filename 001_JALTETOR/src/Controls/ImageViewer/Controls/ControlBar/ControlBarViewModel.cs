@@ -1,14 +1,11 @@
-using System.Diagnostics.CodeAnalysis;
 using System.Threading.Tasks;
 using JALTETOR.Model.Models.Device;
 using JALTETOR.Model.Models.Parameter;
 using JALTETOR.Model.Services;
-using JALTETOR.Utils;
 using JALTETOR.Utils.Commanding;
 using JALTETOR.Utils.UnitNS;
 using JALTETOR.ViewModels;
 using Microsoft.Extensions.Logging;
-using Serilog;
 
 namespace JALTETOR.Controls.ImageViewer.Controls.ControlBar
 {
@@ -27,7 +24,7 @@ namespace JALTETOR.Controls.ImageViewer.Controls.ControlBar
         private readonly IViewerControlService _viewerControlService;
 
         /// <summary>
-        /// The defaults below show 2D camera mode, Amplitude, Color, User position and Points until
+        /// The defaults below show 2D camera mode, Amplitude, Color, Move position and Points until
         /// InitProperties replaces them.
         /// </summary>
         private bool _dataIsActive = false;
@@ -530,13 +527,13 @@ namespace JALTETOR.Controls.ImageViewer.Controls.ControlBar
         private Task<Unit> ChangeDimensionCommandExecute(DimensionId dimension)
         {
             _logger?.LogDebug("[{_function_}] - Enter", nameof(ChangeDimensionCommandExecute));
-            if (DisableDataControl && dimension == DimensionId.Dimension3D)
+            if (DisableDataControl && dimension == DimensionId.e3D)
             {
                 // The early returns skip the Exit log line, so a missing Exit entry in the log
                 // means the request was rejected.
                 return Task.FromResult(Unit.Default);
             }
-            if (DisableCameraControl && dimension == DimensionId.Dimension2D)
+            if (DisableCameraControl && dimension == DimensionId.e2D)
             {
                 return Task.FromResult(Unit.Default);
             }
@@ -630,26 +627,26 @@ namespace JALTETOR.Controls.ImageViewer.Controls.ControlBar
             switch (e.PropertyName)
             {
                 case nameof(_viewerControlService.ViewerControlModel.CurrentDimension):
-                    DataIsActive = _viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.Dimension3D;
-                    CameraIsActive = _viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.Dimension2D;
+                    DataIsActive = _viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.e3D;
+                    CameraIsActive = _viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.e2D;
                     // Colour is blocked only for the stereo left and right images in 2D; in 3D
                     // this is always false, whatever 2D image type is stored, so switching
                     // dimension must recompute it as well.
-                    IsNotColorable = _viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.Dimension2D && (_viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.StereocameraLeft || _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.StereocameraRight);
+                    IsNotColorable = _viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.e2D && (_viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.Left || _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.Right);
                     break;
                 case nameof(_viewerControlService.ViewerControlModel.Current2DImageFormat):
-                    CameraImageStereoDisparityIsActive = _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.StereocameraDisparity;
-                    CameraImageStereoLeftIsActive = _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.StereocameraLeft;
-                    CameraImageStereoRightIsActive = _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.StereocameraRight;
-                    CameraImageStereoSplitIsActive = _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.StereocameraSplit;
-                    CameraImageToFAmplitudeIsActive = _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.TofcameraAmplitude;
-                    CameraImageToFConfidenceIsActive = _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.TofcameraConfidence;
-                    CameraImageToFDistanceIsActive = _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.TofcameraDistance;
-                    CameraImageToFSplitIsActive = _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.TofcameraSplit;
+                    CameraImageStereoDisparityIsActive = _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.Disparity;
+                    CameraImageStereoLeftIsActive = _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.Left;
+                    CameraImageStereoRightIsActive = _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.Right;
+                    CameraImageStereoSplitIsActive = _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.Split;
+                    CameraImageToFAmplitudeIsActive = _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.Amplitude;
+                    CameraImageToFConfidenceIsActive = _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.Confidence;
+                    CameraImageToFDistanceIsActive = _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.Distance;
+                    CameraImageToFSplitIsActive = _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.Split;
                     // Same rule as in the CurrentDimension branch, repeated here because either
                     // the dimension or the 2D image type can change on its own and both feed this
                     // flag.
-                    IsNotColorable = _viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.Dimension2D && (_viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.StereocameraLeft || _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.StereocameraRight);
+                    IsNotColorable = _viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.e2D && (_viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.Left || _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.Right);
                     break;
                 case nameof(_viewerControlService.ViewerControlModel.Current2DColorFormat):
                     CameraColorColorIsActive = _viewerControlService.ViewerControlModel.Current2DColorFormat == ColorFormatId.Color;
@@ -661,8 +658,7 @@ namespace JALTETOR.Controls.ImageViewer.Controls.ControlBar
                     break;
                 case nameof(_viewerControlService.ViewerControlModel.Current3DCameraPosition):
                     DataPositionFrontIsActive = _viewerControlService.ViewerControlModel.Current3DCameraPosition == e3DCameraPosition.Front;
-                    // The Move toggle is tied to the User position, not to a value named Move.
-                    DataPositionMoveIsActive = _viewerControlService.ViewerControlModel.Current3DCameraPosition == e3DCameraPosition.User;
+                    DataPositionMoveIsActive = _viewerControlService.ViewerControlModel.Current3DCameraPosition == e3DCameraPosition.Move;
                     DataPositionLeftIsActive = _viewerControlService.ViewerControlModel.Current3DCameraPosition == e3DCameraPosition.Left;
                     DataPositionRightIsActive = _viewerControlService.ViewerControlModel.Current3DCameraPosition == e3DCameraPosition.Right;
                     DataPositionSplitIsActive = _viewerControlService.ViewerControlModel.Current3DCameraPosition == e3DCameraPosition.Split;
@@ -687,20 +683,20 @@ namespace JALTETOR.Controls.ImageViewer.Controls.ControlBar
         /// </summary>
         private void InitProperties()
         {
-            DataIsActive = _viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.Dimension3D;
-            CameraIsActive = _viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.Dimension2D;
+            DataIsActive = _viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.e3D;
+            CameraIsActive = _viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.e2D;
 
-            CameraImageStereoDisparityIsActive = _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.StereocameraDisparity;
-            CameraImageStereoLeftIsActive = _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.StereocameraLeft;
-            CameraImageStereoRightIsActive = _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.StereocameraRight;
-            CameraImageStereoSplitIsActive = _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.StereocameraSplit;
-            CameraImageToFAmplitudeIsActive = _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.TofcameraAmplitude;
-            CameraImageToFConfidenceIsActive = _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.TofcameraConfidence;
-            CameraImageToFDistanceIsActive = _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.TofcameraDistance;
-            CameraImageToFSplitIsActive = _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.TofcameraSplit;
+            CameraImageStereoDisparityIsActive = _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.Disparity;
+            CameraImageStereoLeftIsActive = _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.Left;
+            CameraImageStereoRightIsActive = _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.Right;
+            CameraImageStereoSplitIsActive = _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.Split;
+            CameraImageToFAmplitudeIsActive = _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.Amplitude;
+            CameraImageToFConfidenceIsActive = _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.Confidence;
+            CameraImageToFDistanceIsActive = _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.Distance;
+            CameraImageToFSplitIsActive = _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.Split;
             // Must be computed after both CurrentDimension and Current2DImageFormat are known; the
             // rule matches the one in the change handler.
-            IsNotColorable = _viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.Dimension2D && (_viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.StereocameraLeft || _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.StereocameraRight);
+            IsNotColorable = _viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.e2D && (_viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.Left || _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.Right);
 
             CameraColorColorIsActive = _viewerControlService.ViewerControlModel.Current2DColorFormat == ColorFormatId.Color;
             CameraColorGrayIsActive = _viewerControlService.ViewerControlModel.Current2DColorFormat == ColorFormatId.Gray;
@@ -709,8 +705,7 @@ namespace JALTETOR.Controls.ImageViewer.Controls.ControlBar
             DataColorGrayIsActive = _viewerControlService.ViewerControlModel.Current3DColorFormat == ColorFormatId.Gray;
 
             DataPositionFrontIsActive = _viewerControlService.ViewerControlModel.Current3DCameraPosition == e3DCameraPosition.Front;
-            // Move again maps to the User position.
-            DataPositionMoveIsActive = _viewerControlService.ViewerControlModel.Current3DCameraPosition == e3DCameraPosition.User;
+            DataPositionMoveIsActive = _viewerControlService.ViewerControlModel.Current3DCameraPosition == e3DCameraPosition.Move;
             DataPositionLeftIsActive = _viewerControlService.ViewerControlModel.Current3DCameraPosition == e3DCameraPosition.Left;
             DataPositionRightIsActive = _viewerControlService.ViewerControlModel.Current3DCameraPosition == e3DCameraPosition.Right;
             DataPositionSplitIsActive = _viewerControlService.ViewerControlModel.Current3DCameraPosition == e3DCameraPosition.Split;

@@ -169,7 +169,7 @@ namespace JALTETOR.Controls.ImageViewer.Controls.ImageBar
                 case "CurrentDimension":
                     // Tabs[1] is the CursorInfo tab by insertion order in the constructor, so that
                     // order must stay Timeline, CursorInfo, ColorRange for these indexes to hold.
-                    Tabs[1].IsVisible = _viewerControlModel.CurrentDimension == DimensionId._2D;
+                    Tabs[1].IsVisible = _viewerControlModel.CurrentDimension == DimensionId.e2D;
 
                     // If hiding the currently active tab, automatically switch back to the timeline
                     if (Tabs[1].IsActive && (!Tabs[1].IsVisible))

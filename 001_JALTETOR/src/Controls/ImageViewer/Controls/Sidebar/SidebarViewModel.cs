@@ -4,10 +4,8 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using JALTETOR.Controls.ImageViewer.Controls.Sidebar.Controls;
-using JALTETOR.Helper;
 using JALTETOR.Model.Models.Parameter;
 using JALTETOR.Model.Services;
-using JALTETOR.Utils;
 using JALTETOR.Utils.Commanding;
 using JALTETOR.Utils.Screen;
 using JALTETOR.Utils.UnitNS;
@@ -69,7 +67,7 @@ namespace JALTETOR.Controls.ImageViewer.Controls.Sidebar
         /// True only while the current parent page is the image editing task. It is recomputed on
         /// every read, so it is raised again on screen changes and on reappearing.
         /// </summary>
-        public bool IsPaginationVisible => _router.CurrentParentPage?.Id == eTaskId.IMAGE_EDIT;
+        public bool IsPaginationVisible => _router.CurrentParentPage?.Id == eTaskId.Measurement;
 
         public IAsyncCommand<TabViewModel> ToggleTabsCommand { get; }
         /// <summary>
@@ -92,7 +90,7 @@ namespace JALTETOR.Controls.ImageViewer.Controls.Sidebar
         [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
         private List<TabViewModel>   tabs          = new List<TabViewModel>();
         [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-        private eParameterSet        parameterSet = eParameterSet.BASIC;
+        private eParameterSet        parameterSet = eParameterSet.Current;
 
         public SidebarViewModel(IParameterService       parameterService,
                                 IRouter                 router,
@@ -109,8 +107,8 @@ namespace JALTETOR.Controls.ImageViewer.Controls.Sidebar
 
             ToggleTabsCommand = new AsyncCommand<TabViewModel>(ToggleTabsCommandExecute);
 
-            // Fetched once from the BASIC set. It may be null, so every use is guarded.
-            _triggerSourceModel = _parameterService.GetParameterModel(eParameterSet.BASIC, ParameterId.TRIGGER_SOURCE);
+            // Fetched once from the Current set. It may be null, so every use is guarded.
+            _triggerSourceModel = _parameterService.GetParameterModel(eParameterSet.Current, ParameterId.TriggerSource);
         }
 
         public void OnAppearing()
@@ -180,7 +178,7 @@ namespace JALTETOR.Controls.ImageViewer.Controls.Sidebar
                               // beside it. Every non-notification parameter is then shown, in
                               // service order.
                               if (tab.BasicParameters != null)
-                                  if (tab.BasicParameters.Contains(ParameterId.ALL_PARAMETERS))
+                                  if (tab.BasicParameters.Contains(ParameterId.All))
                                       basicParameters
                                           = parameters
                                            .Select(parameter => _containerViewModelFactory(parameter))
@@ -209,7 +207,7 @@ namespace JALTETOR.Controls.ImageViewer.Controls.Sidebar
                               // from the factory, so a parameter listed in two tabs or sections
                               // gets separate instances, each with its own OnAppearing.
                               if (tab.AdvancedParameters != null)
-                                  if (tab.AdvancedParameters.Contains(ParameterId.ALL_PARAMETERS))
+                                  if (tab.AdvancedParameters.Contains(ParameterId.All))
                                       advancedParameters
                                           = parameters
                                            .Select(parameter => _containerViewModelFactory(parameter))
@@ -228,8 +226,8 @@ namespace JALTETOR.Controls.ImageViewer.Controls.Sidebar
                               #endregion
 
                               // The index passed is the group's position in ParameterGroups. The
-                              // title comes from the translation table.
-                              var tabViewModel = new TabViewModel(TranslateManager.Instance[tab.TitleKey]
+                              // title is the group's key; the view translates it.
+                              var tabViewModel = new TabViewModel(tab.TitleKey
                                                                 , index
                                                                 , basicParameters
                                                                 , advancedParameters);

@@ -2,8 +2,8 @@ using System;
 using System.ComponentModel;
 using System.Threading.Tasks;
 using JALTETOR.Helper;
-using JALTETOR.Model.Models.DeviceManager;
 using JALTETOR.Model.Models.Parameter;
+using JALTETOR.Model.Models.ViewerControl;
 using JALTETOR.Model.Services;
 using JALTETOR.Utils.Commanding;
 using JALTETOR.Utils.UnitNS;
@@ -511,75 +511,75 @@ namespace JALTETOR.Controls.ImageViewer.Controls.ImageBar.Controls
         {
             switch (e.PropertyName)
             {
-                case (nameof(IViewerControlModel.MinValueAmplitude)):
+                case (nameof(ViewerControlModel.MinValueAmplitude)):
                     MinValueAmplitude = _viewerControlService.ViewerControlModel.MinValueAmplitude;
                     break;
-                case (nameof(IViewerControlModel.MinValueDisparity)):
+                case (nameof(ViewerControlModel.MinValueDisparity)):
                     MinValueDisparity = _viewerControlService.ViewerControlModel.MinValueDisparity;
                     break;
-                case (nameof(IViewerControlModel.MinValueDistance)):
+                case (nameof(ViewerControlModel.MinValueDistance)):
                     MinValueDistance = _viewerControlService.ViewerControlModel.MinValueDistance;
                     break;
-                case (nameof(IViewerControlModel.MinValue3D)):
+                case (nameof(ViewerControlModel.MinValue3D)):
                     MinValue3D = _viewerControlService.ViewerControlModel.MinValue3D;
                     break;
-                case (nameof(IViewerControlModel.MaxValueAmplitude)):
+                case (nameof(ViewerControlModel.MaxValueAmplitude)):
                     MaxValueAmplitude = _viewerControlService.ViewerControlModel.MaxValueAmplitude;
                     break;
-                case (nameof(IViewerControlModel.MaxValueDisparity)):
+                case (nameof(ViewerControlModel.MaxValueDisparity)):
                     MaxValueDisparity = _viewerControlService.ViewerControlModel.MaxValueDisparity;
                     break;
-                case (nameof(IViewerControlModel.MaxValueDistance)):
+                case (nameof(ViewerControlModel.MaxValueDistance)):
                     MaxValueDistance = _viewerControlService.ViewerControlModel.MaxValueDistance;
                     break;
-                case (nameof(IViewerControlModel.MaxValue3D)):
+                case (nameof(ViewerControlModel.MaxValue3D)):
                     MaxValue3D = _viewerControlService.ViewerControlModel.MaxValue3D;
                     break;
-                case (nameof(IViewerControlModel.LowerValueAmplitude)):
+                case (nameof(ViewerControlModel.LowerValueAmplitude)):
                     LowerValueAmplitude = _viewerControlService.ViewerControlModel.LowerValueAmplitude;
                     break;
-                case (nameof(IViewerControlModel.LowerValueDisparity)):
+                case (nameof(ViewerControlModel.LowerValueDisparity)):
                     LowerValueDisparity = _viewerControlService.ViewerControlModel.LowerValueDisparity;
                     break;
-                case (nameof(IViewerControlModel.LowerValueDistance)):
+                case (nameof(ViewerControlModel.LowerValueDistance)):
                     LowerValueDistance = _viewerControlService.ViewerControlModel.LowerValueDistance;
                     break;
-                case (nameof(IViewerControlModel.LowerValue3D)):
+                case (nameof(ViewerControlModel.LowerValue3D)):
                     LowerValue3D = _viewerControlService.ViewerControlModel.LowerValue3D;
                     break;
-                case (nameof(IViewerControlModel.UpperValueAmplitude)):
+                case (nameof(ViewerControlModel.UpperValueAmplitude)):
                     UpperValueAmplitude = _viewerControlService.ViewerControlModel.UpperValueAmplitude;
                     break;
-                case (nameof(IViewerControlModel.UpperValueDisparity)):
+                case (nameof(ViewerControlModel.UpperValueDisparity)):
                     UpperValueDisparity = _viewerControlService.ViewerControlModel.UpperValueDisparity;
                     break;
-                case (nameof(IViewerControlModel.UpperValueDistance)):
+                case (nameof(ViewerControlModel.UpperValueDistance)):
                     UpperValueDistance = _viewerControlService.ViewerControlModel.UpperValueDistance;
                     break;
-                case (nameof(IViewerControlModel.UpperValue3D)):
+                case (nameof(ViewerControlModel.UpperValue3D)):
                     UpperValue3D = _viewerControlService.ViewerControlModel.UpperValue3D;
                     break;
                 // A change of 2D colour format, 2D image format or dimension can change which
                 // range applies. So the flags and unit are recomputed, and the colour format that
                 // now applies is announced.
-                case (nameof(IViewerControlModel.Current2DColorFormat)):
-                case (nameof(IViewerControlModel.Current2DImageFormat)):
-                case (nameof(IViewerControlModel.CurrentDimension)):
+                case (nameof(ViewerControlModel.Current2DColorFormat)):
+                case (nameof(ViewerControlModel.Current2DImageFormat)):
+                case (nameof(ViewerControlModel.CurrentDimension)):
                     SetDimensionValues(_viewerControlService.ViewerControlModel.CurrentDimension);
                     // In 2D the slider is enabled only for Disparity, Distance and ToF, and
                     // disabled for any other 2D format. In 3D it is left as is here, because
                     // SetDimensionValues has already set it to true.
-                    if (_viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.Dimension2D)
-                        SliderEnabled = _viewerControlService.ViewerControlModel.Current2DImageFormat is e2DViewerImageTypes.Disparity or e2DViewerImageTypes.Distance || _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.ToF;
-                    ColorChanged?.Invoke(_viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.Dimension2D
+                    if (_viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.e2D)
+                        SliderEnabled = _viewerControlService.ViewerControlModel.Current2DImageFormat is e2DViewerImageTypes.Disparity or e2DViewerImageTypes.Distance || _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.Amplitude;
+                    ColorChanged?.Invoke(_viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.e2D
                         ? _viewerControlService.ViewerControlModel.Current2DColorFormat
                         : _viewerControlService.ViewerControlModel.Current3DColorFormat);
                     break;
                 // Enables the slider only when 3D is the current dimension. ColorChanged is still
                 // raised with the 3D format while 2D is shown.
-                case nameof(IViewerControlModel.Current3DColorFormat):
+                case nameof(ViewerControlModel.Current3DColorFormat):
                     {
-                        if (_viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.Dimension3D)
+                        if (_viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.e3D)
                             SliderEnabled = true;
                         ColorChanged?.Invoke(_viewerControlService.ViewerControlModel.Current3DColorFormat);
                     }
@@ -599,11 +599,11 @@ namespace JALTETOR.Controls.ImageViewer.Controls.ImageBar.Controls
             // always completes synchronously with Unit.Default.
             switch (_viewerControlService.ViewerControlModel.CurrentDimension)
             {
-                case DimensionId.Dimension2D:
+                case DimensionId.e2D:
                     {
                         switch (_viewerControlService.ViewerControlModel.Current2DImageFormat)
                         {
-                            case e2DViewerImageTypes.ToF:
+                            case e2DViewerImageTypes.Amplitude:
                                 _viewerControlService.ViewerControlModel.LowerValueAmplitude = LowerValueAmplitude;
                                 break;
                             case e2DViewerImageTypes.Disparity:
@@ -619,7 +619,7 @@ namespace JALTETOR.Controls.ImageViewer.Controls.ImageBar.Controls
                         }
                         break;
                     }
-                case DimensionId.Dimension3D:
+                case DimensionId.e3D:
                     {
                         _viewerControlService.ViewerControlModel.LowerValue3D = LowerValue3D;
                         break;
@@ -640,11 +640,11 @@ namespace JALTETOR.Controls.ImageViewer.Controls.ImageBar.Controls
             // their own ranges, and 3D to the 3D range. Nothing is written otherwise.
             switch (_viewerControlService.ViewerControlModel.CurrentDimension)
             {
-                case DimensionId.Dimension2D:
+                case DimensionId.e2D:
                     {
                         switch (_viewerControlService.ViewerControlModel.Current2DImageFormat)
                         {
-                            case e2DViewerImageTypes.ToF:
+                            case e2DViewerImageTypes.Amplitude:
                                 _viewerControlService.ViewerControlModel.UpperValueAmplitude = UpperValueAmplitude;
                                 break;
                             case e2DViewerImageTypes.Disparity:
@@ -658,7 +658,7 @@ namespace JALTETOR.Controls.ImageViewer.Controls.ImageBar.Controls
                         }
                         break;
                     }
-                case DimensionId.Dimension3D:
+                case DimensionId.e3D:
                     {
                         _viewerControlService.ViewerControlModel.UpperValue3D = UpperValue3D;
                         break;
@@ -678,18 +678,18 @@ namespace JALTETOR.Controls.ImageViewer.Controls.ImageBar.Controls
         /// </summary>
         private void SetDimensionValues(DimensionId currentDimension)
         {
-            IsAmplitudeSelected = _viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.Dimension2D &&
-                                  _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.ToF;
-            IsDistanceSelected = _viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.Dimension2D &&
+            IsAmplitudeSelected = _viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.e2D &&
+                                  _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.Amplitude;
+            IsDistanceSelected = _viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.e2D &&
                                  _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.Distance;
-            IsDisparitySelected = _viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.Dimension2D &&
+            IsDisparitySelected = _viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.e2D &&
                                   _viewerControlService.ViewerControlModel.Current2DImageFormat == e2DViewerImageTypes.Disparity;
-            Is3DSelected = _viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.Dimension3D;
+            Is3DSelected = _viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.e3D;
             // For a dimension that is neither 2D nor 3D, the unit and slider state keep their
             // previous values.
             switch (currentDimension)
             {
-                case DimensionId.Dimension2D:
+                case DimensionId.e2D:
                     {
                         // ToF maps to the amplitude range and shows no unit. Distance shows
                         // millimetres. Disparity and any other 2D format fall back to pixels.
@@ -701,7 +701,7 @@ namespace JALTETOR.Controls.ImageViewer.Controls.ImageBar.Controls
                             RangeSliderUnit = "[" + TranslateManager.Instance["Unit_Pixel"] + "]";
                         break;
                     }
-                case DimensionId.Dimension3D:
+                case DimensionId.e3D:
                     {
                         RangeSliderUnit = "[" + TranslateManager.Instance["Unit_Millimeter"] + "]";
                         SliderEnabled = true;

@@ -1,4 +1,3 @@
-using JALTETOR.Model.Models.Device;
 using JALTETOR.Model.Services;
 using JALTETOR.ViewModels;
 using Microsoft.Extensions.Logging;
@@ -133,9 +132,9 @@ namespace JALTETOR.Controls.ImageViewer.Controls.ImageBar.Controls
             // Visibility is read once per appearance. If the current device changes while the view
             // is shown, the flags stay as they were until the next OnAppearing. With no current
             // device, all three are false.
-            GrayVisible = _deviceManagerService.CurrentDevice?.Type == Sensortype.Structured;
-            DisparityVisible = _deviceManagerService.CurrentDevice?.Type == Sensortype.Structured;
-            AmplitudeVisible = _deviceManagerService.CurrentDevice?.Type == Sensortype.Tof;
+            GrayVisible = _deviceManagerService.CurrentDevice?.Type == Sensortype.SR3D_STEREO;
+            DisparityVisible = _deviceManagerService.CurrentDevice?.Type == Sensortype.SR3D_STEREO;
+            AmplitudeVisible = _deviceManagerService.CurrentDevice?.Type == Sensortype.SR3D_TOF;
 
             _logger?.LogDebug("[{_function_}] - Exit", "OnAppearing");
         }
@@ -167,11 +166,11 @@ namespace JALTETOR.Controls.ImageViewer.Controls.ImageBar.Controls
                 // Structured but "012.50" on Tof.
                 switch (_deviceManagerService.CurrentDevice?.Type)
                 {
-                    case Sensortype.Structured:
+                    case Sensortype.SR3D_STEREO:
                         ImgX = coordinates.ImageCoordInvalid ? "-" : $"{coordinates.ImageCoord.X:0000.00}";
                         ImgY = coordinates.ImageCoordInvalid ? "-" : $"{coordinates.ImageCoord.Y:0000.00}";
                         break;
-                    case Sensortype.Tof:
+                    case Sensortype.SR3D_TOF:
                         ImgX = coordinates.ImageCoordInvalid ? "-" : $"{coordinates.ImageCoord.X:000.00}";
                         ImgY = coordinates.ImageCoordInvalid ? "-" : $"{coordinates.ImageCoord.Y:000.00}";
                         break;

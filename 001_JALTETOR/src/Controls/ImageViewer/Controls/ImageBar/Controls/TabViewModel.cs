@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using Microsoft.Extensions.Logging;
 using JALTETOR.Utils.Commanding;
 using System.Threading.Tasks;

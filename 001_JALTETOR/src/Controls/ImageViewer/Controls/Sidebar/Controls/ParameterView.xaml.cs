@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Reactive;
 using JALTETOR.Controls.Buttons.MainButtons;
 using JALTETOR.Controls.Inputs;
 using JALTETOR.Model.Models.Parameter;
@@ -46,22 +45,22 @@ namespace JALTETOR.Controls.ImageViewer.Controls.Sidebar.Controls
             _viewModel.IsAppearing += OnAppearing;
             switch (_viewModel.Type)
             {
-                case Types.Bool:
+                case Types.Checkbox:
                     {
                         InputContainer.Content = CreateCheckBoxControl();
                         break;
                     }
-                case Types.Int:
+                case Types.Slider:
                     {
                         InputContainer.Content = CreateSliderControl();
                         break;
                     }
-                case Types.String:
+                case Types.Textbox:
                     {
                         InputContainer.Content = CreateEntryControl();
                         break;
                     }
-                case Types.Selection:
+                case Types.Combobox:
                     {
                         InputContainer.Content = CreatePickerControl();
                         break;
@@ -71,7 +70,7 @@ namespace JALTETOR.Controls.ImageViewer.Controls.Sidebar.Controls
                         InputContainer.Content = CreateButtonControl();
                         break;
                     }
-                case Types.Info:
+                case Types.Stepper:
                     {
                         InputContainer.Content = CreateStepperControl();
                         break;
@@ -231,7 +230,7 @@ namespace JALTETOR.Controls.ImageViewer.Controls.Sidebar.Controls
             _viewModel.IsAppearing -= OnAppearing;
             switch (_viewModel.Type)
             {
-                case Types.Int:
+                case Types.Slider:
                     {
                         // The cast relies on Content having been built for the same Type in
                         // OnBindingContextChanged. A mismatch throws InvalidCastException.
@@ -243,20 +242,20 @@ namespace JALTETOR.Controls.ImageViewer.Controls.Sidebar.Controls
                         valueView.Min = _viewModel.Min;
                         break;
                     }
-                case Types.Selection:
+                case Types.Combobox:
                     {
                         var valueView = (PickerView)InputContainer.Content;
                         valueView.SetBinding(PickerView.SelectedIndexChangedCommandProperty, nameof(_viewModel.SetParameterCommand));
                         valueView.SetBinding(IsEnabledProperty, nameof(_viewModel.IsEnabled));
                         break;
                     }
-                case Types.Bool:
+                case Types.Checkbox:
                     {
                         // Nothing is bound here because the two-way Value binding writes checkbox
                         // changes straight back.
                         break;
                     }
-                case Types.String:
+                case Types.Textbox:
                     {
                         var valueView = (EntryView)InputContainer.Content;
                         valueView.SetBinding(EntryView.UnfocusedCommandProperty, nameof(_viewModel.SetParameterCommand));
@@ -268,7 +267,7 @@ namespace JALTETOR.Controls.ImageViewer.Controls.Sidebar.Controls
                         valueView.SetBinding(Button.CommandProperty, nameof(_viewModel.SetParameterCommand));
                         break;
                     }
-                case Types.Info:
+                case Types.Stepper:
                     {
                         var valueView = (StepperView)InputContainer.Content;
                         valueView.SetBinding(StepperView.ValueChangedCommandProperty, nameof(_viewModel.SetParameterCommand));

@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Linq.Expressions;
 using System.Threading.Tasks;
 using JALTETOR.Helper;
 using JALTETOR.Model.Models.Parameter;
 using JALTETOR.Model.Services;
-using JALTETOR.Utils;
 using JALTETOR.Utils.AppState;
 using JALTETOR.Utils.Commanding;
 using JALTETOR.Utils.Files.Saving;
@@ -208,7 +206,7 @@ namespace JALTETOR.Controls.ImageViewer.Controls.ImageBar.Controls.TimelineView
 
             FrameCounter = _viewerControlService.ViewerControlModel.CurrentFrameCounter;
             Time = _viewerControlService.ViewerControlModel.CurrentTimeStamp;
-            Playing = _viewerControlService.ViewerControlModel.CurrentGrabberMode == GrabberMode.Live;
+            Playing = _viewerControlService.ViewerControlModel.CurrentGrabberMode == GrabberMode.Play;
             // Clamped to at least 1, so a model reporting 0 containers still gives a range of
             // 0..1. The position then jumps to the newest container, and IsNotLast becomes false.
             MaxPosition = Math.Max(1, _viewerControlService.ViewerControlModel.MaxContainerIndex);
@@ -236,7 +234,7 @@ namespace JALTETOR.Controls.ImageViewer.Controls.ImageBar.Controls.TimelineView
                     Time = _viewerControlService.ViewerControlModel.CurrentTimeStamp;
                     break;
                 case nameof(_viewerControlService.ViewerControlModel.CurrentGrabberMode):
-                    Playing = _viewerControlService.ViewerControlModel.CurrentGrabberMode == GrabberMode.Live;
+                    Playing = _viewerControlService.ViewerControlModel.CurrentGrabberMode == GrabberMode.Play;
                     break;
                 case nameof(_viewerControlService.ViewerControlModel.MaxContainerIndex):
                     MaxPosition = Math.Max(1, _viewerControlService.ViewerControlModel.MaxContainerIndex);
@@ -299,20 +297,20 @@ namespace JALTETOR.Controls.ImageViewer.Controls.ImageBar.Controls.TimelineView
                     {
                         Playing = false;
                         CurrentPosition = MaxPosition;
-                        _viewerControlService.SetGrabberMode(GrabberMode.Replay);
+                        _viewerControlService.SetGrabberMode(GrabberMode.Pause);
                     }
                     else
                     {
                         Playing = true;
                         CurrentPosition = MaxPosition;
-                        _viewerControlService.SetGrabberMode(GrabberMode.Live);
+                        _viewerControlService.SetGrabberMode(GrabberMode.Play);
                     }
                     break;
                 case PlayControlActions.Backward:
                     // Stepping always leaves live mode first, even when the position is already at
                     // the end.
                     Playing = false;
-                    _viewerControlService.SetGrabberMode(GrabberMode.Replay);
+                    _viewerControlService.SetGrabberMode(GrabberMode.Pause);
                     // The position stays within 0..MaxPosition. Example: MaxPosition 5 at 0, then
                     // Backward keeps 0.
                     if (CurrentPosition > 0)
@@ -320,7 +318,7 @@ namespace JALTETOR.Controls.ImageViewer.Controls.ImageBar.Controls.TimelineView
                     break;
                 case PlayControlActions.Forward:
                     Playing = false;
-                    _viewerControlService.SetGrabberMode(GrabberMode.Replay);
+                    _viewerControlService.SetGrabberMode(GrabberMode.Pause);
                     if (CurrentPosition < MaxPosition)
                         CurrentPosition++;
                     break;
@@ -336,7 +334,7 @@ namespace JALTETOR.Controls.ImageViewer.Controls.ImageBar.Controls.TimelineView
             if (CurrentPosition != MaxPosition)
             {
                 Playing = false;
-                _viewerControlService.SetGrabberMode(GrabberMode.Replay);
+                _viewerControlService.SetGrabberMode(GrabberMode.Pause);
             }
             // The chosen index is pushed to the model even when it is unchanged.
             _viewerControlService.ViewerControlModel.CurrentContainerIndex = CurrentPosition;
@@ -347,7 +345,7 @@ namespace JALTETOR.Controls.ImageViewer.Controls.ImageBar.Controls.TimelineView
         {
             // A snapshot always shows the newest container. The model's index is set to match the
             // slider.
-            _viewerControlService.SetGrabberMode(GrabberMode.SnapShot);
+            _viewerControlService.SetGrabberMode(GrabberMode.Snapshot);
             CurrentPosition = MaxPosition;
             _viewerControlService.ViewerControlModel.CurrentContainerIndex = CurrentPosition;
             return Task.FromResult(Unit.Default);

@@ -1,0 +1,106 @@
+// Stand-in for SkiaScene.TouchManipulation's SceneGestureRenderingResponder, ISceneGestureResponder and
+// TouchManipulationMode (package SkiaScene.TouchManipulation, not served here): applies recognized gestures
+// to an ISKScene and asks for a redraw, at most MaxFramesPerSecond times a second.
+using System;
+using System.Diagnostics;
+using System.Threading;
+using System.Threading.Tasks;
+using SkiaSharp;
+
+namespace SkiaScene.TouchManipulation
+{
+    public enum TouchManipulationMode
+    {
+        PanOnly,
+        IsotropicScale,
+        ScaleRotate,
+    }
+
+    public interface ISceneGestureResponder
+    {
+        void StartResponding();
+        void StopResponding();
+    }
+
+    public class SceneGestureRenderingResponder : ISceneGestureResponder
+    {
+        private readonly Action _invalidateViewAction;
+        private readonly ISKScene _scene;
+        private readonly ITouchGestureRecognizer _touchGestureRecognizer;
+        private readonly Stopwatch _sinceLastFrame = Stopwatch.StartNew();
+        private int _framePending;
+
+        public SceneGestureRenderingResponder(Action invalidateViewAction, ISKScene scene, ITouchGestureRecognizer touchGestureRecognizer)
+        {
+            _invalidateViewAction = invalidateViewAction;
+            _scene = scene;
+            _touchGestureRecognizer = touchGestureRecognizer;
+        }
+
+        public TouchManipulationMode TouchManipulationMode { get; set; } = TouchManipulationMode.IsotropicScale;
+        public int MaxFramesPerSecond { get; set; } = 30;
+
+        public void StartResponding()
+        {
+            _touchGestureRecognizer.OnPan += OnPan;
+            _touchGestureRecognizer.OnPinch += OnPinch;
+        }
+
+        public void StopResponding()
+        {
+            _touchGestureRecognizer.OnPan -= OnPan;
+            _touchGestureRecognizer.OnPinch -= OnPinch;
+        }
+
+        private void OnPan(object sender, PanEventArgs e)
+        {
+            _scene.MoveByVector(e.NewPoint - e.PreviousPoint);
+            Invalidate();
+        }
+
+        private void OnPinch(object sender, PinchEventArgs e)
+        {
+            if (TouchManipulationMode == TouchManipulationMode.PanOnly)
+            {
+                OnPan(sender, e);
+                return;
+            }
+
+            var previous = e.PreviousPoint - e.PivotPoint;
+            var current = e.NewPoint - e.PivotPoint;
+            var pivot = _scene.GetCanvasPointFromViewPoint(e.PivotPoint);
+            if (TouchManipulationMode == TouchManipulationMode.ScaleRotate)
+            {
+                var angle = (float)(Math.Atan2(current.Y, current.X) - Math.Atan2(previous.Y, previous.X));
+                _scene.RotateByRadiansDelta(pivot, angle);
+            }
+
+            if (previous.Length > 0)
+                _scene.ZoomByScaleFactor(pivot, current.Length / previous.Length);
+            Invalidate();
+        }
+
+        /// <summary>Redraws now, or once when the frame interval has passed if a frame was drawn too recently.</summary>
+        private void Invalidate()
+        {
+            var interval = MaxFramesPerSecond > 0 ? 1000.0 / MaxFramesPerSecond : 0;
+            var wait = interval - _sinceLastFrame.Elapsed.TotalMilliseconds;
+            if (wait <= 0)
+            {
+                _sinceLastFrame.Restart();
+                _invalidateViewAction();
+                return;
+            }
+
+            if (Interlocked.Exchange(ref _framePending, 1) == 1) return;
+            var context = SynchronizationContext.Current;
+            Task.Delay(TimeSpan.FromMilliseconds(wait)).ContinueWith(_ =>
+            {
+                Interlocked.Exchange(ref _framePending, 0);
+                _sinceLastFrame.Restart();
+                if (context != null) context.Post(__ => _invalidateViewAction(), null);
+                else _invalidateViewAction();
+            });
+        }
+    }
+}
