@@ -505,12 +505,12 @@ namespace JALTETOR.WPF.Core.v3DViewWpf
                 this._depths.Modified();
                 switch (data.ColorFormat)
                 {
-                    case ColorFormatId.Colored:
+                    case ColorFormatId.Color:
                         this._mapper.SetColorModeToDefault();
                         this._bwLut.SetTableRange(data.RangeMin, data.RangeMax);
                         this._mapper.SetLookupTable(this._colorLut);
                         break;
-                    case ColorFormatId.Grayscale:
+                    case ColorFormatId.Gray:
                         this._bwLut.SetTableRange(data.RangeMin, data.RangeMax);
                         this._mapper.SetLookupTable(this._bwLut);
                         break;

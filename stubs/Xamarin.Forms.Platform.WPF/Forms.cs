@@ -1,0 +1,14 @@
+// Stand-in for Xamarin.Forms.Forms of the Xamarin.Forms.Platform.WPF package (not served here):
+// Init sets up Forms for the WPF head. Compile-only stand-in, not run.
+namespace Xamarin.Forms
+{
+    public static class Forms
+    {
+        public static bool IsInitialized { get; private set; }
+
+        public static void Init()
+        {
+            IsInitialized = true;
+        }
+    }
+}
