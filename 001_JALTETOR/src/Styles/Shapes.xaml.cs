@@ -1,0 +1,10 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace JALTETOR.Styles ;
+
+[XamlCompilation(XamlCompilationOptions.Compile)]
+public partial class Shapes : ResourceDictionary
+{
+    public Shapes() => InitializeComponent();
+}

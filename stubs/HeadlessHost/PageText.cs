@@ -1,0 +1,292 @@
+// Stand-in for the Xamarin.Forms platform head's renderers: a page is drawn as lines of text (labels, buttons,
+// entries, ... of its visual tree), and a tap or a typed value reaches an element the way a user's input does.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using Xamarin.Forms;
+
+namespace HeadlessHost
+{
+    /// <summary>Runs on the main thread only.</summary>
+    public static class PageText
+    {
+        private static readonly BindablePropertyKey IsFocusedPropertyKey = (BindablePropertyKey)typeof(VisualElement)
+            .GetField("IsFocusedPropertyKey", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static).GetValue(null);
+
+        private static Dictionary<string, string> _iconNames;
+
+        private enum Kind { Text, Input }
+
+        private class Line
+        {
+            public VisualElement Element;
+            public string Text;
+            public Kind Kind;
+            public int Depth;
+            public View TapTarget;
+            public bool Enabled;
+            public int InputNumber;
+        }
+
+        public static string Render(Page page)
+        {
+            if (page == null) return "(no page)";
+            var text = new StringBuilder();
+            foreach (var line in Lines(page))
+            {
+                text.Append(' ', 2 + 2 * line.Depth);
+                if (line.Kind == Kind.Input) text.Append($"<{line.InputNumber} {line.Text}>");
+                else if (line.TapTarget != null) text.Append($"[{line.Text}]");
+                else text.Append(line.Text);
+                if (!line.Enabled && (line.Kind == Kind.Input || line.TapTarget != null)) text.Append(" (disabled)");
+                text.Append('\n');
+            }
+            return text.ToString();
+        }
+
+        /// <summary>tap TEXT[@N]: taps the (N-th) element showing TEXT, or its nearest ancestor that reacts to a tap.</summary>
+        public static string Tap(Page page, string argument, Pointer pointer)
+        {
+            var (text, index) = SplitIndex(argument);
+            var lines = Lines(page).ToList();
+            var matches = lines.Where(line => string.Equals(line.Text, text, StringComparison.OrdinalIgnoreCase)).ToList();
+            if (matches.Count == 0)
+                matches = lines.Where(line => line.Text.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
+            if (matches.Count == 0) return $"(nothing shows \"{text}\")";
+            if (matches.Any(line => line.TapTarget != null)) matches = matches.Where(line => line.TapTarget != null).ToList();
+            if (index > matches.Count) return $"(only {matches.Count} elements show \"{text}\")";
+            var match = matches[index - 1];
+            if (match.TapTarget == null) return $"(\"{match.Text}\" does not react to a tap)";
+            if (!match.Enabled) return $"(\"{match.Text}\" is disabled)";
+
+            pointer.Click(match.Element);
+
+            switch (match.TapTarget)
+            {
+                case Button button:
+                    button.SendClicked();
+                    break;
+                case ImageButton imageButton:
+                    imageButton.SendClicked();
+                    break;
+                case Switch toggle:
+                    toggle.IsToggled = !toggle.IsToggled;
+                    break;
+                case CheckBox checkBox:
+                    checkBox.IsChecked = !checkBox.IsChecked;
+                    break;
+                case RadioButton radioButton:
+                    radioButton.IsChecked = true;
+                    break;
+                default:
+                    foreach (var recognizer in match.TapTarget.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
+                        recognizer.SendTapped(match.TapTarget);
+                    break;
+            }
+            var more = matches.Count > 1 && index == 1 ? $" (1 of {matches.Count}: use {text}@N)" : string.Empty;
+            return $"(tapped \"{match.Text}\"){more}";
+        }
+
+        /// <summary>type ENTRY VALUE: ENTRY is the number shown in &lt;N ...&gt; or the entry's placeholder / name.</summary>
+        public static string Type(Page page, string argument)
+        {
+            var inputs = Lines(page).Where(line => line.Kind == Kind.Input).ToList();
+            Line input = null;
+            string value = null;
+            var space = argument.IndexOf(' ');
+            var first = space < 0 ? argument : argument.Substring(0, space);
+            if (int.TryParse(first, out var number) && number >= 1 && number <= inputs.Count)
+            {
+                input = inputs[number - 1];
+                value = space < 0 ? string.Empty : argument.Substring(space + 1);
+            }
+            else
+            {
+                foreach (var candidate in inputs.OrderByDescending(line => Name(line.Element).Length))
+                {
+                    var name = Name(candidate.Element);
+                    if (name.Length == 0 || !argument.StartsWith(name, StringComparison.OrdinalIgnoreCase)) continue;
+                    if (argument.Length > name.Length && argument[name.Length] != ' ') continue;
+                    input = candidate;
+                    value = argument.Substring(name.Length).Trim();
+                    break;
+                }
+            }
+            if (input == null) return $"(no entry \"{first}\": use the number shown in <N ...>)";
+            if (!input.Enabled) return $"(entry {input.InputNumber} is disabled)";
+
+            var element = input.Element;
+            switch (element)
+            {
+                case Picker picker:
+                    var index = picker.Items.ToList().FindIndex(item => string.Equals(item, value, StringComparison.OrdinalIgnoreCase));
+                    if (index < 0 && int.TryParse(value, out var position)) index = position - 1;
+                    if (index < 0 || index >= picker.Items.Count) return $"(\"{value}\" is not one of: {string.Join(" | ", picker.Items)})";
+                    picker.SelectedIndex = index;
+                    break;
+                case Slider slider:
+                    if (!double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var sliderValue)) return $"(\"{value}\" is not a number)";
+                    slider.Value = sliderValue;
+                    break;
+                case Stepper stepper:
+                    if (!double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var stepperValue)) return $"(\"{value}\" is not a number)";
+                    stepper.Value = stepperValue;
+                    break;
+                case InputView inputView:
+                    // As a user does: focus the entry, enter the text, press Enter, leave it.
+                    inputView.SetValue(IsFocusedPropertyKey, true);
+                    if (inputView is SearchBar searchBar) searchBar.Text = value;
+                    else if (inputView is Entry entry) entry.Text = value;
+                    else if (inputView is Editor editor) editor.Text = value;
+                    if (inputView is Entry completedEntry) completedEntry.SendCompleted();
+                    else if (inputView is Editor completedEditor) completedEditor.SendCompleted();
+                    else if (inputView is SearchBar searchedBar) searchedBar.OnSearchButtonPressed();
+                    inputView.SetValue(IsFocusedPropertyKey, false);
+                    break;
+            }
+            return $"(typed \"{value}\" into {input.InputNumber})";
+        }
+
+        private static (string Text, int Index) SplitIndex(string argument)
+        {
+            var at = argument.LastIndexOf('@');
+            if (at > 0 && int.TryParse(argument.Substring(at + 1), out var index) && index >= 1)
+                return (argument.Substring(0, at).Trim(), index);
+            return (argument.Trim(), 1);
+        }
+
+        private static IEnumerable<Line> Lines(Page page)
+        {
+            var lines = new List<Line>();
+            if (page != null) Walk(page, 0, lines);
+            var inputNumber = 0;
+            foreach (var line in lines.Where(line => line.Kind == Kind.Input)) line.InputNumber = ++inputNumber;
+            return lines;
+        }
+
+        private static void Walk(Element element, int depth, List<Line> lines)
+        {
+            if (element is VisualElement visual)
+            {
+                if (!visual.IsVisible) return;
+                var (text, kind) = Describe(visual);
+                if (text != null)
+                {
+                    var target = TapTarget(visual);
+                    if (text.Length > 0 && (!(visual is Image) || target != null))
+                        lines.Add(new Line { Element = visual, Text = text, Kind = kind, Depth = depth, TapTarget = target, Enabled = IsEnabled(visual) });
+                    return;
+                }
+            }
+            // The items a BindableLayout made from its ItemsSource are indented under their layout.
+            var itemDepth = element is Layout && BindableLayout.GetItemsSource(element) != null ? depth + 1 : depth;
+            foreach (var child in element.LogicalChildren) Walk(child, itemDepth, lines);
+        }
+
+        /// <summary>The text an element shows (null for containers, whose children are walked).</summary>
+        private static (string, Kind) Describe(VisualElement element)
+        {
+            switch (element)
+            {
+                case Label label:
+                    var text = label.FormattedText != null
+                        ? string.Concat(label.FormattedText.Spans.Select(span => span.Text))
+                        : label.Text;
+                    return (IconOrText(text), Kind.Text);
+                case Button button:
+                    return (IconOrText(button.Text) is var buttonText && buttonText.Length > 0 ? buttonText : ImageName(button.ImageSource), Kind.Text);
+                case ImageButton imageButton:
+                    return (ImageName(imageButton.Source), Kind.Text);
+                case Image image:
+                    return (ImageName(image.Source), Kind.Text);
+                case Entry entry:
+                    return ($"{Name(entry)}: \"{(entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text)}\"", Kind.Input);
+                case InputView inputView:
+                    return ($"{Name(inputView)}: \"{(inputView as Editor)?.Text ?? (inputView as SearchBar)?.Text}\"", Kind.Input);
+                case Picker picker:
+                    return ($"{Name(picker)}: \"{(picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "")}\" of {string.Join(" | ", picker.Items)}", Kind.Input);
+                case Slider slider:
+                    return ($"{Name(slider)}: {slider.Value.ToString(CultureInfo.InvariantCulture)} ({slider.Minimum.ToString(CultureInfo.InvariantCulture)}..{slider.Maximum.ToString(CultureInfo.InvariantCulture)})", Kind.Input);
+                case Stepper stepper:
+                    return ($"{Name(stepper)}: {stepper.Value.ToString(CultureInfo.InvariantCulture)}", Kind.Input);
+                case Switch toggle:
+                    return (toggle.IsToggled ? "on" : "off", Kind.Text);
+                case CheckBox checkBox:
+                    return (checkBox.IsChecked ? "x" : " ", Kind.Text);
+                case RadioButton radioButton:
+                    return ($"{(radioButton.IsChecked ? "(o)" : "( )")} {radioButton.Content}", Kind.Text);
+                case ProgressBar progressBar:
+                    return ($"progress {progressBar.Progress:P0}", Kind.Text);
+                case ActivityIndicator activityIndicator:
+                    return (activityIndicator.IsRunning ? "(busy)" : string.Empty, Kind.Text);
+                case BoxView _:
+                    return (string.Empty, Kind.Text);
+                default:
+                    return (null, Kind.Text);
+            }
+        }
+
+        private static string Name(VisualElement element)
+        {
+            var name = (element as InputView)?.Placeholder ?? (element as SearchBar)?.Placeholder ?? (element as Picker)?.Title;
+            if (string.IsNullOrEmpty(name)) name = element.AutomationId;
+            if (string.IsNullOrEmpty(name)) name = element.StyleId;
+            return name ?? string.Empty;
+        }
+
+        private static View TapTarget(VisualElement element)
+        {
+            if (element is Button || element is ImageButton || element is Switch || element is CheckBox || element is RadioButton)
+                return (View)element;
+            for (var current = (Element)element; current != null && !(current is Page); current = current.Parent)
+                if (current is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+                    return view;
+            return null;
+        }
+
+        private static bool IsEnabled(VisualElement element)
+        {
+            for (var current = (Element)element; current != null; current = current.Parent)
+                if (current is VisualElement visual && !visual.IsEnabled) return false;
+            return true;
+        }
+
+        private static string ImageName(ImageSource source)
+        {
+            var file = (source as FileImageSource)?.File;
+            return string.IsNullOrEmpty(file) ? string.Empty : $"image {System.IO.Path.GetFileNameWithoutExtension(file)}";
+        }
+
+        /// <summary>Icon font glyphs (private use characters) are shown by their name in a static class named Icons.</summary>
+        private static string IconOrText(string text)
+        {
+            if (string.IsNullOrWhiteSpace(text)) return string.Empty;
+            text = string.Join(" ", text.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)).Trim();
+            if (!text.All(character => character >= '\uE000' && character <= '\uF8FF' || char.IsSurrogate(character))) return text;
+            return IconNames().TryGetValue(text, out var name) ? $"icon {name}" : "icon";
+        }
+
+        private static Dictionary<string, string> IconNames()
+        {
+            if (_iconNames != null) return _iconNames;
+            _iconNames = new Dictionary<string, string>();
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                Type[] types;
+                try { types = assembly.GetTypes(); }
+                catch (ReflectionTypeLoadException exception) { types = exception.Types.Where(type => type != null).ToArray(); }
+                foreach (var type in types.Where(type => type.Name == "Icons"))
+                {
+                    foreach (var field in type.GetFields(BindingFlags.Public | BindingFlags.Static).Where(field => field.FieldType == typeof(string)))
+                        if (field.GetValue(null) is string glyph) _iconNames.TryAdd(glyph, field.Name);
+                    foreach (var property in type.GetProperties(BindingFlags.Public | BindingFlags.Static).Where(property => property.PropertyType == typeof(string)))
+                        if (property.GetValue(null) is string glyph) _iconNames.TryAdd(glyph, property.Name);
+                }
+            }
+            return _iconNames;
+        }
+    }
+}

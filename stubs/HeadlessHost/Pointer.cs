@@ -1,0 +1,39 @@
+// Stand-in for TouchTracking's WPF platform effect (TouchTracking.Forms on the WPF head): the mouse pointer. It moves
+// to the element the user taps, so the touch effects of the elements under it report Entered, those it left
+// Cancelled, and the click Released.
+using System.Collections.Generic;
+using System.Linq;
+using TouchTracking;
+using TouchTracking.Forms;
+using Xamarin.Forms;
+
+namespace HeadlessHost
+{
+    public class Pointer
+    {
+        private List<(Element Element, TouchEffect Effect)> _under = new List<(Element, TouchEffect)>();
+
+        /// <summary>Moves onto element and clicks it (Entered for what it enters, Cancelled for what it left, then Released).</summary>
+        public void Click(Element element)
+        {
+            var path = new List<(Element Element, TouchEffect Effect)>();
+            for (var current = element; current != null; current = current.Parent)
+                path.AddRange(current.Effects.OfType<TouchEffect>().Select(effect => (current, effect)));
+            var page = Page(element);
+
+            foreach (var (left, effect) in _under.Where(under => !path.Contains(under) && Page(under.Element) == page))
+                effect.OnTouchAction(left, new TouchActionEventArgs(TouchActionType.Cancelled));
+            foreach (var (entered, effect) in Enumerable.Reverse(path).Where(on => !_under.Contains(on)))
+                effect.OnTouchAction(entered, new TouchActionEventArgs(TouchActionType.Entered));
+            _under = path;
+            foreach (var (clicked, effect) in path)
+                effect.OnTouchAction(clicked, new TouchActionEventArgs(TouchActionType.Released));
+        }
+
+        private static Page Page(Element element)
+        {
+            while (element != null && !(element is Page)) element = element.Parent;
+            return (Page)element;
+        }
+    }
+}

@@ -1,0 +1,46 @@
+using System;
+using System.IO;
+using JALTETOR.Tests.Driver;
+using Xunit;
+
+namespace JALTETOR.Tests.App
+{
+    /// <summary>
+    /// The app started as its headless start does it (the host's composition, the real container and pages) on freshly reset
+    /// simulated sensors, with the persisted app state in a folder of its own.
+    /// </summary>
+    [Collection(DriverCollection.Name)]
+    public abstract class HostedAppTest : SimulatedSensorTest, IDisposable
+    {
+        protected readonly StringWriter Output = new StringWriter();
+        protected HeadlessHost.Host Host;
+
+        protected HostedAppTest()
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), $"jaltetor-app-{Guid.NewGuid():N}"));
+            Start();
+        }
+
+        protected void Start()
+        {
+            Host = HeadlessHost.Host.Start(null, TextWriter.Synchronized(Output));
+            Assert.True(Host.WaitIdle());
+        }
+
+        /// <summary>Runs a command as typed at the headless start, then waits until the app is idle.</summary>
+        protected string Do(string line)
+        {
+            Host.Execute(line);
+            Assert.True(Host.WaitIdle());
+            return Host.Render();
+        }
+
+        protected string PageName => Host.CurrentPage.GetType().Name;
+
+        public new void Dispose()
+        {
+            Host.Dispose();
+            base.Dispose();
+        }
+    }
+}
