@@ -17,7 +17,9 @@ namespace JALTETOR.Tests.App
 
         protected HostedAppTest()
         {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), $"jaltetor-app-{Guid.NewGuid():N}"));
+            var appData = Path.Combine(Path.GetTempPath(), $"jaltetor-app-{Guid.NewGuid():N}");
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", appData);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", appData);
             Start();
         }
 
