@@ -250,8 +250,15 @@ namespace HeadlessHost
         private static bool IsEnabled(VisualElement element)
         {
             for (var current = (Element)element; current != null; current = current.Parent)
-                if (current is VisualElement visual && !visual.IsEnabled) return false;
+                if (current is VisualElement visual && (!visual.IsEnabled || IsCovered(visual))) return false;
             return true;
+        }
+
+        /// <summary>A visible BoxView laid over a whole AbsoluteLayout after an element takes its taps (as the app's overlays do).</summary>
+        private static bool IsCovered(VisualElement element)
+        {
+            return element.Parent is AbsoluteLayout layout && layout.Children.SkipWhile(child => child != element).Skip(1)
+                .Any(child => child is BoxView && child.IsVisible && AbsoluteLayout.GetLayoutBounds(child) == new Rectangle(0, 0, 1, 1));
         }
 
         private static string ImageName(ImageSource source)

@@ -206,9 +206,10 @@ namespace JALTETOR.Model.Device
             added_device = DeviceList.FirstOrDefault(d => d.MacAddress == device.MacAddress);
             if (added_device != null)
             {
-                added_device.IsManuallyAdded = false;
+                // Removed while still flagged: the overview drops only a manually added entry.
                 if (!added_device.IsReachable)
                     DeviceList.Remove(added_device);
+                added_device.IsManuallyAdded = false;
             }
 
             _logger?.LogDebug("[{_function_}] - Exit", nameof(RemoveDevice));

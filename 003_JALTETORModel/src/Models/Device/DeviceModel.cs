@@ -30,6 +30,7 @@ namespace JALTETOR.Model.Models.Device
 
         public string StatusDescription { get; set; }
 
+        [Newtonsoft.Json.JsonConverter(typeof(Newtonsoft.Json.Converters.StringEnumConverter))] // stored by name: the ctor reads it as a string
         public Sensortype Type { get; }
         public bool IsManuallyAdded { get; set; }
         public bool IsReachable { get; set; }

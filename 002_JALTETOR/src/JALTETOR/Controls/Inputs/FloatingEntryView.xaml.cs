@@ -25,7 +25,7 @@ namespace JALTETOR.Controls.Inputs
             BindableProperty.Create(nameof(HasValidation), typeof(bool), typeof(FloatingEntryView), false);
 
         public static readonly BindableProperty IsValidProperty =
-            BindableProperty.Create(nameof(IsValid), typeof(bool), typeof(FloatingEntryView), true);
+            BindableProperty.Create(nameof(IsValid), typeof(bool?), typeof(FloatingEntryView), null);
 
         public static readonly BindableProperty LostFocusCommandProperty =
             BindableProperty.Create(nameof(LostFocusCommand), typeof(ICommand), typeof(FloatingEntryView));
@@ -59,9 +59,9 @@ namespace JALTETOR.Controls.Inputs
             set => SetValue(HasValidationProperty, value);
         }
 
-        public bool IsValid
+        public bool? IsValid
         {
-            get => (bool) GetValue(IsValidProperty);
+            get => (bool?) GetValue(IsValidProperty);
             set => SetValue(IsValidProperty, value);
         }
 
