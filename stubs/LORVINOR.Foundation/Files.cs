@@ -13,7 +13,8 @@ namespace LORVINOR.Foundation.VsxFactory
 {
     /// <summary>
     /// A firmware update file is a text header followed by any payload:
-    /// line 1 "LORVINOR-FIRMWARE", then "SensorType=SR3D_STEREO" and "Version=major.minor[.revision[.build]]" lines.
+    /// line 1 "LORVINOR-FIRMWARE", then "SensorType=SR3D_STEREO" and "Version=major.minor[.revision[.build]]" lines, then
+    /// optional "License.Bootloader=text" lines (Bootloader, Linux, Application): the licence texts the firmware brings.
     /// </summary>
     public class FirmwareFile
     {
@@ -25,14 +26,20 @@ namespace LORVINOR.Foundation.VsxFactory
         public int VersionBuild { get; set; }
         public string SensorType { get; set; }
         public string Version => $"{VersionMajor}.{VersionMinor}.{VersionRevision}";
+        public Dictionary<string, string> Licenses { get; } = new Dictionary<string, string>();
 
         public static (FirmwareFile file, string error) Read(string fileName)
         {
             string[] lines;
+            var licenses = new List<string>();
             try
             {
                 using var reader = new StreamReader(fileName);
                 lines = Enumerable.Range(0, 3).Select(_ => reader.ReadLine()?.Trim()).ToArray();
+                for (var line = reader.ReadLine(); line?.StartsWith("License.") == true; line = reader.ReadLine())
+                {
+                    licenses.Add(line.Substring("License.".Length));
+                }
             }
             catch (Exception e)
             {
@@ -48,7 +55,9 @@ namespace LORVINOR.Foundation.VsxFactory
                 return (null, $"{Path.GetFileName(fileName)} is no firmware update file.");
             }
 
-            return (new FirmwareFile { SensorType = header["SensorType"], VersionMajor = numbers[0], VersionMinor = numbers[1], VersionRevision = numbers[2], VersionBuild = numbers[3] }, string.Empty);
+            var file = new FirmwareFile { SensorType = header["SensorType"], VersionMajor = numbers[0], VersionMinor = numbers[1], VersionRevision = numbers[2], VersionBuild = numbers[3] };
+            licenses.Where(l => l.Contains('=')).ToList().ForEach(l => file.Licenses[l.Split('=')[0].Trim()] = l.Split('=', 2)[1].Trim());
+            return (file, string.Empty);
         }
     }
 

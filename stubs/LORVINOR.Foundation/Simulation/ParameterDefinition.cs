@@ -72,6 +72,7 @@ namespace LORVINOR.Foundation.Simulation
                 Real("Trigger", 2, "AutoTriggerFrameRate", "Frame rate", 1, 30, 1, 10, "Hz"),
                 Enum("Trigger", 2, "TriggerActivation", "Trigger activation", "RisingEdge", "RisingEdge:Rising edge", "FallingEdge:Falling edge"),
                 Int("Trigger", 2, "TriggerSoftware", "Software trigger", 0, 1, 1, 0, string.Empty, visible: false),
+                Int("Identification", 1, "GetLicenses", "Get licenses", 0, 1, 1, 0, string.Empty, visible: false),
                 Int("Acquisition", 1, "ExposureTime", "Exposure time", 100, stereo ? 20000 : 2000, 100, stereo ? 4000 : 500, "us"),
             };
             if (stereo)

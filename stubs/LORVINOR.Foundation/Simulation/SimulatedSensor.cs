@@ -34,6 +34,7 @@ namespace LORVINOR.Foundation.Simulation
         private readonly Dictionary<string, (string value, ulong time)> _status = new Dictionary<string, (string, ulong)>();
         private readonly Dictionary<string, string> _pushed = new Dictionary<string, string>();
         private Dictionary<string, string> _values, _saved, _defaults;
+        private Dictionary<string, string> _licenses = new Dictionary<string, string>();
         private CancellationTokenSource _running;
         private ulong _frameCounter, _triggerCounter, _parameterChanges;
         private bool _updating;
@@ -382,6 +383,7 @@ namespace LORVINOR.Foundation.Simulation
                 lock (_lock)
                 {
                     FirmwareVersion = file.Version;
+                    _licenses = file.Licenses;
                     _values["FirmwareVersion"] = _saved["FirmwareVersion"] = _defaults["FirmwareVersion"] = file.Version;
                     _updating = false;
                     FlashingStatus = null;
@@ -412,10 +414,11 @@ namespace LORVINOR.Foundation.Simulation
                 : (null, $"Version {settingsVersion}/{configVersion} of {configId} is unknown (sensor has 1/{definition.ConfigSetId})");
         }
 
-        /// <summary>Writes all values or none; a software trigger fires a frame and clears itself.</summary>
+        /// <summary>Writes all values or none; a software trigger fires a frame and clears itself, GetLicenses sends the licences.</summary>
         private string Apply(IEnumerable<(ParameterDefinition definition, string value)> writes)
         {
             var trigger = false;
+            var licenses = false;
             lock (_lock)
             {
                 var normalized = new List<(ParameterDefinition definition, string value)>();
@@ -446,11 +449,19 @@ namespace LORVINOR.Foundation.Simulation
                     _values["TriggerSoftware"] = "0";
                     trigger = _values["TriggerEnabled"] == "1" && _values["TriggerSource"] == "Software";
                 }
+
+                licenses = _values["GetLicenses"] == "1";
+                _values["GetLicenses"] = "0";
             }
 
             if (trigger)
             {
                 Task.Run(Trigger);
+            }
+
+            if (licenses)
+            {
+                Task.Run(SendLicenses);
             }
 
             return null;
@@ -519,6 +530,21 @@ namespace LORVINOR.Foundation.Simulation
         }
 
         private void Trigger() => Trigger(auto: false);
+
+        /// <summary>A container with a file message per licence text the installed firmware brought (none: an empty container).</summary>
+        private void SendLicenses()
+        {
+            var container = new VsxDynamicContainer();
+            lock (_lock)
+            {
+                foreach (var license in _licenses)
+                {
+                    container.Add(license.Key, new VsxFileMessage { Path = $"/licenses/{license.Key}.txt", MimeType = "text/plain", Contents = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(license.Value)) });
+                }
+            }
+
+            Clients().ForEach(c => c.Deliver((IVsxDynamicContainer)container.Clone()));
+        }
 
         /// <summary>An automatic frame still being computed when the trigger is switched off is dropped.</summary>
         private void Trigger(bool auto)
