@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Text;
 using System.Threading.Tasks;
 using JALTETOR.Helper;
@@ -20,6 +21,7 @@ namespace JALTETOR.Pages.Legal
         private readonly ICameraService _cameraService;
         private readonly IDeviceService _deviceService;
         private readonly IViewerControlService _viewerControlService;
+        // Decoded license texts; null while not delivered.
         private string _applicationLicense;
         private string _bootloaderLicense;
         private string _linuxLicense;
@@ -38,62 +40,49 @@ namespace JALTETOR.Pages.Legal
         public string ApplicationLicenseTitle =>
             string.Format(TranslateManager.Instance["Page_Legal_DeviceApplicationLicense"], Device?.FirmwareVersion);
 
-        public string ApplicationLicense
-        {
-            get => _applicationLicense;
-            set
-            {
-                if (_applicationLicense == value) return;
-                _applicationLicense = value;
-                OnPropertyChanged();
-            }
-        }
+        public string ApplicationLicense => LicenseText(_applicationLicense);
 
-        public string BootloaderLicense
-        {
-            get => _bootloaderLicense;
-            set
-            {
-                if (_bootloaderLicense == value) return;
-                _bootloaderLicense = value;
-                OnPropertyChanged();
-            }
-        }
+        public string BootloaderLicense => LicenseText(_bootloaderLicense);
 
-        public string LinuxLicense
-        {
-            get => _linuxLicense;
-            set
-            {
-                if (_linuxLicense == value) return;
-                _linuxLicense = value;
-                OnPropertyChanged();
-            }
-        }
+        public string LinuxLicense => LicenseText(_linuxLicense);
 
         public override async void OnAppearing()
         {
             base.OnAppearing();
             _logger?.LogDebug("[{_function_}] - Enter", nameof(OnAppearing));
+            // The texts made here follow a change of language like the translated ones in XAML.
+            TranslateManager.Instance.PropertyChanged += OnLanguageChanged;
             IsBusy = true;
-            OnPropertyChanged(nameof(ApplicationLicenseTitle));
+            OnPropertyChanged(null);
 
             // The trigger waits for the container that carries the license files.
             var delivered = _deviceService.IsConnected
                 && await Task.Run(() => _viewerControlService.TriggerSingleContainer(ParameterId.GetLicenses));
-            ApplicationLicense = LicenseText(delivered, DataTagNames.Application);
-            BootloaderLicense = LicenseText(delivered, DataTagNames.Bootloader);
-            LinuxLicense = LicenseText(delivered, DataTagNames.Linux);
+            _applicationLicense = DeviceFileText(delivered, DataTagNames.Application);
+            _bootloaderLicense = DeviceFileText(delivered, DataTagNames.Bootloader);
+            _linuxLicense = DeviceFileText(delivered, DataTagNames.Linux);
 
             IsBusy = false;
+            OnPropertyChanged(null);
             _logger?.LogDebug("[{_function_}] - Exit", nameof(OnAppearing));
         }
 
-        private string LicenseText(bool delivered, DataTagNames fileType)
+        public override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            TranslateManager.Instance.PropertyChanged -= OnLanguageChanged;
+        }
+
+        private void OnLanguageChanged(object sender, PropertyChangedEventArgs e) => OnPropertyChanged(null);
+
+        private string LicenseText(string license) =>
+            IsBusy ? null : license ?? TranslateManager.Instance["Page_Legal_NoDeviceLicenseText"];
+
+        private string DeviceFileText(bool delivered, DataTagNames fileType)
         {
             var deviceFile = delivered ? _cameraService.CameraModel?.GetDeviceFile(fileType) : null;
             return string.IsNullOrEmpty(deviceFile?.Contents)
-                ? TranslateManager.Instance["Page_Legal_NoDeviceLicenseText"]
+                ? null
                 : Encoding.UTF8.GetString(Convert.FromBase64String(deviceFile.Contents));
         }
     }
