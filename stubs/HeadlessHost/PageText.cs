@@ -59,7 +59,11 @@ namespace HeadlessHost
             if (matches.Any(line => line.TapTarget != null)) matches = matches.Where(line => line.TapTarget != null).ToList();
             if (index > matches.Count) return $"(only {matches.Count} elements show \"{text}\")";
             var match = matches[index - 1];
-            if (match.TapTarget == null) return $"(\"{match.Text}\" does not react to a tap)";
+            if (match.TapTarget == null)
+            {
+                pointer.MoveTo(match.Element);
+                return $"(\"{match.Text}\" does not react to a tap; the pointer rests on it)";
+            }
             if (!match.Enabled) return $"(\"{match.Text}\" is disabled)";
 
             pointer.Click(match.Element);
@@ -171,7 +175,7 @@ namespace HeadlessHost
         {
             if (element is VisualElement visual)
             {
-                if (!visual.IsVisible) return;
+                if (!visual.IsVisible || InZeroWidthColumns(visual)) return;
                 var (text, kind) = Describe(visual);
                 if (text != null)
                 {
@@ -239,6 +243,7 @@ namespace HeadlessHost
 
         private static View TapTarget(VisualElement element)
         {
+            if (Cover(element) is BoxView cover) return cover;
             if (element is Button || element is ImageButton || element is Switch || element is CheckBox || element is RadioButton)
                 return (View)element;
             for (var current = (Element)element; current != null && !(current is Page); current = current.Parent)
@@ -249,10 +254,41 @@ namespace HeadlessHost
 
         private static bool IsEnabled(VisualElement element)
         {
+            if (Cover(element) is BoxView cover && !cover.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) return false;
             for (var current = (Element)element; current != null; current = current.Parent)
                 if (current is VisualElement visual && !visual.IsEnabled) return false;
             return true;
         }
+
+        /// <summary>A view only in Grid columns of zero width (e.g. "48, 0, *") takes no room, so it is not shown.</summary>
+        private static bool InZeroWidthColumns(VisualElement element)
+        {
+            if (!(element.Parent is Grid grid) || grid.ColumnDefinitions.Count == 0) return false;
+            return Enumerable.Range(Grid.GetColumn(element), Grid.GetColumnSpan(element))
+                .All(column => column < grid.ColumnDefinitions.Count && grid.ColumnDefinitions[column].Width.Equals(new GridLength(0)));
+        }
+
+        /// <summary>
+        /// The overlay that lies on top of element and takes the pointer: a visible BoxView placed after it (or after one of
+        /// its ancestors) over the same cells of a Grid, or over a whole AbsoluteLayout; the outermost one wins.
+        /// </summary>
+        private static BoxView Cover(Element element)
+        {
+            BoxView cover = null;
+            for (var current = element; current != null && !(current is Page); current = current.Parent)
+            {
+                if (!(current is View view) || !(current.Parent is Grid || current.Parent is AbsoluteLayout)) continue;
+                var layout = (Layout<View>)current.Parent;
+                foreach (var box in layout.Children.Skip(layout.Children.IndexOf(view) + 1).OfType<BoxView>())
+                    if (box.IsVisible && (layout is Grid ? Covers(box, view) : AbsoluteLayout.GetLayoutBounds(box) == new Rectangle(0, 0, 1, 1)))
+                        cover = box;
+            }
+            return cover;
+        }
+
+        private static bool Covers(View box, View view)
+            => Grid.GetRow(box) <= Grid.GetRow(view) && Grid.GetRow(box) + Grid.GetRowSpan(box) >= Grid.GetRow(view) + Grid.GetRowSpan(view)
+               && Grid.GetColumn(box) <= Grid.GetColumn(view) && Grid.GetColumn(box) + Grid.GetColumnSpan(box) >= Grid.GetColumn(view) + Grid.GetColumnSpan(view);
 
         private static string ImageName(ImageSource source)
         {

@@ -16,6 +16,13 @@ namespace HeadlessHost
         /// <summary>Moves onto element and clicks it (Entered for what it enters, Cancelled for what it left, then Released).</summary>
         public void Click(Element element)
         {
+            foreach (var (clicked, effect) in MoveTo(element))
+                effect.OnTouchAction(clicked, new TouchActionEventArgs(TouchActionType.Released));
+        }
+
+        /// <summary>Moves onto element without clicking (Entered for what it enters, Cancelled for what it left).</summary>
+        public List<(Element Element, TouchEffect Effect)> MoveTo(Element element)
+        {
             var path = new List<(Element Element, TouchEffect Effect)>();
             for (var current = element; current != null; current = current.Parent)
                 path.AddRange(current.Effects.OfType<TouchEffect>().Select(effect => (current, effect)));
@@ -26,8 +33,7 @@ namespace HeadlessHost
             foreach (var (entered, effect) in Enumerable.Reverse(path).Where(on => !_under.Contains(on)))
                 effect.OnTouchAction(entered, new TouchActionEventArgs(TouchActionType.Entered));
             _under = path;
-            foreach (var (clicked, effect) in path)
-                effect.OnTouchAction(clicked, new TouchActionEventArgs(TouchActionType.Released));
+            return path;
         }
 
         private static Page Page(Element element)

@@ -66,10 +66,11 @@ namespace JALTETOR.Navigation
                 new RouterElement(eElements.MetaTask, eTaskId.About, ePage.Undefined, Icons.Info,
                     Leaf(eTaskId.Software, ePage.SoftwarePage),
                     Leaf(eTaskId.Legal, ePage.LegalPage)));
+            // Pages without sub navigation carry the back button in their header (GoBackButtonContent).
             _root = new RouterElement(eElements.Navigation, eTaskId.DeviceOverview, ePage.DeviceOverviewPage, null,
-                Leaf(eTaskId.AddDevice, ePage.AddDevicePage),
-                Leaf(eTaskId.Login, ePage.LoginPage),
-                new RouterElement(eElements.Navigation, eTaskId.Dashboard, ePage.DashboardPage, Icons.Home,
+                new RouterElement(eElements.GoBackButtonContent, eTaskId.AddDevice, ePage.AddDevicePage, null),
+                new RouterElement(eElements.GoBackButtonContent, eTaskId.Login, ePage.LoginPage, null),
+                new RouterElement(eElements.GoBackButtonContent, eTaskId.Dashboard, ePage.DashboardPage, Icons.Home,
                     _mainTasks, _subTasks, _metaTasks));
         }
 
@@ -196,14 +197,15 @@ namespace JALTETOR.Navigation
                 return;
             }
 
-            var page = _lifetimeScope.ResolveKeyed<BasePage>(element.Type);
-            page.PageId = element.Id;
             var replaced = Navigation.NavigationStack.Where(shown => !_pages.Take(keep).Contains(shown)).ToList();
             _path.RemoveRange(keep, _path.Count - keep);
             _pages.RemoveRange(keep, _pages.Count - keep);
             _path.Add(element);
-            _pages.Add(page);
             UpdateActive();
+            // The page is made once the path holds its task: its view models read titles and parents on creation.
+            var page = _lifetimeScope.ResolveKeyed<BasePage>(element.Type);
+            page.PageId = element.Id;
+            _pages.Add(page);
 
             await Navigation.PushAsync(page, false);
             // Pages of replaced tasks (and the splash page) leave the navigation stack.

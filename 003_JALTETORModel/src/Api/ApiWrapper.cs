@@ -307,9 +307,12 @@ namespace JALTETOR.Model.Api
         {
             _logger.LogDebug("[{_function_}] - Enter", nameof(SetCurrentUser));
 
-            // A null username clears the current user. Any other name must match exactly one user,
-            // or Single throws.
-            MockData.CurrentUser = (username == null) ? null : MockData.Users.Single(user => user.Name == username);
+            // A null username clears the current user. Any other name must match one user, or the
+            // login is refused and the current user stays.
+            var found = (username == null) ? null : MockData.Users.SingleOrDefault(user => user.Name == username);
+            if (username != null && found == null)
+                return Task.FromResult((false, $"Unknown user {username}"));
+            MockData.CurrentUser = found;
 
             _logger.LogDebug("[{_function_}] - Exit", nameof(SetCurrentUser));
 

@@ -479,6 +479,7 @@ public class HeaderViewModel : BaseViewModel
 
         // route into login
         await _router.GoToRootPage();
+        await _router.GoPageDown(eTaskId.Login);
 
         _logger?.LogDebug("[{_function_}] - Exit", nameof(SwitchUserCommandExecute));
         return Unit.Default;

@@ -1,0 +1,92 @@
+using System.Threading.Tasks;
+using Autofac;
+using JALTETOR.Model.Services;
+using Xunit;
+
+namespace JALTETOR.Tests.App
+{
+    /// <summary>Navigation (tiles, drawer, sub navigation, back, save prompt) and users (login, switch user, logout) at the start.</summary>
+    public class NavigationAndUserTests : HostedAppTest
+    {
+        [Fact]
+        public void TileOpensItsTaskAndBackReturnsToTheParents()
+        {
+            Do("tap SELECT");
+            Do("tap Select");
+            Assert.Equal("WizardStartPage", PageName);
+            Do("tap Dashboard");
+            Assert.Equal("DashboardPage", PageName);
+            Do("tap Setup Viewport");
+            Assert.Equal("DeviceOverviewPage", PageName);
+            Assert.Null(Host.Container.Resolve<IDeviceManagerService>().CurrentDevice);
+        }
+
+        [Fact]
+        public void DrawerAndSubNavigationReachTheirPages()
+        {
+            Do("tap SELECT");
+            Do("tap Select");
+            Assert.Contains("[Maintain]", Do("tap icon Tool"));
+            Do("tap Maintain");
+            Assert.Equal("IdentificationPage", PageName);
+            Do("tap Factory Reset");
+            Assert.Equal("FactoryResetPage", PageName);
+        }
+
+        [Theory]
+        [InlineData("Yes", "MyApp")]
+        [InlineData("No", "")]
+        public async Task LeavingWithChangesAsksThenSavesOrDiscards(string answer, string saved)
+        {
+            Do("tap SELECT");
+            Do("tap Select@3");
+            Do("type Application specific tag MyApp");
+            Do("tap Dashboard");
+            Assert.Contains("ACTION SHEET Save Parameters", Output.ToString());
+            Do(answer);
+            Assert.Equal("DashboardPage", PageName);
+            var driver = await Connect(Stereo);
+            Assert.True((await driver.LoadParameterSetOnDevice()).state);
+            Assert.Equal(saved, await Value(driver, "ApplicationSpecificTag"));
+        }
+
+        [Fact]
+        public void CancelStaysOnThePage()
+        {
+            Do("tap SELECT");
+            Do("tap Select@3");
+            Do("type Application specific tag MyApp");
+            Do("tap Dashboard");
+            Do("Cancel");
+            Assert.Equal("IdentificationPage", PageName);
+        }
+
+        [Fact]
+        public void SwitchUserLogsInAnotherUserWhoseTilesDiffer()
+        {
+            Do("tap SELECT");
+            Do("tap Username");
+            Do("tap Switch User");
+            Assert.Equal("LoginPage", PageName);
+            Do("type Username Nobody");
+            Do("tap Submit");
+            Assert.Equal("LoginPage", PageName);
+            Assert.False(Host.Container.Resolve<IUserService>().Login("Nobody").Result.success);
+            Do("type Username User");
+            var page = Do("tap Submit");
+            Assert.Equal("DashboardPage", PageName);
+            Assert.Contains("[Set Up] (disabled)", page);
+            Assert.Contains("[Outgoing Data]\n", page);
+            Assert.Contains("[User]\n", page);
+        }
+
+        [Fact]
+        public void LogoutClosesTheDeviceAndReturnsToTheOverview()
+        {
+            Do("tap SELECT");
+            Do("tap Logout");
+            Assert.Equal("DeviceOverviewPage", PageName);
+            Assert.Null(Host.Container.Resolve<IDeviceManagerService>().CurrentDevice);
+        }
+    }
+}
