@@ -51,6 +51,17 @@ namespace JALTETOR.Tests.App
         }
 
         [Fact]
+        public void PageSettingsAloneLeaveWithoutAsking()
+        {
+            Do("tap SELECT");
+            Do("tap Select");
+            Do("tap Device Information");
+            Do("tap Dashboard");
+            Assert.Equal("DashboardPage", PageName);
+            Assert.DoesNotContain("ACTION SHEET", Output.ToString());
+        }
+
+        [Fact]
         public void CancelStaysOnThePage()
         {
             Do("tap SELECT");

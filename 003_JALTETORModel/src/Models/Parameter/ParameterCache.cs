@@ -195,10 +195,11 @@ namespace JALTETOR.Model.Models.Parameter
                 }
                
                 // The device may answer a write with a list of parameters it changed as a side
-                // effect. Those values and enable flags are copied into all three lists; Backup
-                // takes only values the device changed on its own (not the written one or others
-                // Current already holds), so the baseline follows device-side dependencies. If no
-                // device call was made, this list is whatever the last operation left in the field.
+                // effect. Those values and enable flags are copied into all three lists; Setup and
+                // Backup take only values the device changed on its own (not the written one or
+                // others Current already holds), so a write to Current alone leaves Setup as it was
+                // and the baseline follows device-side dependencies. If no device call was made,
+                // this list is whatever the last operation left in the field.
                 foreach(var newParam in VsxParameters ?? new List<LORVINOR.VsxDriver.Parameter>())
                 {
                     var changedByDevice = !Equals(CurrentParameters.FirstOrDefault(x => x.Id == newParam.ParameterId && (configId == null || x.ConfigId == newParam.ConfigId))?.Value, newParam.Value);
@@ -208,7 +209,7 @@ namespace JALTETOR.Model.Models.Parameter
 
                     if (param != null)
                     {
-                        param.Value = newParam.Value;
+                        if (changedByDevice) param.Value = newParam.Value;
                         param.IsEnabled = newParam.Enable;
                     }
 
