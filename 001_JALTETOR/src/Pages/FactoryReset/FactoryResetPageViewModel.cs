@@ -115,8 +115,8 @@ namespace JALTETOR.Pages.FactoryReset
                 // On failure the translated error text is joined with the service's description,
                 // e.g. "<error text>: <description>".
                 ResetResult = res.success
-                    ? TranslateManager.Instance["Page_FactoryReset_ParametersReset"]
-                    : TranslateManager.Instance["Page_FactoryReset_ParametersResetError"] + ": " + res.errorDescription;
+                    ? TranslateManager.Instance["Page_FactoryReset_DeviceReset"]
+                    : TranslateManager.Instance["Page_FactoryReset_DeviceResetError"] + ": " + res.errorDescription;
 
                 ResetWasSuccessful = res.success;
                 // Set last so that, once the flag turns true, ResetResult and ResetWasSuccessful
@@ -141,8 +141,8 @@ namespace JALTETOR.Pages.FactoryReset
                 (bool success, string errorDescription) res = await _parameterService.LoadDefaultParameterSetOnDevice();
 
                 ResetResult = res.success
-                    ? TranslateManager.Instance["Page_FactoryReset_DeviceReset"]
-                    : TranslateManager.Instance["Page_FactoryReset_DeviceResetError"] + ": " + res.errorDescription;
+                    ? TranslateManager.Instance["Page_FactoryReset_ParametersReset"]
+                    : TranslateManager.Instance["Page_FactoryReset_ParametersResetError"] + ": " + res.errorDescription;
 
                 ResetResultAvailable = true;
             }

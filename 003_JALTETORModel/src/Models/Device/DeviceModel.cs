@@ -72,6 +72,16 @@ namespace JALTETOR.Model.Models.Device
             CheckSoftwareUpdate();
         }
 
+        /// <summary>
+        /// PropertyChanged.Fody calls this when FirmwareVersion changes (e.g. refreshed after a
+        /// firmware update), so the update flags follow the version the device now reports.
+        /// </summary>
+        private void OnFirmwareVersionChanged()
+        {
+            CheckFirmwareUpdate();
+            CheckSoftwareUpdate();
+        }
+
         private void CheckFirmwareUpdate()
         {
             try
