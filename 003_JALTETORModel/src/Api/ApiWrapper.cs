@@ -341,6 +341,8 @@ namespace JALTETOR.Model.Api
             var (success, error) = await _connection.SetNetworkSettings(ipAddress, networkMask, gateway);
             if (!success)
             {
+                // Refused: the link stays, so its disconnects are reported again.
+                _connection.OnDisconnect += OnDisconnectWrapper;
                 return (success, error.Message);
             }
 

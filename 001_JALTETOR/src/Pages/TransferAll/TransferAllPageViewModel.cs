@@ -232,7 +232,7 @@ namespace JALTETOR.Pages.TransferAll
 
                 (bool ret, string err) res = await _parameterService.DownloadParameterSet(saveResult.FullPath);
                 ExportWasOk = res.ret;
-                ExportResult = res.ret ? TranslateManager.Instance["Page_TransferAllSettings_ConfigurationExported"] : TranslateManager.Instance["Page_TransferAllSettings_ConfigurationExportError"] + ": " + res.err;
+                ExportResult = res.ret ? string.Format(TranslateManager.Instance["Page_TransferAllSettings_ConfigurationExported"], saveResult.FullPath) : string.Format(TranslateManager.Instance["Page_TransferAllSettings_ConfigurationExportError"], saveResult.FullPath) + ": " + res.err;
             }
             ExportResultAvailable = true;
             return Unit.Default;

@@ -8,7 +8,10 @@ namespace JALTETOR.Model.Models.Parameter
     {
         VendorName = 0,
         VendorUrl = 1,
-        ProductName = 2,
+        /// <summary>
+        /// Spelt as ParameterId.ProcutName: the page matches these names with the device's parameter ids.
+        /// </summary>
+        ProcutName = 2,
         PartNumber = 3,
         ProductClass = 4,
         SerialNumber = 5,
