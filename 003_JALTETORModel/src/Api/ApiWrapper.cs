@@ -289,7 +289,8 @@ namespace JALTETOR.Model.Api
         public (bool success, int major, int minor) GetFirmwareVersion(string filePath)
         {
             var (success, version, _) = VsxProtocolDriver.GetFirmwareVersion(filePath);
-            return (success, version.Major, version.Minor);
+            // A file that is no update has no version.
+            return success ? (true, version.Major, version.Minor) : (false, 0, 0);
         }
 
         public Task<(bool success, string error)> SetCurrentJob(object job)

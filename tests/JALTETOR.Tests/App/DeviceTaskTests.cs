@@ -17,6 +17,11 @@ namespace JALTETOR.Tests.App
         private string Open(eTaskId task, string select = "SELECT")
         {
             Do("tap " + select);
+            return Show(task);
+        }
+
+        private string Show(eTaskId task)
+        {
             var router = Host.Container.Resolve<IRouter>();
             Host.RunOnMainThread(() => { _ = router.GoPageDown(task); });
             Assert.True(Host.WaitIdle());
@@ -47,7 +52,7 @@ namespace JALTETOR.Tests.App
             Do("type Function tag Conveyor 3");
 
             Assert.Equal("Conveyor 3", SensorValue(Stereo, "FunctionTag"));
-            Assert.Contains("<2 Function tag: \"Conveyor 3\">", Open(eTaskId.Identification));
+            Assert.Contains("<2 Function tag: \"Conveyor 3\">", Show(eTaskId.Identification));
         }
 
         [Fact]
@@ -77,16 +82,18 @@ namespace JALTETOR.Tests.App
             Assert.Contains("[Start Update] (disabled)", Open(eTaskId.FirmwareUpdate, "SELECT@2"));
 
             Do("tap Select File");
+            Do(noUpdate);
+            Do("tap Start Update");
+            Assert.Contains("ALERT Firmware Update Error", Output.ToString());
+            Do("ok");
+
+            Show(eTaskId.FirmwareUpdate);
+            Do("tap Select File");
             Assert.Contains("1.6\n", Do(update));
             Do("tap Start Update");
             Assert.True(SpinWait.SpinUntil(() => Host.Render().Contains("Firmware 1.6.2 installed"), 10000));
             Assert.Contains("1.6.2\n", Host.Render());
             Assert.Equal("FirmwareUpdatePage", PageName);
-
-            Do("tap Select File");
-            Do(noUpdate);
-            Do("tap Start Update");
-            Assert.Contains("ALERT Firmware Update Error", Output.ToString());
         }
 
         [Fact]
@@ -124,7 +131,7 @@ namespace JALTETOR.Tests.App
             Do("tap Import");
             Assert.Contains("imported", Do(Path.GetFileName(exported)));
             Assert.Equal(6000, SensorValue(Stereo, "ExposureTime"));
-            Assert.Contains(_folder, Open(eTaskId.TransferAll));
+            Assert.Contains(_folder, Show(eTaskId.TransferAll));
         }
 
         public new void Dispose()
