@@ -17,7 +17,7 @@ namespace JALTETOR.Tests.App
 
         protected HostedAppTest()
         {
-            var appData = Path.Combine(Path.GetTempPath(), $"jaltetor-app-{Guid.NewGuid():N}");
+            var appData = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), $"jaltetor-app-{Guid.NewGuid():N}")).FullName;
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", appData);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", appData);
             Start();
