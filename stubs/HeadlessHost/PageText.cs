@@ -129,7 +129,10 @@ namespace HeadlessHost
                     break;
                 case Slider slider:
                     if (!double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var sliderValue)) return $"(\"{value}\" is not a number)";
+                    // As a user drags the thumb there and lets it go.
+                    ((ISliderController)slider).SendDragStarted();
                     slider.Value = sliderValue;
+                    ((ISliderController)slider).SendDragCompleted();
                     break;
                 case Stepper stepper:
                     if (!double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var stepperValue)) return $"(\"{value}\" is not a number)";

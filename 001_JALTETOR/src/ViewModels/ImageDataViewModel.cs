@@ -340,6 +340,20 @@ namespace JALTETOR.ViewModels
                         selectedImage = model.GetImage(DataTagNames.CalibratedC, index);
                     DrawDisparityImage(selectedImage);
                     break;
+                case e2DViewerImageTypes.Left:
+                    if (model.HasImage(DataTagNames.LeftRectified, index))
+                        selectedImage = model.GetImage(DataTagNames.LeftRectified, index);
+                    else if (model.HasImage(DataTagNames.LeftRaw, index))
+                        selectedImage = model.GetImage(DataTagNames.LeftRaw, index);
+                    DrawImage(selectedImage);
+                    break;
+                case e2DViewerImageTypes.Right:
+                    if (model.HasImage(DataTagNames.RightRectified, index))
+                        selectedImage = model.GetImage(DataTagNames.RightRectified, index);
+                    else if (model.HasImage(DataTagNames.RightRaw, index))
+                        selectedImage = model.GetImage(DataTagNames.RightRaw, index);
+                    DrawImage(selectedImage);
+                    break;
                 case e2DViewerImageTypes.Colorized:
                     if (model.HasImage(DataTagNames.RGB888intensity, index))
                         selectedImage = model.GetImage(DataTagNames.RGB888intensity, index);

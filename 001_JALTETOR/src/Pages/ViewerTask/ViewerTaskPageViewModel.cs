@@ -122,8 +122,7 @@ public class ViewerTaskPageViewModel : BasePageViewModel
                 break;
             case eTaskId.Measurement:
                 ImageViewerViewModel.SidebarViewModel.ParameterSet = eParameterSet.Current;
-                // A sensor type other than Flow or Flat sets the parameter set to Device but keeps
-                // the previous groups.
+                // Another sensor type (SR3D) gets the group its task names.
                 switch (Device.Type)
                 {
                     case DeviceModel.Sensortype.Flow:
@@ -142,6 +141,12 @@ public class ViewerTaskPageViewModel : BasePageViewModel
                             ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.Preparation, Device.Type),
                             ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.Fluidics, Device.Type),
                             ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.CAMERA, Device.Type)
+                        };
+                        break;
+                    default:
+                        ImageViewerViewModel.SidebarViewModel.ParameterGroups = new List<ParameterGroupModel>
+                        {
+                            ParameterGroupModelsRepository.GetParameterList(TaskGroups[id], Device.Type)
                         };
                         break;
                 }
@@ -184,8 +189,30 @@ public class ViewerTaskPageViewModel : BasePageViewModel
                     ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.Oxidation, DeviceModel.Sensortype.Flow),
                 };
                break;
+            // The SR3D viewer tasks show the group of their name for the device's sensor type.
+            case var task when TaskGroups.ContainsKey(task):
+                ImageViewerViewModel.SidebarViewModel.ParameterSet = eParameterSet.Current;
+                ImageViewerViewModel.SidebarViewModel.ParameterGroups = new List<ParameterGroupModel>
+                {
+                    ParameterGroupModelsRepository.GetParameterList(TaskGroups[task], Device.Type)
+                };
+                break;
         }
     }
+
+    private static readonly Dictionary<eTaskId, ParameterGroupModelsRepository.ParameterGroup> TaskGroups = new()
+    {
+        { eTaskId.Summary, ParameterGroupModelsRepository.ParameterGroup.SUMMARY },
+        { eTaskId.Show3DData, ParameterGroupModelsRepository.ParameterGroup.e3DDATA },
+        { eTaskId.SetTrigger, ParameterGroupModelsRepository.ParameterGroup.TRIGGER },
+        { eTaskId.SetupCamera, ParameterGroupModelsRepository.ParameterGroup.CAMERA },
+        { eTaskId.Developer, ParameterGroupModelsRepository.ParameterGroup.PARAMETERS },
+        { eTaskId.SetViewport, ParameterGroupModelsRepository.ParameterGroup.VIEWPORT },
+        { eTaskId.Viewer, ParameterGroupModelsRepository.ParameterGroup.EXPLORE_SUMMARY },
+        { eTaskId.Measurement, ParameterGroupModelsRepository.ParameterGroup.MEASUREMENT },
+        { eTaskId.Filter, ParameterGroupModelsRepository.ParameterGroup.FILTER },
+        { eTaskId.OutputFormat, ParameterGroupModelsRepository.ParameterGroup.OUTPUT },
+    };
 
     /// <summary>
     /// Undoes the page-specific settings applied in OnReappearing for the same task; skipped when

@@ -160,8 +160,8 @@ namespace JALTETOR.Model.Models.Camera
 
     public (bool success, string message) SaveContainer(int index, string filename)
     {
-      // The container is disposed after saving, even though it also stays in the cache.
-      using (var container = _cameraModel.GetContainer(index) as IVsxDynamicContainer)
+      // The container stays in the cache (and on show), so it is not disposed here.
+      var container = _cameraModel.GetContainer(index) as IVsxDynamicContainer;
       {
         if (container is not null)
         {

@@ -323,6 +323,9 @@ namespace JALTETOR.Controls.ImageViewer.Controls.ImageBar.Controls.TimelineView
                         CurrentPosition++;
                     break;
             }
+            // A step shows the container it stepped to.
+            if (playControlAction != PlayControlActions.Play)
+                _viewerControlService.ViewerControlModel.CurrentContainerIndex = CurrentPosition;
 
             return Task.FromResult(Unit.Default);
         }
