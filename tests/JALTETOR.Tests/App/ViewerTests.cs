@@ -126,6 +126,7 @@ namespace JALTETOR.Tests.App
         public void PauseStepAndSeekShowTheCachedContainers()
         {
             OpenViewer(1);
+            WaitFor(() => Viewer.MaxContainerIndex >= 3);
             Run("tap Pause");
             Assert.Equal(GrabberMode.Pause, Viewer.CurrentGrabberMode);
             var last = Viewer.MaxContainerIndex;
@@ -171,6 +172,125 @@ namespace JALTETOR.Tests.App
             {
                 Directory.Delete(folder, true);
             }
+        }
+    
+        /// <summary>Moves the mouse over image pixel (x, y) of the 2D view, as the platform reports it to the canvas.</summary>
+        private void Hover(int width, int height, int x, int y) => Host.RunOnMainThread(() =>
+        {
+            var canvas = Descendants(Host.CurrentPage).OfType<SKCanvasView>().First(view => view.IsVisible);
+            var scale = (float)Math.Min(canvas.Width / width, canvas.Height / height);
+            var location = new SKPoint((float)(canvas.Width - scale * width) / 2 + (x + 0.5f) * scale, (float)(canvas.Height - scale * height) / 2 + (y + 0.5f) * scale);
+            ((ISKCanvasViewController)canvas).OnTouch(new SKTouchEventArgs(1, SKTouchAction.Moved, location, false));
+        });
+
+        [Fact]
+        public void CursorInfoShowsTheCoordinatesAndValuesUnderTheCursor()
+        {
+            OpenViewer(1);
+            Run("tap Pause");
+            Paint();
+            var disparity = Camera.GetImage(DataTagNames.DisparityC, Viewer.CurrentContainerIndex);
+            Hover(disparity.Width, disparity.Height, 100, 150);
+
+            var point = Viewer.Current2DCoordinates;
+            Assert.Equal((100, 150), (point.ImageCoord.X, point.ImageCoord.Y));
+            var raw = BitConverter.ToUInt16(disparity.Data, 150 * disparity.LinePitch + 200);
+            Assert.Equal(raw * (float)disparity.CoordinateScale, point.Disparity);
+            Assert.False(point.WorldCoordZInvalid);
+            var page = Run("tap Cursor Info");
+            Assert.Contains("x: 0100.00", page);
+            Assert.Contains($"z: {point.WorldCoord.Z:000.00}", page);
+            Assert.Contains($"Disparity: {point.Disparity:0000.00}", page);
+        }
+
+        [Fact]
+        public void ColourRangeChangesWhatIsDrawn()
+        {
+            OpenViewer(2);
+            Run("tap Amplitude");
+            Run("tap Gray");
+            Run("tap Pause");
+            var amplitude = Camera.GetImage(DataTagNames.Amplitude, Viewer.CurrentContainerIndex);
+            var value = BitConverter.ToUInt16(amplitude.Data, 86 * amplitude.LinePitch + 2 * 112);
+            Assert.NotEqual((byte)0, At(Paint(), amplitude.Width, amplitude.Height, 112, 86).Red);
+
+            var page = Run("tap Color Range");
+            var lower = Regex.Match(page, @"<(\d+) EntryLowerValue").Groups[1].Value;
+            Run($"type {lower} {value + 10}");
+            WaitFor(() => Viewer.LowerValueAmplitude == value + 10);
+            Assert.Equal(0, At(Paint(), amplitude.Width, amplitude.Height, 112, 86).Red);
+        }
+
+        [Fact]
+        public void ControlBarSwitchesReachTheViewerModelAndThe3DRelay()
+        {
+            OpenViewer(1);
+            var relay = Host.RunOnMainThread(() => Descendants(Host.CurrentPage).OfType<JALTETOR.Controls.v3DView.v3DView>().Single());
+            var received = 0;
+            relay.ShowPointV3DViewWpf += (data, lower, upper, format) => received += data.CalibratedC != null || data.DisparityData != null ? 1 : 0;
+            e3DCameraPosition? position = null;
+            relay.SetPositionWpf += target => position = target;
+
+            Run("tap Right");
+            Assert.Equal(e2DViewerImageTypes.Right, Viewer.Current2DImageFormat);
+            Run("tap Gray");
+            Assert.Equal(ColorFormatId.Gray, Viewer.Current2DColorFormat);
+            Run("tap Data");
+            Assert.Equal(DimensionId.e3D, Viewer.CurrentDimension);
+            Assert.True(relay.IsVisible);
+            WaitFor(() => received > 0);
+            Run("tap Front");
+            Assert.Equal(e3DCameraPosition.Front, Viewer.Current3DCameraPosition);
+            Assert.Equal(e3DCameraPosition.Front, position);
+            Run("tap Gray");
+            Assert.Equal(ColorFormatId.Gray, Viewer.Current3DColorFormat);
+        }
+
+        [Fact]
+        public void SidebarParametersAreWrittenToTheSensor()
+        {
+            OpenViewer(1);
+            var page = Host.Render();
+            Assert.Contains("Exposure time [us]", page);
+            var slider = Regex.Match(page, @"<(\d+) Slider: 4000 ").Groups[1].Value;
+            Run($"type {slider} 6000");
+            WaitFor(() => Sensor("ExposureTime") == "6000");
+            // The slider's entry refuses a value above the parameter's maximum.
+            Run($"type {int.Parse(slider) + 1} 50000");
+            Thread.Sleep(300);
+            Assert.Equal("6000", Sensor("ExposureTime"));
+
+            Run("tap ADVANCED");
+            page = Host.Render();
+            var picker = Regex.Match(page, @"<(\d+) [^>]*Onboard LED").Groups[1].Value;
+            Run($"type {picker} Pattern projector");
+            WaitFor(() => Sensor("Illumination") == "Projector");
+        }
+
+        private string Sensor(string parameterId)
+        {
+            using var driver = Connect(Stereo).Result;
+            return Value(driver, parameterId).Result?.ToString();
+        }
+
+        [Theory]
+        [InlineData(1, DataTagNames.LeftRectified)]
+        [InlineData(2, DataTagNames.Amplitude)]
+        public void DeviceInformationDrawsThePreviewBesideTheIdentificationTags(int sensor, DataTagNames tag)
+        {
+            Do($"tap SELECT@{sensor}");
+            // The set up task opens the wizard start; "Start with Current" goes on to the device information.
+            Host.RunOnMainThread(() => Host.Container.Resolve<IRouter>().GoPageDown(eTaskId.SetUp));
+            Run("tap Start with Current");
+            WaitFor(() => PageName == "DeviceInformationPage");
+            WaitFor(() => Host.Render().Contains("<3 Location tag"));
+
+            WaitFor(() => Camera.HasImage(tag));
+            var image = Camera.GetImage(tag);
+            var drawn = Paint();
+            // Some pixels of the image are drawn (the view fits the image into the canvas).
+            Assert.Contains(new[] { (20, 20), (image.Width / 2, image.Height / 2), (image.Width - 20, image.Height - 20) },
+                p => At(drawn, image.Width, image.Height, p.Item1, p.Item2).Alpha == 255);
         }
     }
 }

@@ -144,10 +144,7 @@ public class ViewerTaskPageViewModel : BasePageViewModel
                         };
                         break;
                     default:
-                        ImageViewerViewModel.SidebarViewModel.ParameterGroups = new List<ParameterGroupModel>
-                        {
-                            ParameterGroupModelsRepository.GetParameterList(TaskGroups[id], Device.Type)
-                        };
+                        ImageViewerViewModel.SidebarViewModel.ParameterGroups = SensorTaskGroups(id);
                         break;
                 }
 
@@ -192,12 +189,16 @@ public class ViewerTaskPageViewModel : BasePageViewModel
             // The SR3D viewer tasks show the group of their name for the device's sensor type.
             case var task when TaskGroups.ContainsKey(task):
                 ImageViewerViewModel.SidebarViewModel.ParameterSet = eParameterSet.Current;
-                ImageViewerViewModel.SidebarViewModel.ParameterGroups = new List<ParameterGroupModel>
-                {
-                    ParameterGroupModelsRepository.GetParameterList(TaskGroups[task], Device.Type)
-                };
+                ImageViewerViewModel.SidebarViewModel.ParameterGroups = SensorTaskGroups(task);
                 break;
         }
+    }
+
+    /// <summary>The group of the task for the device's sensor type; none when that type has no such group.</summary>
+    private List<ParameterGroupModel> SensorTaskGroups(eTaskId id)
+    {
+        var group = ParameterGroupModelsRepository.GetParameterList(TaskGroups[id], Device.Type);
+        return group.BasicParameters == null ? new List<ParameterGroupModel>() : new List<ParameterGroupModel> { group };
     }
 
     private static readonly Dictionary<eTaskId, ParameterGroupModelsRepository.ParameterGroup> TaskGroups = new()
