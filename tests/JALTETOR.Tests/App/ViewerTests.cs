@@ -25,10 +25,18 @@ namespace JALTETOR.Tests.App
         /// <summary>Connects the N-th sensor of the overview (1 stereo, 2 ToF) and opens its viewer ("Outgoing Data").</summary>
         private void OpenViewer(int sensor)
         {
-            Do($"tap SELECT@{sensor}");
+            SelectSensor(sensor);
             Run("tap Outgoing Data");
             WaitFor(() => PageName == "ViewerTaskPage");
             WaitFor(() => Viewer.MaxContainerIndex > 0);
+        }
+
+        /// <summary>Selects the N-th sensor of the overview once both are listed (the search may still be running).</summary>
+        private void SelectSensor(int sensor)
+        {
+            WaitFor(() => Host.Render().Contains("127.0.0.2"));
+            Do($"tap SELECT@{sensor}");
+            WaitFor(() => PageName == "DashboardPage");
         }
 
         /// <summary>
@@ -278,7 +286,7 @@ namespace JALTETOR.Tests.App
         [InlineData(2, DataTagNames.Amplitude)]
         public void DeviceInformationDrawsThePreviewBesideTheIdentificationTags(int sensor, DataTagNames tag)
         {
-            Do($"tap SELECT@{sensor}");
+            SelectSensor(sensor);
             // The set up task opens the wizard start; "Start with Current" goes on to the device information.
             Host.RunOnMainThread(() => Host.Container.Resolve<IRouter>().GoPageDown(eTaskId.SetUp));
             Run("tap Start with Current");
