@@ -80,15 +80,17 @@ namespace HeadlessHost
         /// <summary>
         /// Waits until nothing is queued or running, no async void method of the app is still open (or it
         /// waits for the user) and the app has posted no work for the settle time (background work such as a
-        /// device search comes back within it); false when that did not happen within the timeout.
+        /// device search comes back within it); false when that did not happen within the timeout. Work that goes on
+        /// steadily (live images redrawn each frame) counts as settled once it has lasted a few settle times.
         /// </summary>
         public bool WaitIdle(TimeSpan timeout, TimeSpan? settle = null)
         {
             var end = DateTime.UtcNow + timeout;
             var quiet = settle ?? TimeSpan.FromMilliseconds(500);
+            var steady = DateTime.UtcNow + 4 * quiet;
             lock (_idleLock)
             {
-                while (!IsIdle || DateTime.UtcNow - new DateTime(Interlocked.Read(ref _lastWorkTicks)) < quiet)
+                while (!IsIdle || DateTime.UtcNow - new DateTime(Interlocked.Read(ref _lastWorkTicks)) < quiet && DateTime.UtcNow < steady)
                 {
                     var left = end - DateTime.UtcNow;
                     if (left <= TimeSpan.Zero) return false;

@@ -22,10 +22,17 @@ namespace JALTETOR.Tests.App
         private ViewerControlModel Viewer => Host.Container.Resolve<IViewerControlService>().ViewerControlModel;
         private CameraModel Camera => Host.Container.Resolve<ICameraService>().CameraModel;
 
-        /// <summary>Connects the N-th sensor of the overview (1 stereo, 2 ToF) and opens its viewer ("Outgoing Data").</summary>
+        /// <summary>
+        /// Connects the N-th sensor of the overview (1 stereo, 2 ToF), switches to the user who may explore it and opens its viewer
+        /// ("Outgoing Data").
+        /// </summary>
         private void OpenViewer(int sensor)
         {
             SelectSensor(sensor);
+            Do(sensor == 1 ? "tap Username" : "tap FirmwareUpdateUser");
+            Do("tap Switch User");
+            Do("type Username User");
+            Do("tap Submit");
             Run("tap Outgoing Data");
             WaitFor(() => PageName == "ViewerTaskPage");
             WaitFor(() => Viewer.MaxContainerIndex > 0);
