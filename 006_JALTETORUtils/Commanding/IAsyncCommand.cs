@@ -9,6 +9,5 @@ namespace JALTETOR.Utils.Commanding
 
     public interface IAsyncCommand<T> : ICommand
     {
-        void RaiseCanExecuteChanged();
     }
 }
