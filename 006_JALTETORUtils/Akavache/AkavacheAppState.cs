@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Threading.Tasks;
 using Akavache;
 using JALTETOR.Utils.Akavache.ContainerWrappers.Secure;
@@ -52,16 +51,9 @@ namespace JALTETOR.Utils.Akavache
         {
             var buffered = await _readBuffer.TryGet<T>(key);
             if (buffered.found) return buffered;
-            try
-            {
-                var value = await _cache.GetObject<T>(key);
-                await _readBuffer.Put(key, value);
-                return (true, value);
-            }
-            catch (KeyNotFoundException)
-            {
-                return (false, default);
-            }
+            var stored = await _cache.TryGetObject<T>(key);
+            if (stored.found) await _readBuffer.Put(key, stored.value);
+            return stored;
         }
     }
 }

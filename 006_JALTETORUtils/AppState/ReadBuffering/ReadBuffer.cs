@@ -1,6 +1,6 @@
-using System.Collections.Generic;
 using System.Threading.Tasks;
 using Akavache;
+using JALTETOR.Utils.Akavache;
 using JALTETOR.Utils.Akavache.ContainerWrappers.Memory;
 
 namespace JALTETOR.Utils.AppState.ReadBuffering
@@ -25,17 +25,7 @@ namespace JALTETOR.Utils.AppState.ReadBuffering
             _cache = inMemoryBlobCache.BlobCache;
         }
 
-        public async Task<(bool found, T value)> TryGet<T>(string key)
-        {
-            try
-            {
-                return (true, await _cache.GetObject<T>(key));
-            }
-            catch (KeyNotFoundException)
-            {
-                return (false, default);
-            }
-        }
+        public Task<(bool found, T value)> TryGet<T>(string key) => _cache.TryGetObject<T>(key);
 
         public Task Put<T>(string key, T value) => _cache.InsertObject(key, value);
 
