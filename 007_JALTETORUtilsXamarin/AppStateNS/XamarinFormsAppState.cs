@@ -23,6 +23,7 @@ namespace JALTETOR.Utils.Xamarin.AppStateNS
     {
         private readonly IAppState _appState;
         private readonly List<string> _pageHistory;
+        private ContentPage _currentContentPage;
 
         public XamarinFormsAppState(IAppState appState, List<string> pageHistory)
         {
@@ -32,14 +33,10 @@ namespace JALTETOR.Utils.Xamarin.AppStateNS
 
         public event Action CurrentContentPageChanged;
 
-        public ContentPage CurrentContentPage { get; private set; }
-
-        public INavigation CurrentNavigation => CurrentContentPage?.Navigation;
-
         public void SetCurrentContentPage(ContentPage page)
         {
-            if (ReferenceEquals(CurrentContentPage, page)) return;
-            CurrentContentPage = page;
+            if (ReferenceEquals(_currentContentPage, page)) return;
+            _currentContentPage = page;
             _pageHistory.Add(page?.GetType().Name);
             CurrentContentPageChanged?.Invoke();
         }
