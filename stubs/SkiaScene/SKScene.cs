@@ -1,5 +1,5 @@
 // Stand-in for SkiaScene's ISKScene / SKScene / ISKSceneRenderer (package SkiaScene, not served here):
-// a scene drawn through a view transform that can be zoomed, moved and rotated.
+// a scene drawn through a view transform that can be zoomed and moved.
 using System;
 using SkiaSharp;
 
@@ -17,22 +17,18 @@ namespace SkiaScene
         /// <summary>View point that MoveToPoint brings a canvas point to.</summary>
         SKPoint ScreenCenter { get; set; }
         float GetScale();
-        float GetAngleInRadians();
-        SKPoint GetCenter();
         SKPoint GetCanvasPointFromViewPoint(SKPoint viewPoint);
         void Render(SKCanvas canvas);
         void Zoom(SKPoint point, float scale);
         void ZoomByScaleFactor(SKPoint point, float scaleFactor);
         void MoveToPoint(SKPoint point);
         void MoveByVector(SKPoint viewVector);
-        void RotateByRadiansDelta(SKPoint point, float radians);
     }
 
     public class SKScene : ISKScene
     {
         private readonly ISKSceneRenderer _sceneRenderer;
         private SKMatrix _matrix = SKMatrix.Identity; // canvas -> view
-        private float _angleInRadians;
 
         public SKScene(ISKSceneRenderer sceneRenderer)
         {
@@ -45,10 +41,6 @@ namespace SkiaScene
 
         public float GetScale() => (float)Math.Sqrt(_matrix.ScaleX * _matrix.ScaleX + _matrix.SkewY * _matrix.SkewY);
 
-        public float GetAngleInRadians() => _angleInRadians;
-
-        public SKPoint GetCenter() => GetCanvasPointFromViewPoint(ScreenCenter);
-
         public SKPoint GetCanvasPointFromViewPoint(SKPoint viewPoint) =>
             _matrix.TryInvert(out var inverse) ? inverse.MapPoint(viewPoint) : viewPoint;
 
@@ -56,7 +48,7 @@ namespace SkiaScene
         {
             canvas.Save();
             canvas.Concat(ref _matrix);
-            _sceneRenderer.Render(canvas, _angleInRadians, GetCenter(), GetScale());
+            _sceneRenderer.Render(canvas, 0, GetCanvasPointFromViewPoint(ScreenCenter), GetScale());
             canvas.Restore();
         }
 
@@ -81,12 +73,6 @@ namespace SkiaScene
         public void MoveByVector(SKPoint viewVector)
         {
             _matrix = _matrix.PostConcat(SKMatrix.CreateTranslation(viewVector.X, viewVector.Y));
-        }
-
-        public void RotateByRadiansDelta(SKPoint point, float radians)
-        {
-            _matrix = _matrix.PreConcat(SKMatrix.CreateRotation(radians, point.X, point.Y));
-            _angleInRadians += radians;
         }
     }
 }

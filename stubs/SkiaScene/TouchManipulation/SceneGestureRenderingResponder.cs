@@ -11,15 +11,12 @@ namespace SkiaScene.TouchManipulation
 {
     public enum TouchManipulationMode
     {
-        PanOnly,
         IsotropicScale,
-        ScaleRotate,
     }
 
     public interface ISceneGestureResponder
     {
         void StartResponding();
-        void StopResponding();
     }
 
     public class SceneGestureRenderingResponder : ISceneGestureResponder
@@ -46,12 +43,6 @@ namespace SkiaScene.TouchManipulation
             _touchGestureRecognizer.OnPinch += OnPinch;
         }
 
-        public void StopResponding()
-        {
-            _touchGestureRecognizer.OnPan -= OnPan;
-            _touchGestureRecognizer.OnPinch -= OnPinch;
-        }
-
         private void OnPan(object sender, PanEventArgs e)
         {
             _scene.MoveByVector(e.NewPoint - e.PreviousPoint);
@@ -60,23 +51,10 @@ namespace SkiaScene.TouchManipulation
 
         private void OnPinch(object sender, PinchEventArgs e)
         {
-            if (TouchManipulationMode == TouchManipulationMode.PanOnly)
-            {
-                OnPan(sender, e);
-                return;
-            }
-
             var previous = e.PreviousPoint - e.PivotPoint;
             var current = e.NewPoint - e.PivotPoint;
-            var pivot = _scene.GetCanvasPointFromViewPoint(e.PivotPoint);
-            if (TouchManipulationMode == TouchManipulationMode.ScaleRotate)
-            {
-                var angle = (float)(Math.Atan2(current.Y, current.X) - Math.Atan2(previous.Y, previous.X));
-                _scene.RotateByRadiansDelta(pivot, angle);
-            }
-
             if (previous.Length > 0)
-                _scene.ZoomByScaleFactor(pivot, current.Length / previous.Length);
+                _scene.ZoomByScaleFactor(_scene.GetCanvasPointFromViewPoint(e.PivotPoint), current.Length / previous.Length);
             Invalidate();
         }
 
