@@ -4,11 +4,8 @@ namespace Xamarin.Forms
 {
     public static class Forms
     {
-        public static bool IsInitialized { get; private set; }
-
         public static void Init()
         {
-            IsInitialized = true;
         }
     }
 }

@@ -6,13 +6,8 @@ namespace Xamarin.Forms.Platform.WPF
 {
     public class FormsApplicationPage : Window
     {
-        public Application Application { get; private set; }
-
         public void LoadApplication(Application application)
         {
-            Application.Current = application;
-            Application = application;
-            Title = application.MainPage?.Title ?? Title;
         }
     }
 }

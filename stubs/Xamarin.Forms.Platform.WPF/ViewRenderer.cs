@@ -8,29 +8,15 @@ namespace Xamarin.Forms.Platform.WPF
 {
     public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
     {
-        public ElementChangedEventArgs(TElement oldElement, TElement newElement)
-        {
-            OldElement = oldElement;
-            NewElement = newElement;
-        }
-
         public TElement OldElement { get; }
         public TElement NewElement { get; }
     }
 
-    public class ViewRenderer<TElement, TNativeElement> : ContentControl, IDisposable
+    public class ViewRenderer<TElement, TNativeElement> : ContentControl
         where TElement : View where TNativeElement : FrameworkElement
     {
-        public TElement Element { get; private set; }
-        public TNativeElement Control { get; private set; }
-
-        /// <summary>Called by the platform when the renderer gets (or loses) its Forms element.</summary>
-        public void SetElement(TElement element)
-        {
-            var oldElement = Element;
-            Element = element;
-            OnElementChanged(new ElementChangedEventArgs<TElement>(oldElement, element));
-        }
+        public TElement Element { get; }
+        public TNativeElement Control { get; }
 
         protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e)
         {
@@ -38,28 +24,14 @@ namespace Xamarin.Forms.Platform.WPF
 
         protected void SetNativeControl(TNativeElement control)
         {
-            Control = control;
-            Content = control;
-        }
-
-        public void Dispose()
-        {
-            Dispose(true);
-            GC.SuppressFinalize(this);
         }
 
         protected virtual void Dispose(bool disposing)
         {
-            if (disposing) Content = null;
         }
     }
 
     public class FrameRenderer : ViewRenderer<Frame, Border>
     {
-        protected override void OnElementChanged(ElementChangedEventArgs<Frame> e)
-        {
-            base.OnElementChanged(e);
-            if (e.NewElement != null && Control == null) SetNativeControl(new Border());
-        }
     }
 }
