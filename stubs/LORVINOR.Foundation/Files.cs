@@ -18,7 +18,7 @@ namespace LORVINOR.Foundation.VsxFactory
     /// </summary>
     public class FirmwareFile
     {
-        public const string Magic = "LORVINOR-FIRMWARE";
+        private const string Magic = "LORVINOR-FIRMWARE";
 
         public int VersionMajor { get; set; }
         public int VersionMinor { get; set; }

@@ -145,9 +145,6 @@ namespace LORVINOR.Foundation.Communication.Vsx.Message
     {
         public VsxMessageType MessageType => VsxMessageType.LogMessage;
         public LORVINOR.Foundation.Protocol.Xml.Vsx.LogMessageTypes Type { get; set; }
-        public ulong Timestamp { get; set; }
         public string Text { get; set; }
-
-        public override string ToString() => $"{Type}: {Text}";
     }
 }

@@ -34,7 +34,7 @@ namespace LORVINOR.Foundation.Protocol.Xml.Vsx
     public enum LogMessageTypes { Info = 1, Error = 2 }
 
     /// <summary>Keys of the feature table that answers a version request.</summary>
-    public enum Features { FirmwareVersion, SensorType, RescueVersion }
+    public enum Features { RescueVersion }
 
     /// <summary>A status message of a firmware update, e.g. &lt;Msg Device Product Version Category Type State&gt;progress&lt;/Msg&gt;.</summary>
     public class StatusMessage

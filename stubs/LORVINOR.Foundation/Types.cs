@@ -21,10 +21,9 @@ namespace LORVINOR.Types
     {
         public ErrorId Id { get; set; }
         public string Message { get; set; } = string.Empty;
-
-        public override string ToString() => $"{Id}: {Message}";
     }
 
+    /// <summary>A sensor found on the network or connected; the link data (physical address, port, protocol) is not kept: nothing reads it.</summary>
     public class Device
     {
         public Device()
@@ -34,23 +33,16 @@ namespace LORVINOR.Types
         public Device(PhysicalAddress physicalAddress, int port, string ipAddress, string portName, string networkMask, string gateway,
             string macAddress, string identifier, string firmwareVersion, string sensorType, string protocol)
         {
-            PhysicalAddress = physicalAddress;
-            Port = port;
             IpAddress = ipAddress;
-            PortName = portName;
             NetworkMask = networkMask;
             Gateway = gateway;
             MacAddress = macAddress;
             Identifier = identifier;
             FirmwareVersion = firmwareVersion;
             SensorType = sensorType;
-            Protocol = protocol;
         }
 
-        public PhysicalAddress PhysicalAddress { get; set; }
-        public int Port { get; set; }
         public string IpAddress { get; set; }
-        public string PortName { get; set; }
         public string NetworkMask { get; set; }
         public string Gateway { get; set; }
         public string MacAddress { get; set; }
@@ -58,10 +50,9 @@ namespace LORVINOR.Types
         public string Identifier { get; set; }
         public string FirmwareVersion { get; set; }
         public string SensorType { get; set; }
-        public string Protocol { get; set; }
     }
 
-    /// <summary>One step of a firmware update: a state code and a message.</summary>
+    /// <summary>One step of a firmware update; only its message is kept: nothing reads the state code or the step count.</summary>
     public class FirmwareState
     {
         public FirmwareState()
@@ -70,20 +61,14 @@ namespace LORVINOR.Types
 
         public FirmwareState(int state, string msg)
         {
-            State = state;
             Msg = msg;
         }
 
         public FirmwareState(int state, string msg, int step, int steps) : this(state, msg)
         {
-            Step = step;
-            Steps = steps;
         }
 
-        public int State { get; set; }
         public string Msg { get; set; }
-        public int Step { get; set; }
-        public int Steps { get; set; }
     }
 
     public class FirmwareVersion
@@ -92,7 +77,5 @@ namespace LORVINOR.Types
         public int Minor { get; set; }
         public int Revision { get; set; }
         public int Build { get; set; }
-
-        public override string ToString() => $"{Major}.{Minor}.{Revision}.{Build}";
     }
 }

@@ -71,18 +71,17 @@ namespace LORVINOR.Foundation.VsxFactory
 
         public void SetConnectionSettings(string sensorType, string serialPort, int baudrate, string address, TheSensor.ConnectionType connectionType)
         {
-            TheSensor.Instance.Sensortype = sensorType;
             SetConnectionSettings(serialPort, baudrate, connectionType);
         }
 
+        /// <summary>The bus type is not simulated: any serial port reaches the sensor on it.</summary>
         public void SetConnectionSettings(string serialPort, int baudrate, TheSensor.ConnectionType connectionType)
         {
             _serialPort = serialPort;
             _baudrate = baudrate;
-            TheSensor.Instance.CurrentConnectionType = connectionType;
         }
 
-        /// <summary>Opens the serial port set by SetConnectionSettings; a simulated sensor of the set type must sit on it.</summary>
+        /// <summary>Opens the serial port set by SetConnectionSettings; a simulated sensor of the type set in TheSensor must sit on it.</summary>
         public bool StartConnection()
         {
             var sensor = SimulatedSensors.FindSerial(_serialPort);
@@ -200,15 +199,8 @@ namespace LORVINOR.Foundation.VsxFactory
             SimulatedSensors.All.FirstOrDefault(s => string.Equals(s.MacAddress, macAddress, StringComparison.OrdinalIgnoreCase))?.SetNetwork(ipAddress, networkMask, gateway);
         }
 
-        public void sendGetVersionMessage() => Request(s =>
-        {
-            var features = new Hashtable
-            {
-                [Features.FirmwareVersion] = s.FirmwareVersion,
-                [Features.SensorType] = s.SensorType,
-            };
-            VersionReceived?.Invoke(SimulatedSensor.XmlVersion, features);
-        });
+        /// <summary>A simulated sensor has no rescue firmware, so its feature table holds no RescueVersion.</summary>
+        public void sendGetVersionMessage() => Request(s => VersionReceived?.Invoke(SimulatedSensor.XmlVersion, new Hashtable()));
 
         /// <summary>Sends a firmware file; the sensor reports its progress by status messages (XmlStatusDataReceived) that come spaced out.</summary>
         public void sendFirmwareupdate(string fileName)

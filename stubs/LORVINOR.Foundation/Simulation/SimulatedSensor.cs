@@ -475,7 +475,7 @@ namespace LORVINOR.Foundation.Simulation
 
         private void Log(LogMessageTypes type, string text)
         {
-            var message = new VsxLogMessage { Type = type, Timestamp = Time, Text = text };
+            var message = new VsxLogMessage { Type = type, Text = text };
             Clients().ForEach(c => c.Deliver(message));
         }
 

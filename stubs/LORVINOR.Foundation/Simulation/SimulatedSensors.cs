@@ -15,8 +15,8 @@ namespace LORVINOR.Foundation.Simulation
     /// </summary>
     public static class SimulatedSensors
     {
-        public const string SensorsVariable = "LORVINOR_SIMULATED_SENSORS";
-        public const string FirmwareStepVariable = "LORVINOR_SIMULATED_FIRMWARE_STEP_MS";
+        private const string SensorsVariable = "LORVINOR_SIMULATED_SENSORS";
+        private const string FirmwareStepVariable = "LORVINOR_SIMULATED_FIRMWARE_STEP_MS";
         public const string DefaultSensors = "127.0.0.1=SR3D_STEREO@1.5.0;127.0.0.2=SR3D_TOF@0.9.0";
 
         private static readonly object Lock = new object();
