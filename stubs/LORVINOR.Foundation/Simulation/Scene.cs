@@ -34,7 +34,7 @@ namespace LORVINOR.Foundation.Simulation
             ["Distance"] = new[] { "Distance" },
         };
 
-        public static VsxDynamicContainer Render(string sensorType, Dictionary<string, string> p, ulong frame, ulong triggers, ulong parameterSet, ulong time)
+        public static VsxDynamicContainer Render(string sensorType, Dictionary<string, string> p, ulong frame, ulong parameterSet, ulong time)
         {
             var stereo = sensorType == "SR3D_STEREO";
             var tags = Outputs[p["OutputMode"]];
@@ -140,7 +140,7 @@ namespace LORVINOR.Foundation.Simulation
             container.Add("Transformation", new VsxTransformationMessage { QuaternionQ0 = 1 });
             container.Add("CaptureInfo", new VsxCaptureInformationMessage
             {
-                TriggerCtr = triggers,
+                TriggerCtr = frame,
                 ParameterId = parameterSet,
                 JobId = 1,
                 FrameCounter = frame,

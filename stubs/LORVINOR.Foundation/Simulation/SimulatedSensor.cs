@@ -36,7 +36,7 @@ namespace LORVINOR.Foundation.Simulation
         private Dictionary<string, string> _values, _saved, _defaults;
         private Dictionary<string, string> _licenses = new Dictionary<string, string>();
         private CancellationTokenSource _running;
-        private ulong _frameCounter, _triggerCounter, _parameterChanges;
+        private ulong _frameCounter, _parameterChanges;
         private bool _updating;
 
         public SimulatedSensor(int number, string ipAddress, string sensorType, string firmwareVersion)
@@ -252,27 +252,10 @@ namespace LORVINOR.Foundation.Simulation
             return null;
         }
 
-        /// <summary>Commands of the sensor's test system: echo, uptime (s), status &lt;item&gt;, frames.</summary>
+        /// <summary>The sensor's test system knows one command: echo.</summary>
         public (string output, string status) TestSystem(string command, string input)
         {
-            switch (command)
-            {
-                case "echo":
-                    return (input ?? string.Empty, "OK");
-                case "uptime":
-                    return ((Time / 1_000_000).ToString(CultureInfo.InvariantCulture), "OK");
-                case "frames":
-                    return (_frameCounter.ToString(CultureInfo.InvariantCulture), "OK");
-                case "status":
-                    StatusNode(false);
-                    lock (_lock)
-                    {
-                        return _status.TryGetValue(input ?? string.Empty, out var item) ? (item.value, "OK") : ($"No status item '{input}'", "ERROR");
-                    }
-
-                default:
-                    return ($"Unknown command '{command}'", "ERROR");
-            }
+            return command == "echo" ? (input ?? string.Empty, "OK") : ($"Unknown command '{command}'", "ERROR");
         }
 
         public void Subscribe(PFVsxFactory client, bool subscribe)
@@ -311,7 +294,6 @@ namespace LORVINOR.Foundation.Simulation
                 ("System", "Temperature", "Temperature", ValueTypes.Single, temperature, null),
                 ("System", "AcquisitionState", "Acquisition state", ValueTypes.Enumeration, state, new[] { "Idle", "Acquiring", "Updating" }),
                 ("Acquisition", "FrameCounter", "Frames", ValueTypes.Integer64, _frameCounter.ToString(CultureInfo.InvariantCulture), null),
-                ("Acquisition", "TriggerCounter", "Triggers", ValueTypes.Integer64, _triggerCounter.ToString(CultureInfo.InvariantCulture), null),
             };
             var root = new XElement("Status");
             lock (_lock)
@@ -456,7 +438,7 @@ namespace LORVINOR.Foundation.Simulation
 
             if (trigger)
             {
-                Task.Run(Trigger);
+                Task.Run(() => Trigger(auto: false));
             }
 
             if (licenses)
@@ -529,8 +511,6 @@ namespace LORVINOR.Foundation.Simulation
             }
         }
 
-        private void Trigger() => Trigger(auto: false);
-
         /// <summary>A container with a file message per licence text the installed firmware brought (none: an empty container).</summary>
         private void SendLicenses()
         {
@@ -556,10 +536,9 @@ namespace LORVINOR.Foundation.Simulation
                 values = new Dictionary<string, string>(_values);
                 frame = ++_frameCounter;
                 changes = _parameterChanges;
-                _triggerCounter++;
             }
 
-            var container = Scene.Render(SensorType, values, frame, _triggerCounter, changes, Time);
+            var container = Scene.Render(SensorType, values, frame, changes, Time);
             lock (_lock)
             {
                 if (auto && !(_values["TriggerEnabled"] == "1" && _values["TriggerSource"] == "AutoTrigger"))
