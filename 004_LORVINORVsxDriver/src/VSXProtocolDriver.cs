@@ -133,7 +133,6 @@ namespace LORVINOR.VsxDriver
             _parameterList = new List<Parameter>();
             _firmwareUpdateError = new Error();
             _firmwareStateChannel = Channel.CreateUnbounded<FirmwareState>();
-            WaitTimeout = DEFAULT_ETHERNET_TIMEOUT_MS;
             _vsxFactory.GetAllDataReceived += _vsxFactory_GetAllDataReceived;
             _vsxFactory.GetSingleDataReceived += _vsxFactory_GetSingleDataReceived;
             _vsxFactory.AcceptDataReceived += _vsxFactory_AcceptDataReceived;
