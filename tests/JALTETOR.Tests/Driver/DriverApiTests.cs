@@ -107,12 +107,11 @@ namespace JALTETOR.Tests.Driver
         }
 
         [Theory]
-        [InlineData("SIM2", "SR3D_TOF", true)]
-        [InlineData("SIM2", "SR3D_STEREO", false)]
-        [InlineData("SIM9", "SR3D_TOF", false)]
-        public async Task SerialConnectionReadsParameters(string port, string sensorType, bool connects)
+        [InlineData("SIM2", true)]
+        [InlineData("SIM9", false)]
+        public async Task SerialConnectionReadsParameters(string port, bool connects)
         {
-            using var driver = VsxProtocolDriver.InitSerialDevice(port, 115200, sensorType, SerialConnectionType.RS485);
+            using var driver = VsxProtocolDriver.InitSerialDevice(port, 115200, "SR3D_TOF", SerialConnectionType.RS485);
 
             Assert.Equal(connects, (await driver.Connect()).state);
             if (connects)

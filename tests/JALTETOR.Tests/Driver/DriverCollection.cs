@@ -51,7 +51,7 @@ namespace JALTETOR.Tests.Driver
             return image.ImageData.Average(b => (double)b);
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             SimulatedSensors.Reset();
         }

@@ -122,7 +122,8 @@ namespace JALTETOR.Tests.Driver
             File.WriteAllText(update, "LORVINOR-FIRMWARE\nSensorType=SR3D_STEREO\nVersion=1.6.2.40\npayload");
             var other = TempFile(".txt");
             File.WriteAllText(other, "no firmware");
-            Assert.Equal((true, 1, 6), (VsxProtocolDriver.GetFirmwareVersion(update).state, VsxProtocolDriver.GetFirmwareVersion(update).version.Major, VsxProtocolDriver.GetFirmwareVersion(update).version.Minor));
+            var read = VsxProtocolDriver.GetFirmwareVersion(update);
+            Assert.Equal((true, 1, 6), (read.state, read.version.Major, read.version.Minor));
             Assert.Equal(ErrorId.FileFormatError, VsxProtocolDriver.GetFirmwareVersion(other).error.Id);
             using var driver = await Connect(Stereo);
 

@@ -26,7 +26,7 @@ namespace JALTETOR.Tests.Model
 {
     /// <summary>The model's jobs through its services as ModelModule registers them, on the simulated sensors.</summary>
     [Collection(DriverCollection.Name)]
-    public class ModelTests : SimulatedSensorTest, IDisposable
+    public class ModelTests : SimulatedSensorTest
     {
         private readonly IContainer _container = Build();
 
@@ -204,11 +204,12 @@ namespace JALTETOR.Tests.Model
             Assert.Equal(new[] { "3" }, joblist.Where(j => j.IsActive).Select(j => j.Id));
             Assert.True((await jobs.SetCurrentJob(joblist[0])).success);
 
-            Assert.Equal((joblist[0].Id, joblist[0].Name), ((await jobs.GetCurrentJob()).job.Id, (await jobs.GetCurrentJob()).job.Name));
+            var current = (await jobs.GetCurrentJob()).job;
+            Assert.Equal((joblist[0].Id, joblist[0].Name), (current.Id, current.Name));
             Assert.True((await jobs.SetCurrentJob(joblist[2])).success);
         }
 
-        public new void Dispose()
+        public override void Dispose()
         {
             Get<IDeviceManagerService>().DisconnectAll().Wait();
             _container.Dispose();
