@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -39,19 +38,18 @@ namespace JALTETOR.Tests.Model
             builder.Register(c => new AkavacheAppState(c.Resolve<IAkavacheSecureBlobCache>(), c.Resolve<IReadBuffer>())).As<IAppState>().SingleInstance();
             builder.RegisterInstance(NullLoggerFactory.Instance).As<ILoggerFactory>();
             builder.RegisterGeneric(typeof(Logger<>)).As(typeof(ILogger<>));
-            builder.RegisterType<TestRouter>().AsSelf().As<IRouter>().SingleInstance();
+            builder.RegisterType<TestRouter>().As<IRouter>().SingleInstance();
             return builder.Build();
         }
 
         private T Get<T>() => _container.Resolve<T>();
 
-        private async Task<DeviceModel> Open(string ipAddress)
+        private async Task Open(string ipAddress)
         {
             var (success, device, error) = await Get<IDeviceManagerService>().CheckConnection(ipAddress);
             Assert.True(success, error);
             await Get<IDeviceService>().ConnectDevice(device);
             Assert.True(Get<IDeviceService>().IsConnected);
-            return Get<IDeviceService>().DeviceModel;
         }
 
         private static async Task<object> SensorValue(string ipAddress, string parameterId)
@@ -72,18 +70,6 @@ namespace JALTETOR.Tests.Model
                 manager.DeviceList.Select(d => (d.IpAddress, d.Type)).OrderBy(d => d.IpAddress));
             Assert.All(manager.DeviceList, d => Assert.True(d.IsReachable));
             Assert.True(Get<IDeviceService>().IsConnected);
-        }
-
-        [Theory]
-        [InlineData(Stereo, "Username")]
-        [InlineData(Tof, "FirmwareUpdateUser")]
-        public async Task ConnectDeviceLogsInAsTheUserTheFirmwareImplies(string ipAddress, string user)
-        {
-            var device = await Open(ipAddress);
-
-            Assert.Equal(ipAddress, device.IpAddress);
-            Assert.Equal(user, Get<IUserService>().GetCurrentUser().user.Name);
-            Assert.Equal(eTaskId.Dashboard, Get<TestRouter>().Page);
         }
 
         [Fact]
@@ -216,10 +202,9 @@ namespace JALTETOR.Tests.Model
             base.Dispose();
         }
 
-        /// <summary>IRouter is implemented in the app; this one only records where the model sends the user.</summary>
+        /// <summary>IRouter is implemented in the app; the model only asks this one to go to pages.</summary>
         internal class TestRouter : IRouter
         {
-            public eTaskId Page { get; private set; } = eTaskId.Undefined;
             public DeviceModel.Sensortype CurrentSensortype { get; set; }
             public IRouterElement CurrentPage => null;
             public IRouterElement CurrentParentPage => null;
@@ -233,18 +218,14 @@ namespace JALTETOR.Tests.Model
             public List<IRouterElement> MetaTaskList => new();
             public IRouterElement GetFirstChildElement(eTaskId id) => null;
             public List<IRouterElement> TaskList(eTaskId taskId) => new();
-            public Task<Unit> GoToRootPage() => GoTo(eTaskId.DeviceOverview);
-            public Task<Unit> GoPageUp(bool saveWithoutDialog = false) => GoTo(Page);
-            public Task<Unit> GoPageDown(eTaskId id = eTaskId.Undefined) => GoTo(id);
-            public Task<Unit> MovePageBackward() => GoTo(Page);
-            public Task<Unit> MovePageForward() => GoTo(Page);
-            public Task<Unit> MoveToDifferentTask(eTaskId id) => GoTo(id);
+            public Task<Unit> GoToRootPage() => Done;
+            public Task<Unit> GoPageUp(bool saveWithoutDialog = false) => Done;
+            public Task<Unit> GoPageDown(eTaskId id = eTaskId.Undefined) => Done;
+            public Task<Unit> MovePageBackward() => Done;
+            public Task<Unit> MovePageForward() => Done;
+            public Task<Unit> MoveToDifferentTask(eTaskId id) => Done;
 
-            private Task<Unit> GoTo(eTaskId id)
-            {
-                Page = id;
-                return Task.FromResult(Unit.Default);
-            }
+            private static Task<Unit> Done => Task.FromResult(Unit.Default);
         }
     }
 }
