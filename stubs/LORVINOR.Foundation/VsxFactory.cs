@@ -136,7 +136,7 @@ namespace LORVINOR.Foundation.VsxFactory
                 ErrorReceived?.Invoke("SetParameter", error);
             }
 
-            var (node, _) = s.ConfigurationNode(configId);
+            var node = s.ConfigurationNode(configId);
             if (node != null)
             {
                 GetConfigDataReceived?.Invoke(node);

@@ -165,10 +165,11 @@ namespace LORVINOR.Foundation.Simulation
         /// <summary>The settings: a Settings element with one Configuration element per configuration, each holding its Parameter elements.</summary>
         public XmlNode SettingsNode() => ToXmlNode(Settings(_definitions, true));
 
-        public (XmlNode node, string error) ConfigurationNode(string configId)
+        /// <summary>The settings with only the given configuration; null when the sensor has none of that id.</summary>
+        public XmlNode ConfigurationNode(string configId)
         {
             var definitions = _definitions.Where(d => d.Config == configId).ToList();
-            return definitions.Count == 0 ? (null, $"No configuration {configId}") : (ToXmlNode(Settings(definitions, true)), null);
+            return definitions.Count == 0 ? null : ToXmlNode(Settings(definitions, true));
         }
 
         public (XmlNode node, string error) SingleParameterNode(string settingsVersion, string configVersion, string configId, string parameterId)
