@@ -113,7 +113,7 @@ namespace JALTETOR.Tests.App
             WaitFor(() => Viewer.CurrentFrameCounter > counter);
             Run(sensor == 1 ? "tap Left" : "tap Amplitude");
             Run("tap Gray");
-            Run("tap Pause");
+            Do("tap Pause");
 
             var index = Viewer.CurrentContainerIndex;
             var drawn = Paint();
@@ -142,7 +142,7 @@ namespace JALTETOR.Tests.App
         {
             OpenViewer(1);
             WaitFor(() => Viewer.MaxContainerIndex >= 3);
-            Run("tap Pause");
+            Do("tap Pause");
             Assert.Equal(GrabberMode.Pause, Viewer.CurrentGrabberMode);
             var last = Viewer.MaxContainerIndex;
             Thread.Sleep(300);
@@ -169,7 +169,7 @@ namespace JALTETOR.Tests.App
         public void ExportWritesTheShownContainerToAFile()
         {
             OpenViewer(2);
-            Run("tap Pause");
+            Do("tap Pause");
             var folder = Path.Combine(Path.GetTempPath(), $"jaltetor-export-{Guid.NewGuid():N}");
             Directory.CreateDirectory(folder);
             try
@@ -202,7 +202,7 @@ namespace JALTETOR.Tests.App
         public void CursorInfoShowsTheCoordinatesAndValuesUnderTheCursor()
         {
             OpenViewer(1);
-            Run("tap Pause");
+            Do("tap Pause");
             Paint();
             var disparity = Camera.GetImage(DataTagNames.DisparityC, Viewer.CurrentContainerIndex);
             Hover(disparity.Width, disparity.Height, 100, 150);
@@ -224,7 +224,7 @@ namespace JALTETOR.Tests.App
             OpenViewer(2);
             Run("tap Amplitude");
             Run("tap Gray");
-            Run("tap Pause");
+            Do("tap Pause");
             var amplitude = Camera.GetImage(DataTagNames.Amplitude, Viewer.CurrentContainerIndex);
             var value = BitConverter.ToUInt16(amplitude.Data, 86 * amplitude.LinePitch + 2 * 112);
             Assert.NotEqual((byte)0, At(Paint(), amplitude.Width, amplitude.Height, 112, 86).Red);
