@@ -1,5 +1,3 @@
-using JALTETOR.Model.Models.Job;
-
 namespace JALTETOR.ViewModels
 {
     /// <summary>
@@ -7,17 +5,5 @@ namespace JALTETOR.ViewModels
     /// </summary>
     public class JobViewModel : BaseViewModel
     {
-        private JobModel _job;
-
-        public JobModel Job
-        {
-            get => _job;
-            set
-            {
-                if (Equals(_job, value)) return;
-                _job = value;
-                OnPropertyChanged();
-            }
-        }
     }
 }

@@ -1,5 +1,3 @@
-using JALTETOR.Model.Models.Job;
-
 namespace JALTETOR.ViewModels
 {
     /// <summary>
@@ -7,17 +5,5 @@ namespace JALTETOR.ViewModels
     /// </summary>
     public class TemplateViewModel : BaseViewModel
     {
-        private TemplateModel _template;
-
-        public TemplateModel Template
-        {
-            get => _template;
-            set
-            {
-                if (Equals(_template, value)) return;
-                _template = value;
-                OnPropertyChanged();
-            }
-        }
     }
 }
