@@ -5,7 +5,7 @@ using Xamarin.Forms;
 namespace JALTETOR.Converters
 {
     /// <summary>
-    /// Parameter "u" gives the text in upper case, "l" in lower case; anything else leaves it.
+    /// Parameter "u" gives the text in upper case; anything else leaves it.
     /// </summary>
     public class StringCaseConverter : IValueConverter
     {
@@ -16,13 +16,6 @@ namespace JALTETOR.Converters
             => throw new NotSupportedException();
 
         internal static string ToCase(string text, object parameter)
-        {
-            switch (parameter as string)
-            {
-                case "u": return text?.ToUpper();
-                case "l": return text?.ToLower();
-                default: return text;
-            }
-        }
+            => parameter as string == "u" ? text?.ToUpper() : text;
     }
 }
