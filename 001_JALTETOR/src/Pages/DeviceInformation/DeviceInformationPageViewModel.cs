@@ -45,7 +45,7 @@ namespace JALTETOR.Pages.DeviceInformation
         }
 
         /// <summary>
-        /// False when there is no parent page, and for any task other than FullScan.
+        /// False when there is no parent page, and for any task other than SetUp.
         /// </summary>
         public bool IsPaginationVisible => _router.CurrentParentPage?.Id == eTaskId.SetUp;
         public bool HasNextPage => _router.CurrentPageHasNextElement;
