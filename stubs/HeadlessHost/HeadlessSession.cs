@@ -49,7 +49,7 @@ namespace HeadlessHost
         /// <summary>Completes when the session has ended (quit, end of input, or the app quit).</summary>
         public Task Completion => _completion.Task;
 
-        /// <summary>The page the user sees: the top modal page, or the current page inside the main page.</summary>
+        /// <summary>The page the user sees: the current page inside the main page.</summary>
         public Page CurrentPage => MainThread.Invoke(() => Top(Application?.MainPage));
 
         public void RunOnMainThread(Action action) => MainThread.Invoke(action);
@@ -82,8 +82,6 @@ namespace HeadlessHost
                 {
                     if (args.PropertyName == nameof(Application.MainPage)) ShowMainPage();
                 };
-                Application.ModalPushed += (_, args) => SwapShown(Top(Application.MainPage, args.Modal), args.Modal);
-                Application.ModalPopped += (_, args) => SwapShown(args.Modal, Top(Application.MainPage));
             });
             MainThread.BeginInvoke(() =>
             {
@@ -218,27 +216,8 @@ namespace HeadlessHost
         private static bool Is(string line, params string[] candidates) =>
             candidates.Any(candidate => candidate != null && string.Equals(line, candidate, StringComparison.OrdinalIgnoreCase));
 
-        private static Page Top(Page page, Page exceptModal = null)
-        {
-            if (page == null) return null;
-            var modal = page.Navigation.ModalStack.LastOrDefault(shown => shown != exceptModal);
-            return Inner(modal ?? page);
-        }
-
-        private static Page Inner(Page page)
-        {
-            switch (page)
-            {
-                case NavigationPage navigationPage when navigationPage.CurrentPage != null:
-                    return Inner(navigationPage.CurrentPage);
-                case FlyoutPage flyoutPage when flyoutPage.Detail != null:
-                    return Inner(flyoutPage.Detail);
-                case TabbedPage tabbedPage when tabbedPage.CurrentPage != null:
-                    return Inner(tabbedPage.CurrentPage);
-                default:
-                    return page;
-            }
-        }
+        private static Page Top(Page page) =>
+            page is NavigationPage { CurrentPage: { } current } ? Top(current) : page;
 
         // The platform shows the main page: the one shown before disappears, the new one (and the
         // current page inside it) appears.

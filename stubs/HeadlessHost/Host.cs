@@ -33,8 +33,6 @@ namespace HeadlessHost
 
         public IContainer Container { get; private set; }
 
-        public App App => (App)Application;
-
         /// <summary>
         /// Composes and starts the app, printing its pages to output. Commands are read from input on a
         /// thread of their own until quit or its end; with no input, drive the session with Execute.

@@ -6,6 +6,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using JALTETOR.Resources;
 using Xamarin.Forms;
 
 namespace HeadlessHost
@@ -73,17 +74,8 @@ namespace HeadlessHost
                 case Button button:
                     button.SendClicked();
                     break;
-                case ImageButton imageButton:
-                    imageButton.SendClicked();
-                    break;
-                case Switch toggle:
-                    toggle.IsToggled = !toggle.IsToggled;
-                    break;
                 case CheckBox checkBox:
                     checkBox.IsChecked = !checkBox.IsChecked;
-                    break;
-                case RadioButton radioButton:
-                    radioButton.IsChecked = true;
                     break;
                 default:
                     foreach (var recognizer in match.TapTarget.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
@@ -138,20 +130,12 @@ namespace HeadlessHost
                     slider.Value = sliderValue;
                     ((ISliderController)slider).SendDragCompleted();
                     break;
-                case Stepper stepper:
-                    if (!double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var stepperValue)) return $"(\"{value}\" is not a number)";
-                    stepper.Value = stepperValue;
-                    break;
-                case InputView inputView:
+                case Entry entry:
                     // As a user does: focus the entry, enter the text, press Enter, leave it.
-                    inputView.SetValue(IsFocusedPropertyKey, true);
-                    if (inputView is SearchBar searchBar) searchBar.Text = value;
-                    else if (inputView is Entry entry) entry.Text = value;
-                    else if (inputView is Editor editor) editor.Text = value;
-                    if (inputView is Entry completedEntry) completedEntry.SendCompleted();
-                    else if (inputView is Editor completedEditor) completedEditor.SendCompleted();
-                    else if (inputView is SearchBar searchedBar) searchedBar.OnSearchButtonPressed();
-                    inputView.SetValue(IsFocusedPropertyKey, false);
+                    entry.SetValue(IsFocusedPropertyKey, true);
+                    entry.Text = value;
+                    entry.SendCompleted();
+                    entry.SetValue(IsFocusedPropertyKey, false);
                     break;
             }
             return $"(typed \"{value}\" into {input.InputNumber})";
@@ -205,28 +189,16 @@ namespace HeadlessHost
                     return (IconOrText(text), Kind.Text);
                 case Button button:
                     return (IconOrText(button.Text) is var buttonText && buttonText.Length > 0 ? buttonText : ImageName(button.ImageSource), Kind.Text);
-                case ImageButton imageButton:
-                    return (ImageName(imageButton.Source), Kind.Text);
                 case Image image:
                     return (ImageName(image.Source), Kind.Text);
                 case Entry entry:
                     return ($"{Name(entry)}: \"{(entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text)}\"", Kind.Input);
-                case InputView inputView:
-                    return ($"{Name(inputView)}: \"{(inputView as Editor)?.Text ?? (inputView as SearchBar)?.Text}\"", Kind.Input);
                 case Picker picker:
                     return ($"{Name(picker)}: \"{(picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "")}\" of {string.Join(" | ", picker.Items)}", Kind.Input);
                 case Slider slider:
                     return ($"{Name(slider)}: {slider.Value.ToString(CultureInfo.InvariantCulture)} ({slider.Minimum.ToString(CultureInfo.InvariantCulture)}..{slider.Maximum.ToString(CultureInfo.InvariantCulture)})", Kind.Input);
-                case Stepper stepper:
-                    return ($"{Name(stepper)}: {stepper.Value.ToString(CultureInfo.InvariantCulture)}", Kind.Input);
-                case Switch toggle:
-                    return (toggle.IsToggled ? "on" : "off", Kind.Text);
                 case CheckBox checkBox:
                     return (checkBox.IsChecked ? "x" : " ", Kind.Text);
-                case RadioButton radioButton:
-                    return ($"{(radioButton.IsChecked ? "(o)" : "( )")} {radioButton.Content}", Kind.Text);
-                case ProgressBar progressBar:
-                    return ($"progress {progressBar.Progress:P0}", Kind.Text);
                 case ActivityIndicator activityIndicator:
                     return (activityIndicator.IsRunning ? "(busy)" : string.Empty, Kind.Text);
                 case BoxView _:
@@ -238,7 +210,7 @@ namespace HeadlessHost
 
         private static string Name(VisualElement element)
         {
-            var name = (element as InputView)?.Placeholder ?? (element as SearchBar)?.Placeholder ?? (element as Picker)?.Title;
+            var name = (element as Entry)?.Placeholder ?? (element as Picker)?.Title;
             if (string.IsNullOrEmpty(name)) name = element.AutomationId;
             if (string.IsNullOrEmpty(name)) name = element.StyleId;
             return name ?? string.Empty;
@@ -247,7 +219,7 @@ namespace HeadlessHost
         private static View TapTarget(VisualElement element)
         {
             if (Cover(element) is BoxView cover) return cover;
-            if (element is Button || element is ImageButton || element is Switch || element is CheckBox || element is RadioButton)
+            if (element is Button || element is CheckBox)
                 return (View)element;
             for (var current = (Element)element; current != null && !(current is Page); current = current.Parent)
                 if (current is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
@@ -299,33 +271,15 @@ namespace HeadlessHost
             return string.IsNullOrEmpty(file) ? string.Empty : $"image {System.IO.Path.GetFileNameWithoutExtension(file)}";
         }
 
-        /// <summary>Icon font glyphs (private use characters) are shown by their name in a static class named Icons.</summary>
+        /// <summary>Icon font glyphs (private use characters) are shown by their name in the app's Icons.</summary>
         private static string IconOrText(string text)
         {
             if (string.IsNullOrWhiteSpace(text)) return string.Empty;
             text = string.Join(" ", text.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)).Trim();
             if (!text.All(character => character >= '\uE000' && character <= '\uF8FF' || char.IsSurrogate(character))) return text;
-            return IconNames().TryGetValue(text, out var name) ? $"icon {name}" : "icon";
-        }
-
-        private static Dictionary<string, string> IconNames()
-        {
-            if (_iconNames != null) return _iconNames;
-            _iconNames = new Dictionary<string, string>();
-            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                Type[] types;
-                try { types = assembly.GetTypes(); }
-                catch (ReflectionTypeLoadException exception) { types = exception.Types.Where(type => type != null).ToArray(); }
-                foreach (var type in types.Where(type => type.Name == "Icons"))
-                {
-                    foreach (var field in type.GetFields(BindingFlags.Public | BindingFlags.Static).Where(field => field.FieldType == typeof(string)))
-                        if (field.GetValue(null) is string glyph) _iconNames.TryAdd(glyph, field.Name);
-                    foreach (var property in type.GetProperties(BindingFlags.Public | BindingFlags.Static).Where(property => property.PropertyType == typeof(string)))
-                        if (property.GetValue(null) is string glyph) _iconNames.TryAdd(glyph, property.Name);
-                }
-            }
-            return _iconNames;
+            _iconNames ??= typeof(Icons).GetFields(BindingFlags.Public | BindingFlags.Static)
+                .ToDictionary(field => (string)field.GetValue(null), field => field.Name);
+            return _iconNames.TryGetValue(text, out var name) ? $"icon {name}" : "icon";
         }
     }
 }
