@@ -3,7 +3,6 @@ using System.IO;
 using System.Threading;
 using Autofac;
 using JALTETOR.Model.Services;
-using LORVINOR.VsxDriver;
 using Xunit;
 
 namespace JALTETOR.Tests.App
@@ -20,25 +19,9 @@ namespace JALTETOR.Tests.App
             return Show(task);
         }
 
-        private string Show(eTaskId task)
-        {
-            var router = Host.Container.Resolve<IRouter>();
-            Host.RunOnMainThread(() => { _ = router.GoPageDown(task); });
-            Assert.True(Host.WaitIdle());
-            return Host.Render();
-        }
-
-        private static object SensorValue(string ipAddress, string parameterId)
-        {
-            using var driver = VsxProtocolDriver.InitTcpDevice(ipAddress);
-            Assert.True(driver.Connect().Result.state);
-            return Value(driver, parameterId).Result;
-        }
-
         private static void SetSensorValue(string parameterId, object value)
         {
-            using var driver = VsxProtocolDriver.InitTcpDevice(Stereo);
-            Assert.True(driver.Connect().Result.state);
+            using var driver = Connect(Stereo).Result;
             Assert.True(driver.SetSingleParameterValue(parameterId, value).Result.state);
         }
 

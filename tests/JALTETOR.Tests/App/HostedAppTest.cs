@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using Autofac;
+using JALTETOR.Model.Services;
 using JALTETOR.Tests.Driver;
 using Xunit;
 
@@ -37,7 +39,22 @@ namespace JALTETOR.Tests.App
             return Host.Render();
         }
 
+        /// <summary>Shows the task's page as its tile or menu item does, then waits until the app is idle.</summary>
+        protected string Show(eTaskId task)
+        {
+            Host.RunOnMainThread(() => { _ = Host.Container.Resolve<IRouter>().GoPageDown(task); });
+            Assert.True(Host.WaitIdle());
+            return Host.Render();
+        }
+
         protected string PageName => Host.CurrentPage.GetType().Name;
+
+        /// <summary>The value the sensor at ipAddress holds for the parameter, read over a connection of its own.</summary>
+        protected static object SensorValue(string ipAddress, string parameterId)
+        {
+            using var driver = Connect(ipAddress).Result;
+            return Value(driver, parameterId).Result;
+        }
 
         public new void Dispose()
         {

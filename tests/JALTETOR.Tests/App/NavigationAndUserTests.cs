@@ -36,13 +36,16 @@ namespace JALTETOR.Tests.App
         [Theory]
         [InlineData("Yes", "MyApp")]
         [InlineData("No", "")]
-        public async Task LeavingWithChangesAsksThenSavesOrDiscards(string answer, string saved)
+        public async Task LeavingWithChangesAsksThenSavesOrDiscardsAndCancelStays(string answer, string saved)
         {
             Do("tap SELECT");
             Do("tap Select@3");
             Do("type Application specific tag MyApp");
             Do("tap Dashboard");
             Assert.Contains("ACTION SHEET Save Parameters", Output.ToString());
+            Do("Cancel");
+            Assert.Equal("IdentificationPage", PageName);
+            Do("tap Dashboard");
             Do(answer);
             Assert.Equal("DashboardPage", PageName);
             var driver = await Connect(Stereo);
@@ -59,17 +62,6 @@ namespace JALTETOR.Tests.App
             Do("tap Dashboard");
             Assert.Equal("DashboardPage", PageName);
             Assert.DoesNotContain("ACTION SHEET", Output.ToString());
-        }
-
-        [Fact]
-        public void CancelStaysOnThePage()
-        {
-            Do("tap SELECT");
-            Do("tap Select@3");
-            Do("type Application specific tag MyApp");
-            Do("tap Dashboard");
-            Do("Cancel");
-            Assert.Equal("IdentificationPage", PageName);
         }
 
         [Fact]

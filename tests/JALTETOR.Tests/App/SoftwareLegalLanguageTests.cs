@@ -4,9 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Threading.Tasks;
-using Autofac;
 using JALTETOR.Helper;
-using JALTETOR.Model.Models;
 using JALTETOR.Model.Services;
 using Xunit;
 
@@ -14,19 +12,12 @@ namespace JALTETOR.Tests.App
 {
     public class SoftwareLegalLanguageTests : HostedAppTest
     {
-        private string GoTo(eTaskId task)
-        {
-            Host.RunOnMainThread(() => { _ = Host.Container.Resolve<IRouter>().GoPageDown(task); });
-            Assert.True(Host.WaitIdle());
-            return Host.Render();
-        }
-
         [Fact]
         public void SoftwarePageShowsTheAppVersion()
         {
             Do("tap SELECT");
 
-            var page = GoTo(eTaskId.Software);
+            var page = Show(eTaskId.Software);
 
             Assert.Equal("SoftwarePage", PageName);
             Assert.Contains(FileVersionInfo.GetVersionInfo(Assembly.GetEntryAssembly()!.Location).ProductVersion, page);
@@ -42,7 +33,7 @@ namespace JALTETOR.Tests.App
             Do("tap Refresh");
             Do("tap SELECT@2");
 
-            var page = GoTo(eTaskId.Legal);
+            var page = Show(eTaskId.Legal);
 
             Assert.Contains("connect.quavomex 3D Application License (Application version v1.6.2)\n  Application licence of the ToF", page);
             Assert.Contains("connect.quavomex 3D Bootloader License\n  Unfortunatelly your device did not deliver the license.", page);

@@ -269,23 +269,17 @@ namespace JALTETOR.Tests.App
             Assert.Contains("Exposure time [us]", page);
             var slider = Regex.Match(page, @"<(\d+) Slider: 4000 ").Groups[1].Value;
             Run($"type {slider} 6000");
-            WaitFor(() => Sensor("ExposureTime") == "6000");
+            WaitFor(() => SensorValue(Stereo, "ExposureTime")?.ToString() == "6000");
             // The slider's entry refuses a value above the parameter's maximum.
             Run($"type {int.Parse(slider) + 1} 50000");
             Thread.Sleep(300);
-            Assert.Equal("6000", Sensor("ExposureTime"));
+            Assert.Equal("6000", SensorValue(Stereo, "ExposureTime")?.ToString());
 
             Run("tap ADVANCED");
             page = Host.Render();
             var picker = Regex.Match(page, @"<(\d+) [^>]*Onboard LED").Groups[1].Value;
             Run($"type {picker} Pattern projector");
-            WaitFor(() => Sensor("Illumination") == "Projector");
-        }
-
-        private string Sensor(string parameterId)
-        {
-            using var driver = Connect(Stereo).Result;
-            return Value(driver, parameterId).Result?.ToString();
+            WaitFor(() => SensorValue(Stereo, "Illumination")?.ToString() == "Projector");
         }
 
         [Theory]
@@ -295,7 +289,7 @@ namespace JALTETOR.Tests.App
         {
             SelectSensor(sensor);
             // The set up task opens the wizard start; "Start with Current" goes on to the device information.
-            Host.RunOnMainThread(() => Host.Container.Resolve<IRouter>().GoPageDown(eTaskId.SetUp));
+            Show(eTaskId.SetUp);
             Run("tap Start with Current");
             WaitFor(() => PageName == "DeviceInformationPage");
             WaitFor(() => Host.Render().Contains("<3 Location tag"));
