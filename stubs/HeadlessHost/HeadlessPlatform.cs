@@ -21,6 +21,7 @@ namespace HeadlessHost
     /// </summary>
     public sealed class MainThread : SynchronizationContext
     {
+        private static readonly TimeSpan Settle = TimeSpan.FromMilliseconds(500);
         private readonly BlockingCollection<(Action Action, bool Internal)> _queue = new BlockingCollection<(Action, bool)>();
         private readonly Thread _thread;
         private readonly object _idleLock = new object();
@@ -83,14 +84,13 @@ namespace HeadlessHost
         /// device search comes back within it); false when that did not happen within the timeout. Work that goes on
         /// steadily (live images redrawn each frame) counts as settled once it has lasted a few settle times.
         /// </summary>
-        public bool WaitIdle(TimeSpan timeout, TimeSpan? settle = null)
+        public bool WaitIdle(TimeSpan timeout)
         {
             var end = DateTime.UtcNow + timeout;
-            var quiet = settle ?? TimeSpan.FromMilliseconds(500);
-            var steady = DateTime.UtcNow + 4 * quiet;
+            var steady = DateTime.UtcNow + 4 * Settle;
             lock (_idleLock)
             {
-                while (!IsIdle || DateTime.UtcNow - new DateTime(Interlocked.Read(ref _lastWorkTicks)) < quiet && DateTime.UtcNow < steady)
+                while (!IsIdle || DateTime.UtcNow - new DateTime(Interlocked.Read(ref _lastWorkTicks)) < Settle && DateTime.UtcNow < steady)
                 {
                     var left = end - DateTime.UtcNow;
                     if (left <= TimeSpan.Zero) return false;
