@@ -56,8 +56,21 @@ namespace HeadlessHost
 
         public T RunOnMainThread<T>(Func<T> function) => MainThread.Invoke(function);
 
-        /// <summary>Waits until the UI has nothing left to do (or waits for the user); false on timeout.</summary>
-        public bool WaitIdle(TimeSpan? timeout = null) => MainThread.WaitIdle(timeout ?? IdleTimeout);
+        /// <summary>
+        /// Waits until the UI has nothing left to do (or waits for the user) and the page's view model is not busy
+        /// (e.g. still searching for devices) unless the app asks the user something; false on timeout.
+        /// </summary>
+        public bool WaitIdle(TimeSpan? timeout = null)
+        {
+            var end = DateTime.UtcNow + (timeout ?? IdleTimeout);
+            while (MainThread.WaitIdle(end - DateTime.UtcNow))
+            {
+                if (!_questions.IsEmpty || !MainThread.Invoke(() => Top(Application?.MainPage)?.BindingContext?.GetType().GetProperty("IsBusy")
+                        ?.GetValue(Top(Application.MainPage).BindingContext) is true)) return true;
+                Thread.Sleep(50);
+            }
+            return false;
+        }
 
         /// <summary>The current page as the text the renderer prints.</summary>
         public string Render() => MainThread.Invoke(() => PageText.Render(Top(Application?.MainPage)));
