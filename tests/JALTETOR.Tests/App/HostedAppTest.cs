@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using Autofac;
 using JALTETOR.Model.Services;
 using JALTETOR.Tests.Driver;
@@ -16,6 +17,13 @@ namespace JALTETOR.Tests.App
     {
         protected readonly StringWriter Output = new StringWriter();
         protected HeadlessHost.Host Host;
+
+        static HostedAppTest()
+        {
+            // Each app started here keeps pool threads waiting for images after it is closed (a real run starts one app):
+            // enough threads so that the later apps' work is not held up behind them.
+            ThreadPool.SetMinThreads(128, 128);
+        }
 
         protected HostedAppTest()
         {

@@ -55,12 +55,20 @@ namespace JALTETOR.Pages.Legal
             IsBusy = true;
             OnPropertyChanged(null);
 
-            // The trigger waits for the container that carries the license files.
+            // The trigger waits for the container that carries the license files. Live images stay paused
+            // until the files are read from it, so none of them becomes the latest container first.
+            var grabberMode = _viewerControlService.ViewerControlModel.CurrentGrabberMode;
             var delivered = _deviceService.IsConnected
-                && await Task.Run(() => _viewerControlService.TriggerSingleContainer(ParameterId.GetLicenses));
+                && await Task.Run(() =>
+                {
+                    _viewerControlService.SetGrabberMode(GrabberMode.Pause);
+                    return _viewerControlService.TriggerSingleContainer(ParameterId.GetLicenses);
+                });
             _applicationLicense = DeviceFileText(delivered, DataTagNames.Application);
             _bootloaderLicense = DeviceFileText(delivered, DataTagNames.Bootloader);
             _linuxLicense = DeviceFileText(delivered, DataTagNames.Linux);
+            if (_deviceService.IsConnected && grabberMode == GrabberMode.Play)
+                await Task.Run(() => _viewerControlService.SetGrabberMode(GrabberMode.Play));
 
             IsBusy = false;
             OnPropertyChanged(null);
