@@ -71,6 +71,8 @@ namespace JALTETOR.Tests.App
             Do("tap Username");
             Do("tap Switch User");
             Assert.Equal("LoginPage", PageName);
+            Do("tap Submit");
+            Assert.Equal("LoginPage", PageName);
             Do("type Username Nobody");
             Do("tap Submit");
             Assert.Equal("LoginPage", PageName);

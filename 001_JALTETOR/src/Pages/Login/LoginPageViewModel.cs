@@ -52,7 +52,7 @@ namespace JALTETOR.Pages.Login
         {
             _logger?.LogDebug("[{_function_}] - Enter", nameof(LoginCommandExecute));
 
-            var (success, message) = await _userService.Login(UsernameEntryText);
+            var (success, message) = await _userService.Login(UsernameEntryText ?? string.Empty);
             if (success)
                 await Router.MoveToDifferentTask(eTaskId.Dashboard);
             else
