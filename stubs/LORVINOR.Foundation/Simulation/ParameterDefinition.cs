@@ -60,10 +60,15 @@ namespace LORVINOR.Foundation.Simulation
             var list = new List<ParameterDefinition>
             {
                 Text("Identification", "VendorName", "Vendor name", "LORVINOR", false),
+                Text("Identification", "VendorURL", "Vendor URL", "https://www.lorvinor.com", false),
                 Text("Identification", "ProcutName", "Product name", productName, false),
+                Text("Identification", "PartNumber", "Part number", stereo ? "SR3D-ST-1000" : "SR3D-TF-1000", false),
+                Text("Identification", "ProductClass", "Product class", stereo ? "3D stereo camera" : "3D time-of-flight camera", false),
                 Text("Identification", "SerialNumber", "Serial number", string.Empty, false),
                 Text("Identification", "FirmwareVersion", "Firmware version", string.Empty, false),
                 Text("Identification", "HardwareVersion", "Hardware version", "A2", false),
+                Text("Identification", "ProtocolStackRevision", "Protocol stack revision", SimulatedSensor.XmlVersion.ToString("F1", CultureInfo.InvariantCulture), false),
+                Text("Identification", "UniqueProductID", "Unique product ID", string.Empty, false),
                 Text("Identification", "ApplicationSpecificTag", "Application specific tag", string.Empty, true),
                 Text("Identification", "FunctionTag", "Function tag", string.Empty, true),
                 Text("Identification", "LocationTag", "Location tag", string.Empty, true),

@@ -53,6 +53,7 @@ namespace LORVINOR.Foundation.Simulation
             _definitions = ParameterDefinition.For(sensorType, sensorType == "SR3D_STEREO" ? "SR3D Stereo" : "SR3D ToF");
             _defaults = _definitions.ToDictionary(d => d.Id, d => d.Default);
             _defaults["SerialNumber"] = PhysicalAddress.ToString();
+            _defaults["UniqueProductID"] = $"{sensorType}-{PhysicalAddress}";
             _defaults["FirmwareVersion"] = firmwareVersion;
             _values = new Dictionary<string, string>(_defaults);
             _saved = new Dictionary<string, string>(_defaults);

@@ -31,6 +31,8 @@ namespace JALTETOR.Tests.App
             var page = Open(eTaskId.Identification);
             Assert.Contains("Product name", page);
             Assert.Contains("Hardware version\n", page);
+            Assert.Contains("Vendor URL\n", page);
+            Assert.DoesNotContain("n/a", page);
 
             Do("type Function tag Conveyor 3");
 

@@ -7,7 +7,7 @@ namespace JALTETOR.Model.Models.Parameter
     public enum IdentificationIds
     {
         VendorName = 0,
-        VendorUrl = 1,
+        VendorURL = 1,
         /// <summary>
         /// Spelt as ParameterId.ProcutName: the page matches these names with the device's parameter ids.
         /// </summary>
