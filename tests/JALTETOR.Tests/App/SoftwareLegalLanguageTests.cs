@@ -55,12 +55,15 @@ namespace JALTETOR.Tests.App
             Assert.NotEqual(0, changes);
             Assert.Equal("de", TranslateManager.Instance.CurrentCulture.Name);
             Assert.Contains("[DE]", page);
-            Assert.Contains("[Add Device]", page);
+            Assert.Contains("[Gerät hinzufügen]", page);
+            Assert.Contains("Spracheinstellungen", page);
             Host.Dispose();
             TranslateManager.Instance.SetCulture(CultureInfo.GetCultureInfo("en"));
             Start();
             Assert.Equal("de", TranslateManager.Instance.CurrentCulture.Name);
-            Assert.Contains("[DE]", Host.Render());
+            page = Host.Render();
+            Assert.Contains("[DE]", page);
+            Assert.Contains("[Gerät hinzufügen]", page);
         }
     }
 }
