@@ -1,6 +1,6 @@
 // Stand-in for the Xamarin.Forms platform head's window (the WPF head's MainWindow / FormsApplicationPage):
 // shows the application's pages as text, makes pages appear and disappear as a platform does, shows alerts and
-// action sheets, and reads the user's commands (tap, type, show, quit) and answers from a text reader.
+// action sheets, and reads the user's commands (tap, type, point, save, show, quit) and answers from a text reader.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -120,7 +120,7 @@ namespace HeadlessHost
 
         /// <summary>
         /// Runs one line from the user: the answer to a pending question (alert, action sheet, path),
-        /// or one of the commands tap TEXT[@N], type ENTRY VALUE, show, quit.
+        /// or one of the commands tap TEXT[@N], type ENTRY VALUE, point X Y, save PATH, show, quit.
         /// </summary>
         public void Execute(string line)
         {
@@ -146,12 +146,18 @@ namespace HeadlessHost
                 case "type":
                     Print(MainThread.Invoke(() => PageText.Type(Top(Application.MainPage), argument)));
                     break;
+                case "point":
+                    Print(MainThread.Invoke(() => PageText.Point(Top(Application.MainPage), argument, _pointer)));
+                    break;
+                case "save":
+                    Print(MainThread.Invoke(() => PageText.Save(Top(Application.MainPage), argument)));
+                    break;
                 case "quit":
                 case "exit":
                     Quit();
                     break;
                 default:
-                    Print("? commands: tap TEXT[@N] | type ENTRY VALUE | show | quit");
+                    Print("? commands: tap TEXT[@N] | type ENTRY VALUE | point X Y | save PATH | show | quit");
                     break;
             }
         }

@@ -1,12 +1,16 @@
 // Stand-in for the Xamarin.Forms platform head's renderers: a page is drawn as lines of text (labels, buttons,
-// entries, ... of its visual tree), and a tap or a typed value reaches an element the way a user's input does.
+// entries, 2D views ... of its visual tree), and a tap or a typed value reaches an element the way a user's input does;
+// a 2D view's drawing is saved as a PNG, as a screenshot shows it.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
 using JALTETOR.Resources;
+using SkiaSharp;
+using SkiaSharp.Views.Forms;
 using Xamarin.Forms;
 
 namespace HeadlessHost
@@ -141,6 +145,60 @@ namespace HeadlessHost
             return $"(typed \"{value}\" into {input.InputNumber})";
         }
 
+        /// <summary>save PATH: what the page's visible 2D views draw now, painted as on invalidation, as PNGs (the N-th to PATH-N).</summary>
+        public static string Save(Page page, string argument)
+        {
+            var canvases = Canvases(page);
+            if (canvases.Count == 0) return "(no 2D view on this page)";
+            if (argument.Length == 0) return "(save PATH)";
+            var path = ConsoleFiles.FullPath(null, argument);
+            var saved = new List<string>();
+            foreach (var canvas in canvases)
+            {
+                var file = saved.Count == 0 ? path : Path.Combine(Path.GetDirectoryName(path),
+                    $"{Path.GetFileNameWithoutExtension(path)}-{saved.Count + 1}{Path.GetExtension(path)}");
+                SKData png = null;
+                void Copy(object sender, SKPaintSurfaceEventArgs args)
+                {
+                    using var image = args.Surface.Snapshot();
+                    png = image.Encode(SKEncodedImageFormat.Png, 100);
+                }
+                canvas.PaintSurface += Copy;
+                canvas.InvalidateSurface();
+                canvas.PaintSurface -= Copy;
+                if (png == null) return "(the 2D view has no size)";
+                try
+                {
+                    using (png) File.WriteAllBytes(file, png.ToArray());
+                }
+                catch (Exception exception) when (exception is IOException || exception is UnauthorizedAccessException)
+                {
+                    return $"(cannot write {file}: {exception.Message})";
+                }
+                saved.Add(file);
+            }
+            return $"(saved {string.Join(", ", saved)})";
+        }
+
+        /// <summary>point X Y: the mouse pointer rests on pixel (X, Y) of the page's first visible 2D view.</summary>
+        public static string Point(Page page, string argument, Pointer pointer)
+        {
+            var numbers = argument.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (numbers.Length != 2 || !int.TryParse(numbers[0], out var x) || !int.TryParse(numbers[1], out var y)) return "(point X Y)";
+            var canvas = Canvases(page).FirstOrDefault();
+            if (canvas == null) return "(no 2D view on this page)";
+            var (width, height) = Pixels(canvas);
+            if (x < 0 || y < 0 || x >= width || y >= height) return $"(the 2D view is {width}x{height} pixels)";
+            pointer.MoveTo(canvas, new SKPoint(x, y));
+            return $"(the pointer rests on {x}, {y} of the 2D view)";
+        }
+
+        private static List<SKCanvasView> Canvases(Page page) => Lines(page).Select(line => line.Element).OfType<SKCanvasView>().ToList();
+
+        // As the stand-in paints it: one pixel per unit.
+        private static (int Width, int Height) Pixels(SKCanvasView canvas) =>
+            (Math.Max(0, (int)Math.Ceiling(canvas.Width)), Math.Max(0, (int)Math.Ceiling(canvas.Height)));
+
         private static (string Text, int Index) SplitIndex(string argument)
         {
             var at = argument.LastIndexOf('@');
@@ -203,6 +261,9 @@ namespace HeadlessHost
                     return (activityIndicator.IsRunning ? "(busy)" : string.Empty, Kind.Text);
                 case BoxView _:
                     return (string.Empty, Kind.Text);
+                case SKCanvasView canvas:
+                    var (width, height) = Pixels(canvas);
+                    return ($"2D view {width}x{height}", Kind.Text);
                 default:
                     return (null, Kind.Text);
             }

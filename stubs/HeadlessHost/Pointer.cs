@@ -1,8 +1,10 @@
 // Stand-in for TouchTracking's WPF platform effect (TouchTracking.Forms on the WPF head): the mouse pointer. It moves
 // to the element the user taps, so the touch effects of the elements under it report Entered, those it left
-// Cancelled, and the click Released.
+// Cancelled, and the click Released. Over a 2D view it also reports where it rests, as SkiaSharp's WPF view does.
 using System.Collections.Generic;
 using System.Linq;
+using SkiaSharp;
+using SkiaSharp.Views.Forms;
 using TouchTracking;
 using TouchTracking.Forms;
 using Xamarin.Forms;
@@ -34,6 +36,13 @@ namespace HeadlessHost
                 effect.OnTouchAction(entered, new TouchActionEventArgs(TouchActionType.Entered));
             _under = path;
             return path;
+        }
+
+        /// <summary>Moves onto location (in pixels) of a 2D view: the view gets a touch Moved there, not in contact.</summary>
+        public void MoveTo(SKCanvasView canvas, SKPoint location)
+        {
+            MoveTo(canvas);
+            ((ISKCanvasViewController)canvas).OnTouch(new SKTouchEventArgs(1, SKTouchAction.Moved, location, false));
         }
 
         private static Page Page(Element element)

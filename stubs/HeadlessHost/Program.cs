@@ -7,7 +7,7 @@ namespace HeadlessHost
     {
         public static int Main()
         {
-            Console.WriteLine($"JALTETOR (headless). Commands: tap TEXT[@N] | type ENTRY VALUE | show | quit. Log: {Host.LogFile}");
+            Console.WriteLine($"JALTETOR (headless). Commands: tap TEXT[@N] | type ENTRY VALUE | point X Y | save PATH | show | quit. Log: {Host.LogFile}");
             try
             {
                 using (var host = Host.Start(Console.In, Console.Out))
