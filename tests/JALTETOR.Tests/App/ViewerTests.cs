@@ -10,7 +10,6 @@ using JALTETOR.Model.Models.Parameter;
 using JALTETOR.Model.Models.ViewerControl;
 using JALTETOR.Model.Services;
 using SkiaSharp;
-using SkiaSharp.Views.Forms;
 using Xamarin.Forms;
 using Xunit;
 
@@ -67,24 +66,14 @@ namespace JALTETOR.Tests.App
         private static IEnumerable<Element> Descendants(Element element) =>
             element.LogicalChildren.SelectMany(child => new[] { child }.Concat(Descendants(child)));
 
-        /// <summary>Paints the page's 2D view off-screen (as the platform does on invalidation) and returns what it drew.</summary>
+        /// <summary>What the page's 2D view draws now, as the headless start's save command writes it.</summary>
         private SKBitmap Paint()
         {
-            SKBitmap drawn = null;
-            Host.RunOnMainThread(() =>
-            {
-                var canvas = Descendants(Host.CurrentPage).OfType<SKCanvasView>().First(view => view.IsVisible);
-                void Copy(object sender, SKPaintSurfaceEventArgs args)
-                {
-                    using var image = args.Surface.Snapshot();
-                    drawn = SKBitmap.FromImage(image);
-                }
-                canvas.PaintSurface += Copy;
-                canvas.InvalidateSurface();
-                canvas.PaintSurface -= Copy;
-            });
-            Assert.NotNull(drawn);
-            return drawn;
+            var file = Path.Combine(Path.GetTempPath(), $"jaltetor-view-{Guid.NewGuid():N}.png");
+            Run($"save {file}");
+            Assert.True(File.Exists(file));
+            try { return SKBitmap.Decode(file); }
+            finally { File.Delete(file); }
         }
 
         /// <summary>The drawn pixel showing image pixel (x, y) of a width x height image fitted into the canvas.</summary>
@@ -189,14 +178,14 @@ namespace JALTETOR.Tests.App
             }
         }
     
-        /// <summary>Moves the mouse over image pixel (x, y) of the 2D view, as the platform reports it to the canvas.</summary>
-        private void Hover(int width, int height, int x, int y) => Host.RunOnMainThread(() =>
+        /// <summary>Rests the mouse pointer on image pixel (x, y) of the 2D view, fitted into the view's pixels that the page shows.</summary>
+        private void Hover(int width, int height, int x, int y)
         {
-            var canvas = Descendants(Host.CurrentPage).OfType<SKCanvasView>().First(view => view.IsVisible);
-            var scale = (float)Math.Min(canvas.Width / width, canvas.Height / height);
-            var location = new SKPoint((float)(canvas.Width - scale * width) / 2 + (x + 0.5f) * scale, (float)(canvas.Height - scale * height) / 2 + (y + 0.5f) * scale);
-            ((ISKCanvasViewController)canvas).OnTouch(new SKTouchEventArgs(1, SKTouchAction.Moved, location, false));
-        });
+            var size = Regex.Match(Host.Render(), @"2D view (\d+)x(\d+)");
+            float canvasWidth = int.Parse(size.Groups[1].Value), canvasHeight = int.Parse(size.Groups[2].Value);
+            var scale = Math.Min(canvasWidth / width, canvasHeight / height);
+            Run($"point {(int)((canvasWidth - scale * width) / 2 + (x + 0.5f) * scale)} {(int)((canvasHeight - scale * height) / 2 + (y + 0.5f) * scale)}");
+        }
 
         [Fact]
         public void CursorInfoShowsTheCoordinatesAndValuesUnderTheCursor()
