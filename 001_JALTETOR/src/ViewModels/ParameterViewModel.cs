@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.ComponentModel;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using JALTETOR.Model.Models.Parameter;
@@ -12,7 +13,8 @@ namespace JALTETOR.ViewModels
 {
     /// <summary>
     /// One parameter of the device as an input shows it; a new value (set or passed to
-    /// SetParameterCommand) is written to the parameter's set.
+    /// SetParameterCommand) is written to the parameter's set. An enumeration's value is its
+    /// item, the one a picker shows.
     /// </summary>
     public class ParameterViewModel : BaseViewModel
     {
@@ -50,10 +52,11 @@ namespace JALTETOR.ViewModels
 
         public object Value
         {
-            get => _parameter.Value;
+            get => _parameter.Items.FirstOrDefault(item => item.Id == _parameter.Value?.ToString()) ?? _parameter.Value;
             set
             {
-                if (Equals(Value, value)) return;
+                // A slider hands back 4000.0 for 4000: the same value, nothing to write.
+                if (Equals(Value?.ToString(), value?.ToString())) return;
                 _ = SetParameter(value);
             }
         }

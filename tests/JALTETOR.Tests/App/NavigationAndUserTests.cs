@@ -61,6 +61,12 @@ namespace JALTETOR.Tests.App
             Do("tap Device Information");
             Do("tap Dashboard");
             Assert.Equal("DashboardPage", PageName);
+            Do("tap Select");
+            // Setup Camera switches the projector on for its disparity view; its picker shows the sensor's own item.
+            Assert.Contains("picker: \"Onboard LED\" of", Do("tap Setup Camera"));
+            Do("tap Pause");
+            Do("tap Dashboard");
+            Assert.Equal("DashboardPage", PageName);
             Assert.DoesNotContain("ACTION SHEET", Output.ToString());
         }
 

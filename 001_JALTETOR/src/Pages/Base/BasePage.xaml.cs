@@ -80,9 +80,11 @@ namespace JALTETOR.Pages.Base
 
         public async Task<bool> ShowSavePage()
         {
-            // SetupCamera pages check and save the current parameter set's dirty flag; every other
-            // page uses the setup set. With nothing modified, leaving goes ahead without a prompt.
-            if ((PageId == Model.Services.eTaskId.SetupCamera && _viewModel.ParameterService.CurrentModified == false) ||
+            // Every page checks the setup set's dirty flag (the current set also holds what the
+            // viewer writes for itself, such as the trigger and the page's lighting); SetupCamera
+            // pages save the setup set, every other page the current set. With nothing modified,
+            // leaving goes ahead without a prompt.
+            if ((PageId == Model.Services.eTaskId.SetupCamera && _viewModel.ParameterService.SetupModified == false) ||
                 (PageId != Model.Services.eTaskId.SetupCamera && _viewModel.ParameterService.SetupModified == false))
                 return true;
 

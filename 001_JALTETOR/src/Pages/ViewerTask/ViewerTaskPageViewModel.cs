@@ -186,9 +186,10 @@ public class ViewerTaskPageViewModel : BasePageViewModel
                     ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.Oxidation, DeviceModel.Sensortype.Flow),
                 };
                break;
-            // The SR3D viewer tasks show the group of their name for the device's sensor type.
+            // The SR3D viewer tasks show the group of their name for the device's sensor type;
+            // Setup Camera edits the set its page saves.
             case var task when TaskGroups.ContainsKey(task):
-                ImageViewerViewModel.SidebarViewModel.ParameterSet = eParameterSet.Current;
+                ImageViewerViewModel.SidebarViewModel.ParameterSet = task == eTaskId.SetupCamera ? eParameterSet.Setup : eParameterSet.Current;
                 ImageViewerViewModel.SidebarViewModel.ParameterGroups = SensorTaskGroups(task);
                 break;
         }

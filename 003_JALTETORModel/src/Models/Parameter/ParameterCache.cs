@@ -202,7 +202,8 @@ namespace JALTETOR.Model.Models.Parameter
                 // this list is whatever the last operation left in the field.
                 foreach(var newParam in VsxParameters ?? new List<LORVINOR.VsxDriver.Parameter>())
                 {
-                    var changedByDevice = !Equals(CurrentParameters.FirstOrDefault(x => x.Id == newParam.ParameterId && (configId == null || x.ConfigId == newParam.ConfigId))?.Value, newParam.Value);
+                    // Compared as text: a written 6000.0 comes back as the device's 6000.
+                    var changedByDevice = !Equals(CurrentParameters.FirstOrDefault(x => x.Id == newParam.ParameterId && (configId == null || x.ConfigId == newParam.ConfigId))?.Value?.ToString(), newParam.Value?.ToString());
                     // When configId is null the ConfigId test is skipped, so each returned value
                     // goes to the first entry with the same Id, whatever its configuration.
                     var param = SetupParameters.FirstOrDefault(x => x.Id == newParam.ParameterId && (configId == null || x.ConfigId == newParam.ConfigId));
