@@ -28,7 +28,8 @@ namespace LORVINOR.Foundation.Communication.Vsx
         public int MissingFrames { get; private set; }
         public int Capacity { get; private set; }
         public Strategy CurrentStrategy { get; private set; }
-        public int Count { get { lock (_lock) { return _queue.Count; } } }
+        /// <summary>The number of cached items (those GetElementAt returns).</summary>
+        public int Count { get { lock (_lock) { return _cache.Count; } } }
 
         /// <summary>Clears queue, cache and missing-frames counter, and sets size and strategy.</summary>
         public void Reset(int capacity, Strategy strategy)

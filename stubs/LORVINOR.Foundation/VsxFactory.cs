@@ -275,7 +275,11 @@ namespace LORVINOR.Foundation.VsxFactory
                 return false;
             }
 
-            Sensor?.Detach(this);
+            if (Sensor != sensor)
+            {
+                Sensor?.Detach(this);
+            }
+
             Sensor = sensor;
             ContainerMessageList ??= new VsxMessageList<IVsxDynamicContainer>(10, Strategy.PreferNewestMessages);
             LogMessageList ??= new VsxMessageList<VsxLogMessage>(100, Strategy.OverwriteOldestData);

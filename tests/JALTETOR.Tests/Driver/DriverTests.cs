@@ -153,6 +153,8 @@ namespace JALTETOR.Tests.Driver
             var (state, container, _, error) = await driver.GetDynamicContainer(2000);
             Assert.True(state, error.Message);
             Assert.All(new[] { "LeftRectified", "DisparityC", "DisparityDesc", "Transformation", "CaptureInfo" }, tag => Assert.True(container.ContainsMessage(tag), tag));
+            Assert.Equal(1, driver.NumberOfCachedContainers);
+            Assert.True((await driver.Connect()).state);
 
             await driver.SetSingleParameterValue("ExposureTime", 8000);
             driver.ResetDynamicContainerGrabber(2);
