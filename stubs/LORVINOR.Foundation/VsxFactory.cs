@@ -199,10 +199,13 @@ namespace LORVINOR.Foundation.VsxFactory
             SimulatedSensors.All.FirstOrDefault(s => string.Equals(s.MacAddress, macAddress, StringComparison.OrdinalIgnoreCase))?.SetNetwork(ipAddress, networkMask, gateway);
         }
 
-        /// <summary>A simulated sensor has no rescue firmware, so its feature table holds no RescueVersion.</summary>
-        public void sendGetVersionMessage() => Request(s => VersionReceived?.Invoke(SimulatedSensor.XmlVersion, new Hashtable()));
+        /// <summary>The feature table holds the RescueVersion of a sensor that has a rescue system, otherwise nothing.</summary>
+        public void sendGetVersionMessage() => Request(s => VersionReceived?.Invoke(SimulatedSensor.XmlVersion, s.RescueVersion == null ? new Hashtable() : new Hashtable { [Features.RescueVersion] = s.RescueVersion }));
 
-        /// <summary>Sends a firmware file; the sensor reports its progress by status messages (XmlStatusDataReceived) that come spaced out.</summary>
+        /// <summary>
+        /// Sends a firmware file; the sensor reports its progress by status messages (XmlStatusDataReceived) that come spaced out,
+        /// or, with a rescue system, drops the link and shows it on its status page (VsxHttpClient).
+        /// </summary>
         public void sendFirmwareupdate(string fileName)
         {
             Sensor?.StartFirmwareUpdate(this, fileName);

@@ -37,10 +37,11 @@ namespace LORVINOR.Foundation.Simulation
         private Dictionary<string, string> _licenses = new Dictionary<string, string>();
         private CancellationTokenSource _running;
         private ulong _frameCounter, _parameterChanges;
-        private bool _updating;
+        private bool _updating, _rebooting;
 
-        public SimulatedSensor(int number, string ipAddress, string sensorType, string firmwareVersion)
+        public SimulatedSensor(int number, string ipAddress, string sensorType, string firmwareVersion, string rescueVersion)
         {
+            RescueVersion = rescueVersion;
             IpAddress = ipAddress;
             NetworkMask = "255.0.0.0";
             Gateway = "127.0.0.254";
@@ -66,6 +67,8 @@ namespace LORVINOR.Foundation.Simulation
         public string Name { get; }
         public string SensorType { get; }
         public string FirmwareVersion { get; private set; }
+        /// <summary>The version of the sensor's rescue system (null: it has none); a sensor with one takes firmware updates over it.</summary>
+        public string RescueVersion { get; }
         public string SerialPort { get; }
         /// <summary>Sensor time in microseconds since it started.</summary>
         public ulong Time => (ulong)(_clock.ElapsedTicks * 1_000_000 / Stopwatch.Frequency);
@@ -76,10 +79,16 @@ namespace LORVINOR.Foundation.Simulation
 
         public LORVINOR.Types.Device ToDevice() => new LORVINOR.Types.Device(PhysicalAddress, Port, IpAddress, Port.ToString(), NetworkMask, Gateway, MacAddress, Name, FirmwareVersion, SensorType, "VSX");
 
+        /// <summary>False while the sensor reboots (rescue update): it takes no connection then.</summary>
         public bool Attach(PFVsxFactory client)
         {
             lock (_lock)
             {
+                if (_rebooting)
+                {
+                    return false;
+                }
+
                 if (!_clients.Contains(client))
                 {
                     _clients.Add(client);
@@ -331,7 +340,7 @@ namespace LORVINOR.Foundation.Simulation
             return changedOnly && !root.HasElements ? null : ToXmlNode(root);
         }
 
-        /// <summary>Runs a firmware update from a file in the background; status messages go to the client, spaced out.</summary>
+        /// <summary>Runs a firmware update from a file in the background; status messages go to the client, spaced out (see UpdateOverRescue for a sensor with a rescue system).</summary>
         public void StartFirmwareUpdate(PFVsxFactory client, string fileName)
         {
             Task.Run(async () =>
@@ -351,6 +360,12 @@ namespace LORVINOR.Foundation.Simulation
                     return;
                 }
 
+                if (RescueVersion != null)
+                {
+                    await UpdateOverRescue(file, step);
+                    return;
+                }
+
                 foreach (var progress in new[] { "Receiving file", "Verifying file", $"Flashing firmware {file.Version}" })
                 {
                     lock (_lock)
@@ -363,18 +378,50 @@ namespace LORVINOR.Foundation.Simulation
                     await Task.Delay(step);
                 }
 
-                lock (_lock)
-                {
-                    FirmwareVersion = file.Version;
-                    _licenses = file.Licenses;
-                    _values["FirmwareVersion"] = _saved["FirmwareVersion"] = _defaults["FirmwareVersion"] = file.Version;
-                    _updating = false;
-                    FlashingStatus = null;
-                }
-
+                Install(file);
                 client.PushFirmwareStatus(FirmwareMessage(StatusMessage.State.OK, $"Firmware {file.Version} installed"));
-                Log(LogMessageTypes.Info, $"Firmware {file.Version} installed");
             });
+        }
+
+        /// <summary>
+        /// The sensor drops its links and boots its rescue system (50 steps), which flashes the firmware in 100 steps while its status
+        /// page shows the progress (FlashingStatus), then boots the new firmware (50 steps). It takes no connection meanwhile.
+        /// </summary>
+        private async Task UpdateOverRescue(FirmwareFile file, int step)
+        {
+            lock (_lock)
+            {
+                _rebooting = true;
+            }
+
+            Shutdown("Rebooting into the rescue system");
+            await Task.Delay(50 * step);
+            for (var percent = 0; percent < 100; percent++)
+            {
+                FlashingStatus = $"Flashing firmware {file.Version}: {percent}%";
+                await Task.Delay(step);
+            }
+
+            Install(file);
+            await Task.Delay(50 * step);
+            lock (_lock)
+            {
+                _rebooting = false;
+            }
+        }
+
+        private void Install(FirmwareFile file)
+        {
+            lock (_lock)
+            {
+                FirmwareVersion = file.Version;
+                _licenses = file.Licenses;
+                _values["FirmwareVersion"] = _saved["FirmwareVersion"] = _defaults["FirmwareVersion"] = file.Version;
+                _updating = false;
+                FlashingStatus = null;
+            }
+
+            Log(LogMessageTypes.Info, $"Firmware {file.Version} installed");
         }
 
         private string FirmwareMessage(StatusMessage.State state, string text)

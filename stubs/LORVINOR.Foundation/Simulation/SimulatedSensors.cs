@@ -9,8 +9,9 @@ namespace LORVINOR.Foundation.Simulation
 {
     /// <summary>
     /// The simulated sensors "on the network". Which ones exist comes from the environment variable LORVINOR_SIMULATED_SENSORS
-    /// (default "127.0.0.1=SR3D_STEREO@1.5.0;127.0.0.2=SR3D_TOF@0.9.0": entries "ip=SENSORTYPE[@firmware]" split by ';',
-    /// addresses in 127.0.0.0/8). The n-th sensor also sits on the simulated serial port "SIMn" (SIM1, SIM2, ...).
+    /// (default "127.0.0.1=SR3D_STEREO@1.5.0;127.0.0.2=SR3D_TOF@0.9.0": entries "ip=SENSORTYPE[@firmware][+rescue]" split by ';',
+    /// addresses in 127.0.0.0/8; "+rescue" gives the sensor a rescue system of that version, e.g. "+WWWWW").
+    /// The n-th sensor also sits on the simulated serial port "SIMn" (SIM1, SIM2, ...).
     /// LORVINOR_SIMULATED_FIRMWARE_STEP_MS sets the spacing of firmware update status messages (default 100).
     /// </summary>
     public static class SimulatedSensors
@@ -57,13 +58,14 @@ namespace LORVINOR.Foundation.Simulation
         {
             return setting.Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Select((entry, index) =>
             {
-                var parts = entry.Split('=', '@');
-                if (parts.Length < 2 || !SimulatedSensor.IsLoopback(parts[0]))
+                var rescue = entry.Split('+');
+                var parts = rescue[0].Split('=', '@');
+                if (parts.Length < 2 || rescue.Length > 2 || !SimulatedSensor.IsLoopback(parts[0]))
                 {
-                    throw new FormatException($"{SensorsVariable}: '{entry}' is no 'ip=SENSORTYPE[@firmware]' with an address in 127.0.0.0/8");
+                    throw new FormatException($"{SensorsVariable}: '{entry}' is no 'ip=SENSORTYPE[@firmware][+rescue]' with an address in 127.0.0.0/8");
                 }
 
-                return new SimulatedSensor(index + 1, parts[0], parts[1], parts.Length > 2 ? parts[2] : "1.5.0");
+                return new SimulatedSensor(index + 1, parts[0], parts[1], parts.Length > 2 ? parts[2] : "1.5.0", rescue.Length > 1 ? rescue[1] : null);
             }).ToList();
         }
     }

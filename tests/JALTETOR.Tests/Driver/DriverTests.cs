@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using LORVINOR.Foundation.Communication.Vsx.Message;
+using LORVINOR.Foundation.Simulation;
 using LORVINOR.Types;
 using LORVINOR.VsxDriver;
 using Xunit;
@@ -143,6 +144,29 @@ namespace JALTETOR.Tests.Driver
             Assert.Equal("1.6.2", (await driver.GetDeviceInformation()).device.FirmwareVersion);
             File.Delete(update);
             File.Delete(other);
+        }
+
+        [Fact]
+        public async Task FirmwareUpdateOverTheRescueSystemInstallsTheVersionAndReconnects()
+        {
+            SimulatedSensors.Reset($"{Tof}=SR3D_TOF@0.9.0+WWWWW");
+            var update = TempFile(".fw");
+            File.WriteAllText(update, "LORVINOR-FIRMWARE\nSensorType=SR3D_TOF\nVersion=1.6.2\npayload");
+            using var driver = await Connect(Tof);
+
+            var (state, error) = await driver.SendFirmware(update);
+
+            Assert.True(state, error.Message);
+            var states = new System.Collections.Generic.List<string>();
+            while (driver.FirmwareStateChannelReader.TryRead(out var firmwareState))
+            {
+                states.Add(firmwareState.Msg);
+            }
+
+            Assert.Contains(states, s => s.StartsWith("Flashing firmware 1.6.2: "));
+            Assert.Equal("Firmware update finished", states.Last());
+            Assert.Equal("1.6.2", (await driver.GetDeviceInformation()).device.FirmwareVersion);
+            File.Delete(update);
         }
 
         [Fact]
