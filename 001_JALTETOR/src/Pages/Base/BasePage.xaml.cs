@@ -84,8 +84,7 @@ namespace JALTETOR.Pages.Base
             // viewer writes for itself, such as the trigger and the page's lighting); SetupCamera
             // pages save the setup set, every other page the current set. With nothing modified,
             // leaving goes ahead without a prompt.
-            if ((PageId == Model.Services.eTaskId.SetupCamera && _viewModel.ParameterService.SetupModified == false) ||
-                (PageId != Model.Services.eTaskId.SetupCamera && _viewModel.ParameterService.SetupModified == false))
+            if (_viewModel.ParameterService.SetupModified == false)
                 return true;
 
             // The 3D view is hidden while the action sheet is open and shown again afterwards,
