@@ -195,9 +195,8 @@ namespace HeadlessHost
 
         private static List<SKCanvasView> Canvases(Page page) => Lines(page).Select(line => line.Element).OfType<SKCanvasView>().ToList();
 
-        // As the stand-in paints it: one pixel per unit.
-        private static (int Width, int Height) Pixels(SKCanvasView canvas) =>
-            (Math.Max(0, (int)Math.Ceiling(canvas.Width)), Math.Max(0, (int)Math.Ceiling(canvas.Height)));
+        // The size of the surface the view last painted (it paints whenever it is laid out).
+        private static (int Width, int Height) Pixels(SKCanvasView canvas) => ((int)canvas.CanvasSize.Width, (int)canvas.CanvasSize.Height);
 
         private static (string Text, int Index) SplitIndex(string argument)
         {
