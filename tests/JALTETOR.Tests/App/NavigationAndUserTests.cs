@@ -34,23 +34,25 @@ namespace JALTETOR.Tests.App
         }
 
         [Theory]
-        [InlineData("Yes", "MyApp")]
-        [InlineData("No", "")]
-        public async Task LeavingWithChangesAsksThenSavesOrDiscardsAndCancelStays(string answer, string saved)
+        [InlineData("Set Up/Set Trigger", "3 20", "AutoTriggerFrameRate", "Yes", "20")]
+        [InlineData("Select@3", "Application specific tag MyApp", "ApplicationSpecificTag", "No", "")]
+        public async Task LeavingWithChangesAsksThenSavesOrDiscardsAndCancelStays(string taps, string edit, string parameterId, string answer, string saved)
         {
             Do("tap SELECT");
-            Do("tap Select@3");
-            Do("type Application specific tag MyApp");
+            foreach (var tap in taps.Split('/'))
+                Do($"tap {tap}");
+            var page = PageName;
+            Do($"type {edit}");
             Do("tap Dashboard");
             Assert.Contains("ACTION SHEET Save Parameters", Output.ToString());
             Do("Cancel");
-            Assert.Equal("IdentificationPage", PageName);
+            Assert.Equal(page, PageName);
             Do("tap Dashboard");
             Do(answer);
             Assert.Equal("DashboardPage", PageName);
             var driver = await Connect(Stereo);
             Assert.True((await driver.LoadParameterSetOnDevice()).state);
-            Assert.Equal(saved, await Value(driver, "ApplicationSpecificTag"));
+            Assert.Equal(saved, $"{await Value(driver, parameterId)}");
         }
 
         [Fact]

@@ -144,6 +144,7 @@ public class ViewerTaskPageViewModel : BasePageViewModel
                         };
                         break;
                     default:
+                        ImageViewerViewModel.SidebarViewModel.ParameterSet = eParameterSet.Setup;
                         ImageViewerViewModel.SidebarViewModel.ParameterGroups = SensorTaskGroups(id);
                         break;
                 }
@@ -186,10 +187,11 @@ public class ViewerTaskPageViewModel : BasePageViewModel
                     ParameterGroupModelsRepository.GetParameterList(ParameterGroupModelsRepository.ParameterGroup.Oxidation, DeviceModel.Sensortype.Flow),
                 };
                break;
-            // The SR3D viewer tasks show the group of their name for the device's sensor type;
-            // Setup Camera edits the set its page saves.
+            // The SR3D viewer tasks show the group of their name for the device's sensor type and
+            // edit the setup set, the one the save prompt checks; the page's own settings stay on
+            // the current set.
             case var task when TaskGroups.ContainsKey(task):
-                ImageViewerViewModel.SidebarViewModel.ParameterSet = task == eTaskId.SetupCamera ? eParameterSet.Setup : eParameterSet.Current;
+                ImageViewerViewModel.SidebarViewModel.ParameterSet = eParameterSet.Setup;
                 ImageViewerViewModel.SidebarViewModel.ParameterGroups = SensorTaskGroups(task);
                 break;
         }
