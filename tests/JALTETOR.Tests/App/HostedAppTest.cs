@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Autofac;
 using JALTETOR.Model.Services;
 using JALTETOR.Tests.Driver;
+using Xamarin.Forms;
 using Xunit;
 
 namespace JALTETOR.Tests.App
@@ -56,6 +59,9 @@ namespace JALTETOR.Tests.App
         }
 
         protected string PageName => Host.CurrentPage.GetType().Name;
+
+        protected static IEnumerable<Element> Descendants(Element element) =>
+            element.LogicalChildren.SelectMany(child => new[] { child }.Concat(Descendants(child)));
 
         /// <summary>The value the sensor at ipAddress holds for the parameter, read over a connection of its own.</summary>
         protected static object SensorValue(string ipAddress, string parameterId)

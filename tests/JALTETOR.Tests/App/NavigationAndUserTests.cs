@@ -1,6 +1,18 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Autofac;
+using JALTETOR.Controls.Header;
+using JALTETOR.Controls.Header.Controls;
+using JALTETOR.Controls.MainNavigation;
+using JALTETOR.Controls.MainNavigation.Controls;
+using MenuItemView = JALTETOR.Controls.SubNavigation.Controls.MenuItemView;
 using JALTETOR.Model.Services;
+using JALTETOR.Pages.Dashboard.Controls;
+using TouchTracking;
+using TouchTracking.Forms;
+using Xamarin.Forms;
 using Xunit;
 
 namespace JALTETOR.Tests.App
@@ -26,12 +38,50 @@ namespace JALTETOR.Tests.App
         {
             Do("tap SELECT");
             Do("tap Select");
-            Assert.Contains("[Maintain]", Do("tap icon Tool"));
+            Assert.Contains("Language Settings", Do("tap icon Globe"));
+            var drawer = Do("tap icon Tool");
+            Assert.Contains("[Maintain]", drawer);
+            // The pointer left the header (its dropdown closes) and then the rail (its drawer closes).
+            Assert.DoesNotContain("Language Settings", drawer);
+            Assert.DoesNotContain("[Maintain]", Do("tap icon Bell"));
+            Do("tap icon Tool");
             Do("tap Maintain");
             Assert.Equal("IdentificationPage", PageName);
             Do("tap Factory Reset");
             Assert.Equal("FactoryResetPage", PageName);
         }
+
+        [Fact]
+        public void HoverHighlightEndsWhenThePointerLeaves()
+        {
+            Do("tap SELECT");
+            var views = new List<Type>();
+            foreach (var task in new[] { eTaskId.Dashboard, eTaskId.Identification })
+            {
+                Show(task);
+                Host.RunOnMainThread(() =>
+                {
+                    // The app's own views with a touch effect that colours their background while the pointer is on them.
+                    foreach (var (element, effect) in Descendants(Host.CurrentPage).SelectMany(element => element.Effects.OfType<TouchEffect>().Select(effect => (element, effect))))
+                    {
+                        var view = Owner(element);
+                        if (view == null || view is HeaderView || view is MainNavigationView) continue;
+                        views.Add(view.GetType());
+                        effect.OnTouchAction(element, new TouchActionEventArgs(TouchActionType.Entered));
+                        Assert.NotEqual(Color.Transparent, view.BackgroundColor);
+                        effect.OnTouchAction(element, new TouchActionEventArgs(TouchActionType.Exited));
+                        Assert.Equal(Color.Transparent, view.BackgroundColor);
+                    }
+                });
+            }
+            Assert.Equal(new[] { typeof(ActionView), typeof(DrawerItemView), typeof(DropdownItemView), typeof(MainTaskView), typeof(MenuItemView), typeof(SubTaskView) },
+                views.Distinct().OrderBy(type => type.Name));
+        }
+
+        /// <summary>The app's view (not the controls library's) that owns element.</summary>
+        private static VisualElement Owner(Element element) =>
+            element.GetType().Assembly == typeof(Element).Assembly ? Owner(element.Parent)
+            : element.GetType().Assembly == typeof(JALTETOR.App).Assembly ? (VisualElement)element : null;
 
         [Theory]
         [InlineData("Set Up/Set Trigger", "3 20", "AutoTriggerFrameRate", "Yes", "20")]

@@ -63,9 +63,6 @@ namespace JALTETOR.Tests.App
             Assert.True(condition());
         }
 
-        private static IEnumerable<Element> Descendants(Element element) =>
-            element.LogicalChildren.SelectMany(child => new[] { child }.Concat(Descendants(child)));
-
         /// <summary>What the page's 2D view draws now, as the headless start's save command writes it.</summary>
         private SKBitmap Paint()
         {

@@ -51,9 +51,9 @@ namespace JALTETOR.Controls.Header
 
         private void HideDropdown(object sender, TouchActionEventArgs args)
         {
-            // Only a Cancelled action on the right-hand container closes the dropdowns. Every
-            // other action type on it is ignored.
-            if (_viewModel != null && args.Type == TouchActionType.Cancelled)
+            // Leaving the right-hand container (or a cancelled touch on it) closes the dropdowns.
+            // Every other action type on it is ignored.
+            if (_viewModel != null && (args.Type == TouchActionType.Exited || args.Type == TouchActionType.Cancelled))
             {
                 _viewModel.ShowLanguageDropdown = false;
                 _viewModel.ShowNotificationDropdown = false;

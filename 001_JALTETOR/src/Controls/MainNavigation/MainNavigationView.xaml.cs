@@ -44,6 +44,7 @@ namespace JALTETOR.Controls.MainNavigation
                         model.IsHovered = true;
                     }
                     break;
+                case TouchTracking.TouchActionType.Exited:
                 case TouchTracking.TouchActionType.Cancelled:
                     if (BindingContext is MainNavigationViewModel model1)
                     {

@@ -139,7 +139,8 @@ namespace JALTETOR.Controls.Header.Controls
 
                     break;
 
-                // Only a cancelled touch clears the hover colour.
+                // Leaving (or a cancelled touch) clears the hover colour.
+                case TouchActionType.Exited:
                 case TouchActionType.Cancelled:
 
                     BackgroundColor = Color.Transparent;

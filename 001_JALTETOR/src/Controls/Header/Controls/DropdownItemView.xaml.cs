@@ -74,8 +74,9 @@ namespace JALTETOR.Controls.Header.Controls
                         BackgroundColor = (Color)res;
                     }
                     break;
-                // Only Cancelled resets to transparent; every other touch type leaves the current
-                // background.
+                // Leaving (or a cancelled touch) resets to transparent; every other touch type leaves
+                // the current background.
+                case TouchActionType.Exited:
                 case TouchActionType.Cancelled:
                     BackgroundColor = Color.Transparent;
                     break;

@@ -112,7 +112,8 @@ namespace JALTETOR.Controls.MainNavigation.Controls
                     BackgroundColor = (Color)primaryColor;
 
                     break;
-                // Only Cancelled clears the hover colour; other touch types leave it as set.
+                // Leaving (or a cancelled touch) clears the hover colour; other touch types leave it as set.
+                case TouchActionType.Exited:
                 case TouchActionType.Cancelled:
                     BackgroundColor = Color.Transparent;
                     break;

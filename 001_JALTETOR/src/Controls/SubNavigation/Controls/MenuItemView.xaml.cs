@@ -86,6 +86,7 @@ namespace JALTETOR.Controls.SubNavigation.Controls
                     if (!Application.Current.Resources.TryGetValue("White5", out var color) || color == null) return;
                     BackgroundColor = (Color)color;
                     break;
+                case TouchActionType.Exited:
                 case TouchActionType.Cancelled:
                     // Resets this view's own background, not the container's, so an active item
                     // keeps its trigger highlight.

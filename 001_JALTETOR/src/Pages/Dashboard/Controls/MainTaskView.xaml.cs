@@ -156,6 +156,7 @@ namespace JALTETOR.Pages.Dashboard.Controls
                     BackgroundColor = (Color)color;
                     break;
 
+                case TouchActionType.Exited:
                 case TouchActionType.Cancelled:
                     BackgroundColor = Color.Transparent;
                     break;

@@ -144,8 +144,8 @@ namespace JALTETOR.Pages.Dashboard.Controls
 
                     break;
 
-                // Cancelled is the only event handled here that clears the view background back to
-                // Transparent.
+                // Leaving (or a cancelled touch) clears the view background back to Transparent.
+                case TouchActionType.Exited:
                 case TouchActionType.Cancelled:
 
                     BackgroundColor = Color.Transparent;
