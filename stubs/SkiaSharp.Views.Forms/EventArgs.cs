@@ -42,5 +42,7 @@ namespace SkiaSharp.Views.Forms
         public SKPoint Location { get; }
         public bool InContact { get; }
         public int WheelDelta { get; }
+        /// <summary>Set by a handler that wants the rest of this touch (moves, release) reported too.</summary>
+        public bool Handled { get; set; }
     }
 }

@@ -64,9 +64,10 @@ namespace JALTETOR.ViewModels
 
         public void Dispose()
         {
-            // Releases one permit, which throws SemaphoreFullException if no permit is held.
-            _lockCurrentSemaphore.Release();
-
+            // Frees both bitmaps' native pixel memory and the semaphore.
+            _current.Dispose();
+            _next.Dispose();
+            _lockCurrentSemaphore.Dispose();
         }
         #endregion // Methods
 

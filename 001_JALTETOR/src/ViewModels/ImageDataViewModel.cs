@@ -38,6 +38,11 @@ namespace JALTETOR.ViewModels
 
         private byte[] _disparityData = Array.Empty<byte>();
         private readonly DoubleBuffer2D _cameraSwap = new DoubleBuffer2D();
+        /// <summary>
+        /// Held while a frame is drawn, so the grab loop and a selected older container never fill
+        /// the pixel buffer and the double buffer at the same time.
+        /// </summary>
+        private readonly object _drawLock = new object();
 
         #endregion  // Fields
 
@@ -188,21 +193,24 @@ namespace JALTETOR.ViewModels
                 // Selecting an older container redraws it from stored data without grabbing.
                 case nameof(ViewerControlModel.CurrentContainerIndex):
 
-                    if (_viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.e2D)
-                        Create2DImage(_cameraService.CameraModel, _viewerControlService.ViewerControlModel.CurrentContainerIndex);
-                    else if (_viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.e3D)
-                        Create3DImage(_cameraService.CameraModel, _viewerControlService.ViewerControlModel.CurrentContainerIndex);
+                    lock (_drawLock)
+                    {
+                        if (_viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.e2D)
+                            Create2DImage(_cameraService.CameraModel, _viewerControlService.ViewerControlModel.CurrentContainerIndex);
+                        else if (_viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.e3D)
+                            Create3DImage(_cameraService.CameraModel, _viewerControlService.ViewerControlModel.CurrentContainerIndex);
+                    }
                     break;
             }
         }
         private Task<Unit> StartReading()
         {
-            try
+            var model = _cameraService.CameraModel;
+            // Runs until _runGrabberTask turns false. Each GrabImage call blocks for at most
+            // 2000 ms; a frame that fails is logged and the loop goes on with the next one.
+            while (_runGrabberTask)
             {
-                var model = _cameraService.CameraModel;
-                // Runs until _runGrabberTask turns false. Each GrabImage call blocks for at most
-                // 2000 ms.
-                while (_runGrabberTask)
+                try
                 {
                     var result = _cameraService.GrabImage(2000);       //wait max to grab data
 
@@ -213,19 +221,23 @@ namespace JALTETOR.ViewModels
                         _viewerControlService.ViewerControlModel.MaxContainerIndex = _cameraService.CameraModel.NumberOfContainers - 1;
                         _viewerControlService.ViewerControlModel.CurrentContainerIndex = _cameraService.CameraModel.NumberOfContainers - 1;
 
-                        if (_viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.e2D)
-                            Create2DImage(model, _viewerControlService.ViewerControlModel.CurrentContainerIndex);
-                        else if (_viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.e3D)
-                            Create3DImage(model, _viewerControlService.ViewerControlModel.CurrentContainerIndex);
+                        lock (_drawLock)
+                        {
+                            if (_viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.e2D)
+                                Create2DImage(model, _viewerControlService.ViewerControlModel.CurrentContainerIndex);
+                            else if (_viewerControlService.ViewerControlModel.CurrentDimension == DimensionId.e3D)
+                                Create3DImage(model, _viewerControlService.ViewerControlModel.CurrentContainerIndex);
+                        }
                     }
                     else if (_viewerControlService.ViewerControlModel.CurrentGrabberMode == GrabberMode.Snapshot)
-                        DrawText(TranslateManager.Instance["Message_NoImageDataReceived"]);
+                        lock (_drawLock)
+                            DrawText(TranslateManager.Instance["Message_NoImageDataReceived"]);
                 }
-            }
-            catch (OperationCanceledException) { }
-            catch (Exception ex)
-            {
-                System.Diagnostics.Debug.WriteLine($"Error in ImageDataViewModel: {ex.Message}");
+                catch (OperationCanceledException) { }
+                catch (Exception ex)
+                {
+                    _logger?.LogError(ex, "[{_function_}] - Drawing a frame failed", nameof(StartReading));
+                }
             }
 
             return Task.FromResult(Unit.Default);
@@ -597,7 +609,8 @@ namespace JALTETOR.ViewModels
                             int colorId;
                             int colorId2;
 
-                            if (val <= 0.0f)
+                            // Equal bounds give 0 / 0 for a pixel on them, which counts as the lowest colour.
+                            if (val <= 0.0f || float.IsNaN(val))
                                 colorId = colorId2 = 0;
                             else if (val >= 1.0f)
                                 colorId = colorId2 = (int)NumberOfColorIndizes;

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Autofac;
 using JALTETOR.Model.Services;
@@ -38,6 +39,14 @@ namespace JALTETOR.Tests.App
 
             Assert.Equal("Conveyor 3", SensorValue(Stereo, "FunctionTag"));
             Assert.Contains("<2 Function tag: \"Conveyor 3\">", Show(eTaskId.Identification));
+
+            // Shown again under a page that closes, the list is loaded anew and its first row is again the first one.
+            Show(eTaskId.Software);
+            Do("tap icon ArrowLeft");
+            Do("Yes");
+            Assert.Equal("IdentificationPage", PageName);
+            var rows = Host.RunOnMainThread(() => Descendants(Host.CurrentPage).OfType<JALTETOR.Pages.Identification.ParameterView>().Select(row => row.IsNotFirst).ToList());
+            Assert.Equal(new[] { false }.Concat(Enumerable.Repeat(true, rows.Count - 1)), rows);
         }
 
         [Fact]
@@ -70,9 +79,9 @@ namespace JALTETOR.Tests.App
             Do(noUpdate);
             Do("tap Start Update");
             Assert.Contains("ALERT Firmware Update Error", Output.ToString());
-            Do("ok");
+            // After the failed send another file can be picked on the same page.
+            Assert.Contains("[Select File]\n", Do("ok"));
 
-            Show(eTaskId.FirmwareUpdate);
             Do("tap Select File");
             Assert.Contains("1.6\n", Do(update));
             Do("tap Start Update");

@@ -10,6 +10,7 @@ using JALTETOR.Model.Models.Parameter;
 using JALTETOR.Model.Models.ViewerControl;
 using JALTETOR.Model.Services;
 using SkiaSharp;
+using SkiaSharp.Views.Forms;
 using Xamarin.Forms;
 using Xunit;
 
@@ -202,6 +203,16 @@ namespace JALTETOR.Tests.App
             Assert.Contains("x: 0100.00", page);
             Assert.Contains($"z: {point.WorldCoord.Z:000.00}", page);
             Assert.Contains($"Disparity: {point.Disparity:0000.00}", page);
+
+            // Two fingers spread apart on the fitted image zoom in, so the same spot of the view shows another pixel.
+            Host.RunOnMainThread(() =>
+            {
+                var canvas = (ISKCanvasViewController)Descendants(Host.CurrentPage).OfType<SkiaSharp.Views.Forms.SKCanvasView>().First(view => view.IsVisible);
+                foreach (var (id, action, x) in new[] { (1, SKTouchAction.Pressed, 300), (2, SKTouchAction.Pressed, 400), (2, SKTouchAction.Moved, 500), (2, SKTouchAction.Released, 500), (1, SKTouchAction.Released, 300) })
+                    canvas.OnTouch(new SKTouchEventArgs(id, action, new SKPoint(x, 300), action != SKTouchAction.Released));
+            });
+            Hover(disparity.Width, disparity.Height, 100, 150);
+            Assert.NotEqual((100, 150), (Viewer.Current2DCoordinates.ImageCoord.X, Viewer.Current2DCoordinates.ImageCoord.Y));
         }
 
         [Fact]
@@ -220,6 +231,17 @@ namespace JALTETOR.Tests.App
             Run($"type {lower} {value + 10}");
             WaitFor(() => Viewer.LowerValueAmplitude == value + 10);
             Assert.Equal(0, At(Paint(), amplitude.Width, amplitude.Height, 112, 86).Red);
+
+            // In colour, equal bounds show a pixel on them in the lowest colour (red) and a brighter one in the highest (blue).
+            var brighter = Enumerable.Range(0, amplitude.Width * amplitude.Height).First(i => BitConverter.ToUInt16(amplitude.Data, i / amplitude.Width * amplitude.LinePitch + 2 * (i % amplitude.Width)) > value);
+            Run("tap Color");
+            Run($"type {lower} {value}");
+            Run($"type {int.Parse(lower) + 1} {value}");
+            WaitFor(() => Viewer.UpperValueAmplitude == value);
+            Thread.Sleep(300);
+            var drawn = Paint();
+            Assert.Equal(new SKColor(255, 0, 0), At(drawn, amplitude.Width, amplitude.Height, 112, 86));
+            Assert.Equal(new SKColor(0, 0, 255), At(drawn, amplitude.Width, amplitude.Height, brighter % amplitude.Width, brighter / amplitude.Width));
         }
 
         [Fact]
@@ -245,6 +267,27 @@ namespace JALTETOR.Tests.App
             Assert.Equal(e3DCameraPosition.Front, position);
             Run("tap Gray");
             Assert.Equal(ColorFormatId.Gray, Viewer.Current3DColorFormat);
+        }
+
+        [Fact]
+        public void ViewerShownAgainUnderAPageThatClosesKeepsItsFrameAndTime()
+        {
+            SelectSensor(1);
+            Show(eTaskId.SetTrigger);
+            // Without a trigger on input line 1 no frame follows, so the last one stays.
+            Run("type 1 Input line 1");
+            WaitFor(() => SensorValue(Stereo, "TriggerSource")?.ToString() == "Line1");
+            Thread.Sleep(500);
+
+            Show(eTaskId.Software);
+            Do("tap icon ArrowLeft");
+            Do("Yes");
+            WaitFor(() => PageName == "ViewerTaskPage");
+            var index = Viewer.CurrentContainerIndex;
+            Assert.Contains($"Timestamp: {Camera.GetCaptureInformation(index).Timestamp}\n", Host.Render());
+            var left = Camera.GetImage(DataTagNames.LeftRectified, index);
+            var pixel = At(Paint(), left.Width, left.Height, 160, 120);
+            Assert.Equal((left.Data[120 * left.LinePitch + 160], (byte)255), (pixel.Red, pixel.Alpha));
         }
 
         [Fact]

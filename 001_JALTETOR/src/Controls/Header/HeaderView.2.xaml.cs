@@ -366,14 +366,14 @@ public class HeaderViewModel : BaseViewModel
 
         // Check if there is an user available.
         var (isSuccess, user, _) = _userService.GetCurrentUser();
-        // IsLoggedIn follows each lookup, but User keeps its previous value when no user is found.
+        // IsLoggedIn and User follow each lookup; no user found clears User.
         IsLoggedIn = isSuccess;
-        if (isSuccess) User = user;
+        User = isSuccess ? user : null;
 
         // Check if there is a job available.
         var (jobFound, job, _) = Task.Run(async () => await _jobService.GetCurrentJob()).Result;
-        // When no job is found, Job keeps its previous value rather than being cleared.
-        if (jobFound) Job = job;
+        // When no job is found, Job is cleared, so no closed job's name stays in the header.
+        Job = jobFound ? job : null;
 
         _logger?.LogDebug("[{_function_}] - Exit", nameof(OnAppearing));
     }

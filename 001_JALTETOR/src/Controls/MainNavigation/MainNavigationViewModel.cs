@@ -187,8 +187,7 @@ namespace JALTETOR.Controls.MainNavigation {
       _deviceManagerService.PropertyChanged -= OnAppPropertyChanged;
       _menuModel.PropertyChanged -= ScreenPropertiesOnPropertyChanged;
 
-      // Handlers are removed from the lists stored in OnAppearing, which are the router's own
-      // lists.
+      // Handlers are removed from the router's elements in the lists stored in OnAppearing.
       foreach (IRouterElement menuItem in this.MainTasks) {
         menuItem.GoToPageAsync -= Task_GoToPage;
       }
@@ -201,8 +200,8 @@ namespace JALTETOR.Controls.MainNavigation {
         menuItem.GoToPageAsync -= Task_GoToPage;
       }
 
-      // These lists are the router's own instances, so clearing them also empties the router's
-      // task lists.
+      // These lists are copies the router hands out, so clearing them leaves the router's task
+      // lists as they are.
       this.MainTasks.Clear();
       this.SubTasks.Clear();
       this.MetaTasks.Clear();

@@ -171,23 +171,23 @@ namespace JALTETOR.Controls.Skia
                 var scaleFactor = deltawheel > 0 ? 1.1f : (float)100 / (float)110;
                 var actualScale = _scene.GetScale();
 
-                // A further division by 1.1 from here would fall below MinScale 1, so the zoom is
-                // set to 1 instead.
-                if (actualScale > 1f && actualScale < 1.1f)
+                // Zooming out by a further division by 1.1 from here would fall below MinScale 1, so
+                // the zoom is set to 1 instead.
+                if (deltawheel < 0 && actualScale > 1f && actualScale < 1.1f)
                     _scene.Zoom(point, 1);
                 else
                     _scene.ZoomByScaleFactor(point, scaleFactor);
             }
 
-            // When the zoomed image fits inside the view, the scene is moved back and touches are
-            // not passed to the gesture recognizer, so panning only works on an image larger than
-            // the view.
+            // When the zoomed image fits inside the view, the scene is moved back at every touch, so
+            // panning only works on an image larger than the view; the gesture recognizer still
+            // gets the touches, so a pinch can zoom in from there.
             if (SkiaRectangle.Width * _currentZoomFactor <= SkiaCanvasView.Width &&
                 SkiaRectangle.Height * _currentZoomFactor <= SkiaCanvasView.Height)
             {
                 _scene.MoveToPoint(new SKPoint(0, 0));
             }
-            else if (e.ActionType != SKTouchAction.WheelChanged)
+            if (e.ActionType != SKTouchAction.WheelChanged)
             {
                 try
                 {
@@ -208,6 +208,8 @@ namespace JALTETOR.Controls.Skia
             }
 
             SkiaCanvasView.InvalidateSurface();
+            // Keeps the moves and the release of a pressed touch coming.
+            e.Handled = true;
         }
 
         private void CalculateCurrentPoint(SKPoint location)

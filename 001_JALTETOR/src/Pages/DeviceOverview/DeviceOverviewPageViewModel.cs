@@ -272,11 +272,17 @@ namespace JALTETOR.Pages.DeviceOverview
             // is running returns Unit.Default at once without touching the registry, so
             // pull-to-refresh and OnAppearing cannot start two updates together.
             IsBusy = true;
-            // The registry update is awaited here, so IsBusy is cleared only after it completes.
-            // Any list changes it makes reach this page through DevicesChanged.
-            await _deviceManagerService.UpdateDeviceList();
-            // This clears the busy state so the next refresh request is accepted again.
-            IsBusy = false;
+            // The registry update is awaited here, so IsBusy is cleared only after it completes,
+            // or fails. Any list changes it makes reach this page through DevicesChanged.
+            try
+            {
+                await _deviceManagerService.UpdateDeviceList();
+            }
+            finally
+            {
+                // This clears the busy state so the next refresh request is accepted again.
+                IsBusy = false;
+            }
             //--------------------------------------------------------------------------------
 
             //--------------------------------------------------------------------------------

@@ -204,6 +204,7 @@ namespace JALTETOR.Pages.FirmwareUpdate
             this.UpdateStarted = false;
 
             this._canSelectAFile = true;
+            this.SelectFileCommand.RaiseCanExecuteChanged();
 
             this._logger?.LogDebug("[{_function_}] - Exit", nameof(this.OnAppearing));
         }
@@ -317,11 +318,15 @@ namespace JALTETOR.Pages.FirmwareUpdate
                 this.SelectedFileSize = this.FormatFileSize(this._filePickingResult.LenghtInBytes);
 
                 // The version is only shown when the first tuple item reports success; otherwise
-                // the label keeps its previous text.
+                // the label shows "-" as before any pick.
                 var version = this._deviceService.GetFirmwareVersion(this.SelectedFileName);
                 if (version.Item1)
                 {
                     this.SelectedFileVersion = $"{version.Item2}.{version.Item3}";
+                }
+                else
+                {
+                    this.SelectedFileVersion = "-";
                 }
 
                 // Setting this raises CanExecuteChanged on the start command through
@@ -343,10 +348,10 @@ namespace JALTETOR.Pages.FirmwareUpdate
         private void StartReading()
         {
             // A new source is created for each update; StopReading cancels it and drops the
-            // reference, and the finally block below disposes whatever the field holds at that
-            // moment.
-            this._imageDisplayCancellationTokenSource = new CancellationTokenSource();
-            var cancellationToken = this._imageDisplayCancellationTokenSource.Token;
+            // reference, and the finally block below disposes the source this loop was started
+            // with.
+            var cancellationTokenSource = this._imageDisplayCancellationTokenSource = new CancellationTokenSource();
+            var cancellationToken = cancellationTokenSource.Token;
 
             // The poll loop runs on a pool thread, so IsReading, UpdateState and the app lock are
             // set off the UI thread; it ends only when StopReading cancels the token or the state
@@ -389,9 +394,9 @@ namespace JALTETOR.Pages.FirmwareUpdate
                     this.IsReading = false;
                     app.IsLocked = false;
 
-                    // The field may already be null here, because StopReading clears it right
-                    // after Cancel, so this dispose can miss the source it was started with.
-                    this._imageDisplayCancellationTokenSource?.Dispose();
+                    // The field may already be null or hold a newer update's source here, so the
+                    // source this loop was started with is disposed.
+                    cancellationTokenSource.Dispose();
                 }
             });
         }
@@ -410,7 +415,7 @@ namespace JALTETOR.Pages.FirmwareUpdate
             }
 
             // File selection is blocked before the send starts so the chosen path cannot change
-            // while it is in use; it is re-enabled only on the success path further down.
+            // while it is in use; it is re-enabled once the send has returned, on failure too.
             this.UpdateStarted = true;
             this._canSelectAFile = false;
             this.SelectFileCommand.RaiseCanExecuteChanged();
@@ -444,6 +449,9 @@ namespace JALTETOR.Pages.FirmwareUpdate
                     error,
                     TranslateManager.Instance["Dialog_Ok"]);
                 this.UpdateState = error;
+
+                this._canSelectAFile = true;
+                this.SelectFileCommand.RaiseCanExecuteChanged();
 
                 // After a failed send the device is closed only when it reports that it is no
                 // longer connected.

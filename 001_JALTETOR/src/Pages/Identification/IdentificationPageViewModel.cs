@@ -139,18 +139,15 @@ namespace JALTETOR.Pages.Identification
 
 	public class TemplateSelector : DataTemplateSelector
 	{
-		int _index = 0;
-
 		public DataTemplate FirstParameterTemplate { get; set; }
 
 		public DataTemplate ParameterTemplate { get; set; }
 
 		protected override DataTemplate OnSelectTemplate(object item, BindableObject container)
 		{
-			// The counter lives on the selector instance and is never reset, so only the first
-			// item ever asked for gets FirstParameterTemplate; reloading Parameters or recycled
-			// cells will not bring the first-row template back.
-			return _index++ == 0 ? FirstParameterTemplate : ParameterTemplate;
+			// The first item of the layout's list gets FirstParameterTemplate, also after the list
+			// is cleared and loaded again.
+			return Equals(item, BindableLayout.GetItemsSource(container)?.Cast<object>().FirstOrDefault()) ? FirstParameterTemplate : ParameterTemplate;
 		}
 	}
 }

@@ -14,13 +14,13 @@ namespace JALTETOR.Pages.ViewerTask
         }
         
         /// <summary>
-        /// The page disposes its image viewer whenever it disappears, so it is not meant to be
-        /// shown again once hidden.
+        /// The page disposes its image viewer when it leaves the navigation for good (its parent is
+        /// cleared); a page hidden under another one is shown again with a working viewer.
         /// </summary>
-        protected override void OnDisappearing()
+        protected override void OnParentSet()
         {
-            base.OnDisappearing();
-            Dispose();
+            base.OnParentSet();
+            if (Parent == null) Dispose();
         }
         
         public void Dispose()

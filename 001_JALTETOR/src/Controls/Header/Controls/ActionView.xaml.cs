@@ -117,7 +117,7 @@ namespace JALTETOR.Controls.Header.Controls
 
         public static BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string),
             typeof(ActionView), string.Empty, BindingMode.TwoWay, propertyChanged: (bindable, oldValue, newValue)
-                => ((ActionView)bindable).HasText = newValue != null);
+                => ((ActionView)bindable).HasText = !string.IsNullOrEmpty(newValue as string));
 
         private void OnTouchEffectAction(object sender, TouchActionEventArgs args)
         {

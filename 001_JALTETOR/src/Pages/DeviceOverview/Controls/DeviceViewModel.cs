@@ -99,17 +99,20 @@ namespace JALTETOR.Pages.DeviceOverview.Controls
             // so the model keeps this view model alive.
             if (sender == Model)
             {
-                // A change to Type only re-raises Image, not Type itself, so bindings to Type are
-                // not refreshed by this handler.
+                // A change to Type re-raises Image as well as Type itself.
                 if (e.PropertyName == nameof(DeviceModel.Type))
                 {
                     OnPropertyChanged(nameof(Image));
+                    OnPropertyChanged(e.PropertyName);
                 }
                 else
                 {
                     // Every other model property is forwarded under its own name, which works
                     // because the wrapper properties here share the model's names.
                     OnPropertyChanged(e.PropertyName);
+                    // Select is allowed only for a reachable device, so the command checks again.
+                    if (e.PropertyName == nameof(DeviceModel.IsReachable))
+                        SelectDeviceCommand.RaiseCanExecuteChanged();
                 }
             }
         }
@@ -120,16 +123,21 @@ namespace JALTETOR.Pages.DeviceOverview.Controls
             // fills with the method name.
             _logger?.LogDebug($"[{{_function_}}] - Enter", nameof(SelectDeviceCommandExecute));
 
-            // Drops a second select while a connect is running; IsBusy is not reset if
-            // ConnectDevice throws, which leaves later selects ignored.
+            // Drops a second select while a connect is running; IsBusy is reset even if
+            // ConnectDevice throws, so later selects are taken again.
             if (IsBusy)
                 return Unit.Default;
 
             IsBusy = true;
 
-            await _deviceService.ConnectDevice(Model);
-
-            IsBusy = false;
+            try
+            {
+                await _deviceService.ConnectDevice(Model);
+            }
+            finally
+            {
+                IsBusy = false;
+            }
 
             _logger?.LogDebug($"[{{_function_}}] - Exit", nameof(SelectDeviceCommandExecute));
 

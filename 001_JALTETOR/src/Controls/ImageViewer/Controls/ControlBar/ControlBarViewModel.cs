@@ -711,6 +711,8 @@ namespace JALTETOR.Controls.ImageViewer.Controls.ControlBar
             DataPositionSplitIsActive = _viewerControlService.ViewerControlModel.Current3DCameraPosition == e3DCameraPosition.Split;
             DataPositionTopIsActive = _viewerControlService.ViewerControlModel.Current3DCameraPosition == e3DCameraPosition.Top;
             DataPositionBottomIsActive = _viewerControlService.ViewerControlModel.Current3DCameraPosition == e3DCameraPosition.Bottom;
+
+            DisableDataControl = _viewerControlService.ViewerControlModel.DisableDataControl;
         }
     }
 }

@@ -105,6 +105,7 @@ namespace JALTETOR.Controls.ImageViewer.Controls.ImageBar
             // Runs synchronously so exactly one tab is active before the child panels start; the
             // returned task is already complete and is discarded.
             ToggleTabsCommandExecute(Tabs[0]); //defaulting to the first tab
+            Tabs[1].IsVisible = _viewerControlModel.CurrentDimension == DimensionId.e2D;
             TimelineViewModel.OnAppearing();
             CursorInfoViewModel.OnAppearing();
             ColorRangeViewModel.OnAppearing();

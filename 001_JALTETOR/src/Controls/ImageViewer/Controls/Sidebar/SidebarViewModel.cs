@@ -257,10 +257,8 @@ namespace JALTETOR.Controls.ImageViewer.Controls.Sidebar
             }
 
             Tabs.Clear();
-            // Clearing the caller's list in place empties the same instance the caller handed in.
-            // A later assignment of that same list reference is caught by the Equals check in the
-            // setter and skipped.
-            _parameterGroups.Clear();
+            // Only this view model lets go of the groups; the caller's list stays as it was handed in.
+            _parameterGroups = null;
         }
 
         private Task<Unit> ToggleTabsCommandExecute(TabViewModel tappedTab)

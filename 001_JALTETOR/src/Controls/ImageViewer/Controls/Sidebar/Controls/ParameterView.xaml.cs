@@ -171,7 +171,7 @@ namespace JALTETOR.Controls.ImageViewer.Controls.Sidebar.Controls
                     valueView.DecimalPrecision = 1;
                 }
 
-                valueView.DecimalStep = 0.5;
+                valueView.DecimalStep = (double)stepDecimal;
             }
 
             valueView.SetBinding(SliderView.ValueProperty, nameof(_viewModel.Value), BindingMode.TwoWay);

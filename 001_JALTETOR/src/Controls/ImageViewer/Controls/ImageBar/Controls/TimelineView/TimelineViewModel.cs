@@ -211,7 +211,6 @@ namespace JALTETOR.Controls.ImageViewer.Controls.ImageBar.Controls.TimelineView
             // 0..1. The position then jumps to the newest container, and IsNotLast becomes false.
             MaxPosition = Math.Max(1, _viewerControlService.ViewerControlModel.MaxContainerIndex);
             CurrentPosition = MaxPosition;
-            Time = 0;
         }
 
         public void OnDisappearing()
@@ -252,7 +251,7 @@ namespace JALTETOR.Controls.ImageViewer.Controls.ImageBar.Controls.TimelineView
             SaveResultAvailable = false;
             // The last folder the user chose is kept in app state under this key. Only on first
             // use does it fall back to a folder under Documents.
-            var lastPath = await _appState.GetOrFetchObject("PribeRoAppState_LastPathForSaveImage_Key", () => Task.FromResult(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + "\\PribeRoImages"));
+            var lastPath = await _appState.GetOrFetchObject("PribeRoAppState_LastPathForSaveImage_Key", () => Task.FromResult(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "PribeRoImages")));
             // The same filter is passed for every platform, including Unknown, so the dialog gets
             // a zip filter wherever it runs.
             string[] fileTypes = new[] { "image|*.zip" };
