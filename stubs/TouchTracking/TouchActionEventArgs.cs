@@ -7,6 +7,7 @@ namespace TouchTracking
     {
         Entered,
         Released,
+        Exited,
         Cancelled
     }
 

@@ -88,7 +88,8 @@ namespace JALTETOR.Controls.Buttons.BackButton
                         BackgroundColor = (Color)backgroundColor;
                     }
                     break;
-                // Only a cancelled touch resets the background to Transparent.
+                // The pointer leaving (or a cancelled touch) resets the background to Transparent.
+                case TouchActionType.Exited:
                 case TouchActionType.Cancelled:
                     BackgroundColor = Color.Transparent;
                     break;

@@ -59,8 +59,8 @@ namespace JALTETOR.Controls.Buttons.CloseButton
 
         void OnTouchEffectAction ( object sender, TouchActionEventArgs args )
         {
-            // Only Entered and Cancelled change the background; every other touch type leaves it
-            // as it is.
+            // Only Entered, Exited and Cancelled change the background; every other touch type
+            // leaves it as it is.
             switch ( args.Type )
             {
                 case TouchActionType.Entered:
@@ -79,6 +79,7 @@ namespace JALTETOR.Controls.Buttons.CloseButton
 
                     break;
 
+                case TouchActionType.Exited:
                 case TouchActionType.Cancelled:
 
                     BackgroundColor = Color.Transparent;

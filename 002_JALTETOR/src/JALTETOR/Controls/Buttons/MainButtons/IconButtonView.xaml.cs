@@ -110,14 +110,15 @@ namespace JALTETOR.Controls.Buttons.MainButtons
         void OnTouchEffectAction(object sender, TouchActionEventArgs args)
         {
             // While active, pointer events are ignored so hover colours never overwrite the active
-            // look. Only Entered and Cancelled are handled; all other touch types leave colours as
-            // they are.
+            // look. Only Entered, Exited and Cancelled are handled; all other touch types leave
+            // colours as they are.
             if (IsActive) return;
             switch (args.Type)
             {
                 case TouchActionType.Entered:
                     SetActiveColors();
                     break;
+                case TouchActionType.Exited:
                 case TouchActionType.Cancelled:
                     SetInactiveColors();
                     break;
