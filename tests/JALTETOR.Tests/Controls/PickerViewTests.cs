@@ -24,5 +24,19 @@ namespace JALTETOR.Tests.Controls
             Assert.Equal("b", sent);
             Assert.Equal("b", view.SelectedItem);
         }
+
+        [Fact]
+        public void ABoundDisplayBindingReachesTheInnerPicker()
+        {
+            var view = new PickerView { Items = new List<Item> { new Item { Name = "Onboard LED" } } };
+            view.SetValue(PickerView.ItemDisplayBindingProperty, new Binding(nameof(Item.Name)));
+
+            Assert.Equal(new[] { "Onboard LED" }, view.FindByName<Picker>("picker").Items);
+        }
+
+        public class Item
+        {
+            public string Name { get; set; }
+        }
     }
 }

@@ -29,7 +29,9 @@ namespace JALTETOR.Controls.Inputs
 
         public static readonly BindableProperty ItemDisplayBindingProperty =
             BindableProperty.Create(nameof(ItemDisplayBinding), typeof(BindingBase), typeof(PickerView),
-                propertyChanged: null, defaultBindingMode: BindingMode.OneWay);
+                propertyChanged: (bindable, oldValue, newValue) =>
+                    ((PickerView) bindable).picker.ItemDisplayBinding = (BindingBase) newValue,
+                defaultBindingMode: BindingMode.OneWay);
 
         public IList Items
         {
@@ -73,7 +75,7 @@ namespace JALTETOR.Controls.Inputs
             {
                 if (Equals(ItemDisplayBinding, value)) return;
                 // The XAML does not bind the inner picker's display binding, so it is copied
-                // across here, only when assigned through this property.
+                // across here and, for a binding or SetValue, by the property's changed handler.
                 picker.ItemDisplayBinding = value;
                 SetValue(ItemDisplayBindingProperty, value);
                 OnPropertyChanged();
