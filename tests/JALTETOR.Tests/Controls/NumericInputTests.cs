@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.Linq;
 using System.Threading;
 using JALTETOR.Controls.Inputs;
 using Xamarin.Forms;
@@ -37,6 +38,26 @@ namespace JALTETOR.Tests.Controls
             Type(view, "Entry", "25");
             Assert.Equal(10d, view.Value);
             Assert.Equal("10", view.FindByName<Entry>("Entry").Text);
+        }
+
+        [Fact]
+        public void StepperViewButtonsFollowABoundValueAndStepExactlyToMaxAndMin()
+        {
+            var view = new StepperView { Max = 0.3, Step = 0.1 };
+            var buttons = ((Grid) view.Content).Children.OfType<Button>().ToList();
+            Assert.False(buttons[0].IsEnabled);
+
+            view.SetValue(StepperView.ValueProperty, 0.2);
+            Assert.True(buttons[0].IsEnabled);
+            Assert.True(buttons[1].IsEnabled);
+
+            ((IButtonController) buttons[1]).SendClicked();
+            Assert.Equal(0.3, view.Value);
+            Assert.False(buttons[1].IsEnabled);
+
+            for (var i = 0; i < 3; i++)
+                ((IButtonController) buttons[0]).SendClicked();
+            Assert.Equal(0d, view.Value);
         }
 
         [Fact]

@@ -17,7 +17,8 @@ namespace JALTETOR.Controls.Inputs
             typeof(double),
             typeof(StepperView),
             double.MaxValue,
-            BindingMode.TwoWay);
+            BindingMode.TwoWay,
+            propertyChanged: OnLimitsChanged);
 
         public double Max
         {
@@ -38,7 +39,8 @@ namespace JALTETOR.Controls.Inputs
             typeof(double),
             typeof(StepperView),
             0.0,
-            BindingMode.TwoWay);
+            BindingMode.TwoWay,
+            propertyChanged: OnLimitsChanged);
 
         public double Min
         {
@@ -58,7 +60,8 @@ namespace JALTETOR.Controls.Inputs
             typeof(double),
             typeof(StepperView),
             0.1,
-            BindingMode.TwoWay);
+            BindingMode.TwoWay,
+            propertyChanged: OnLimitsChanged);
 
         public double Step
         {
@@ -98,7 +101,8 @@ namespace JALTETOR.Controls.Inputs
             typeof(double),
             typeof(StepperView),
             0.0,
-            BindingMode.TwoWay);
+            BindingMode.TwoWay,
+            propertyChanged: OnLimitsChanged);
 
         public double Value
         {
@@ -109,7 +113,7 @@ namespace JALTETOR.Controls.Inputs
 
                 // The enabled flags are computed, so they are re-announced here. A binding or a
                 // direct SetValue on ValueProperty writes the value without passing through this
-                // setter.
+                // setter; OnLimitsChanged re-announces them then.
                 SetValue(ValueProperty, value);
                 OnPropertyChanged(nameof(IsDecreaseButtonEnabled));
                 OnPropertyChanged(nameof(IsIncreaseButtonEnabled));
@@ -123,16 +127,26 @@ namespace JALTETOR.Controls.Inputs
         }
 
         /// <summary>
+        /// Re-announces both enabled flags when Value, Min, Max or Step change by any path.
+        /// </summary>
+        private static void OnLimitsChanged(BindableObject bindable, object oldValue, object newValue)
+        {
+            var stepper = (StepperView) bindable;
+            stepper.OnPropertyChanged(nameof(IsDecreaseButtonEnabled));
+            stepper.OnPropertyChanged(nameof(IsIncreaseButtonEnabled));
+        }
+
+        /// <summary>
         /// Enabled only when a whole step stays at or above Min. With the defaults (Value 0, Min 0,
         /// Step 0.1), minus starts disabled.
         /// </summary>
-        public bool IsDecreaseButtonEnabled => Value - Step >= Min;
+        public bool IsDecreaseButtonEnabled => (double) ((decimal) Value - (decimal) Step) >= Min;
 
         /// <summary>
-        /// These are double sums, so repeated steps can drift: 0.2 + 0.1 gives 0.30000000000000004,
-        /// which is above a Max of 0.3 and disables plus.
+        /// The step is added as decimals, so repeated steps do not drift: 0.2 + 0.1 gives 0.3, not
+        /// the double sum 0.30000000000000004, which is above a Max of 0.3 and would disable plus.
         /// </summary>
-        public bool IsIncreaseButtonEnabled => Value + Step <= Max;
+        public bool IsIncreaseButtonEnabled => (double) ((decimal) Value + (decimal) Step) <= Max;
 
         private void DecreaseValueButton_OnClicked(object sender, EventArgs e)
         {
@@ -140,7 +154,7 @@ namespace JALTETOR.Controls.Inputs
             // IsDecreaseButtonEnabled.
             if (Value <= Min) return;
 
-            Value -= Step;
+            Value = (double) ((decimal) Value - (decimal) Step);
             // Runs after Value is stored, so the command gets the new value. Without a command,
             // the change is only displayed.
             if (ValueChangedCommand != null && ValueChangedCommand.CanExecute(Value))
@@ -153,7 +167,7 @@ namespace JALTETOR.Controls.Inputs
         {
             if (Value >= Max) return;
 
-            Value += Step;
+            Value = (double) ((decimal) Value + (decimal) Step);
 
             if (ValueChangedCommand != null && ValueChangedCommand.CanExecute(Value))
             {
