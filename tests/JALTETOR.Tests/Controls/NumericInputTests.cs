@@ -74,6 +74,13 @@ namespace JALTETOR.Tests.Controls
             Type(view, "EntryLowerValue", "20");
             Assert.Equal(20d, view.LowerValue);
             Assert.Equal(20, sent);
+
+            // A decimal range takes a value one step (0.1) from the last, which the double gap 2.3 - 2.2 falls short of.
+            var range = new RangeSliderView { ValueType = typeof(double), Max = 10 };
+            range.UpperValue = 5;
+            Type(range, "EntryLowerValue", "2.2");
+            Type(range, "EntryLowerValue", "2.3");
+            Assert.Equal(2.3, range.LowerValue);
         }
     }
 }

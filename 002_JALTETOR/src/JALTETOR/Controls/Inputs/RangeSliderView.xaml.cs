@@ -691,7 +691,7 @@ namespace JALTETOR.Controls.Inputs
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private double _lowerValueField;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private double _upperValueField;
+        private double _upperValueField = _defaultUpperValue;
         private bool _bussy;
         private DynamicCommandCaller _lowerValueChangedCommandCaller;
         private DynamicCommandCaller _upperValueChangedCommandCaller;
@@ -910,7 +910,7 @@ namespace JALTETOR.Controls.Inputs
             else if (ValueType.IsDecimal())
             {
                 var parsedDecimal = Math.Round(parsedValue, (int) DecimalPrecision);
-                if (Math.Abs(oldValue - parsedDecimal) < DecimalStep)
+                if (Math.Round(Math.Abs(oldValue - parsedDecimal), (int) DecimalPrecision) < DecimalStep)
                 {
                     return;
                 }
