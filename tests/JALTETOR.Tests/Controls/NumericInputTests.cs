@@ -38,6 +38,59 @@ namespace JALTETOR.Tests.Controls
             Type(view, "Entry", "25");
             Assert.Equal(10d, view.Value);
             Assert.Equal("10", view.FindByName<Entry>("Entry").Text);
+
+            // A minimum off the step grid: 3 snaps to 2, below it.
+            var odd = new SliderView { Min = 3, Max = 9, IntegerStep = 2 };
+            Type(odd, "Entry", "3");
+            Assert.Equal(3d, odd.Value);
+        }
+
+        [Fact]
+        public void SliderViewSnapsTypedDecimalToStepAndPrecisionAndShowsTheValue()
+        {
+            var view = new SliderView { Max = 10, ValueType = typeof(double) };
+            var entry = view.FindByName<Entry>("Entry");
+
+            Type(view, "Entry", "2.2");
+            Assert.Equal(2.2, view.Value);
+            Type(view, "Entry", "2.3");
+            Assert.Equal(2.3, view.Value);
+            Type(view, "Entry", "2.34");
+            Assert.Equal(2.3, view.Value);
+            Assert.Equal("2.3", entry.Text);
+
+            view.DecimalStep = 0.5;
+            Type(view, "Entry", "3.9");
+            Assert.Equal(4d, view.Value);
+            Assert.Equal("4", entry.Text);
+        }
+
+        /// <summary>A view model whose Value announces every set, as the sidebar's does on the parameter's changes.</summary>
+        private class ValueSource : System.ComponentModel.INotifyPropertyChanged
+        {
+            private double _value;
+            public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+
+            public double Value
+            {
+                get => _value;
+                set { _value = value; PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(nameof(Value))); }
+            }
+        }
+
+        [Fact]
+        public void SliderViewTakesTheBoundValueAgainAfterTheUserMovedIt()
+        {
+            var source = new ValueSource { Value = 10 };
+            var view = new SliderView { Max = 20, BindingContext = source };
+            view.SetBinding(SliderView.ValueProperty, nameof(ValueSource.Value), BindingMode.TwoWay);
+
+            view.FindByName<Slider>("Slider").Value = 15;
+            Assert.Equal(15d, view.Value);
+
+            source.Value = 10;
+            Assert.Equal(10d, view.Value);
+            Assert.Equal("10", view.FindByName<Entry>("Entry").Text);
         }
 
         [Fact]

@@ -236,6 +236,9 @@ namespace JALTETOR.Controls.Inputs
                 HandleNewValue(value, valueToSet =>
                 {
                     _value = valueToSet;
+                    // ValueProperty follows the user's value, so a bound source that sets its
+                    // earlier value again reaches propertyChanged.
+                    SetValue(ValueProperty, valueToSet);
                     Entry.Text = valueToSet.ToString(Thread.CurrentThread.CurrentUICulture);
                     CallValueChangedCommand();
                 });
@@ -311,17 +314,20 @@ namespace JALTETOR.Controls.Inputs
 
         /// <summary>
         /// Assigning _value before Value makes the Value setter return early, so the command runs
-        /// exactly once, from this action.
+        /// exactly once, from this action. The entry then shows Value, the snapped value or, when
+        /// the typed one snapped back onto it, the unchanged one.
         /// </summary>
         private void HandleNewOkEntryValue(double parsedValue)
         {
             HandleNewValue(parsedValue, valueToSet =>
             {
                 _value = valueToSet;
+                SetValue(ValueProperty, valueToSet);
                 Value = valueToSet;
                 Slider.Value = valueToSet;
                 CallValueChangedCommand();
             });
+            SetEntryToLastOkValue();
         }
 
         /// <summary>
@@ -340,18 +346,22 @@ namespace JALTETOR.Controls.Inputs
                 // be at least 1.
                 if (valueToSet % IntegerStep != 0)
                     valueToSet = (valueToSet / (int) IntegerStep) * (int) IntegerStep;
-                setNewValueAction(valueToSet);
+                // A Min off the step grid (Min 3, step 2: 3 snaps to 2) keeps the value at Min.
+                setNewValueAction(Math.Min(Math.Max(valueToSet, Min), Max));
             }
             else if (ValueType.IsDecimal())
             {
-                // Snaps to the nearest half, with midpoints rounded away from zero, whatever
-                // DecimalPrecision or DecimalStep are set to; for example 2.3 becomes round(4.6)/2
-                // = 2.5 and 2.25 becomes round(4.5)/2 = 2.5.
-                var valueToSet = Math.Round(parsedValue * 2d, MidpointRounding.AwayFromZero) / 2;
-                // A snapped value closer to the current value than DecimalStep is dropped and the
-                // action never runs, so with the default step of 0.1 a result equal to the current
-                // value changes nothing.
-                if (Math.Abs(_value - valueToSet) < DecimalStep)
+                // Snaps to the nearest multiple of DecimalStep, with midpoints rounded away from
+                // zero, then to DecimalPrecision digits; for example with step 0.5 2.3 becomes
+                // round(4.6)*0.5 = 2.5, with step 0.1 and precision 1 it stays 2.3.
+                var valueToSet = Math.Round(Math.Round(parsedValue / DecimalStep, MidpointRounding.AwayFromZero) * DecimalStep,
+                    (int) DecimalPrecision, MidpointRounding.AwayFromZero);
+                // A bound off the step grid (Max 2.3, step 0.5: 2.3 snaps to 2.5) keeps the value at it.
+                valueToSet = Math.Min(Math.Max(valueToSet, Min), Max);
+                // A snapped value closer to the current value than DecimalStep (at DecimalPrecision,
+                // so 2.3 - 2.2 counts as 0.1) is dropped and the action never runs, so with the
+                // default step of 0.1 a result equal to the current value changes nothing.
+                if (Math.Round(Math.Abs(_value - valueToSet), (int) DecimalPrecision) < DecimalStep)
                 {
                     return;
                 }
