@@ -86,6 +86,7 @@ namespace JALTETOR.Tests.App
         [Theory]
         [InlineData("Set Up/Set Trigger", "3 20", "AutoTriggerFrameRate", "Yes", "20")]
         [InlineData("Select@3", "Application specific tag MyApp", "ApplicationSpecificTag", "No", "")]
+        [InlineData("Set Up/Start with Current", "Location tag Hall 2", "LocationTag", "Yes", "Hall 2")]
         public async Task LeavingWithChangesAsksThenSavesOrDiscardsAndCancelStays(string taps, string edit, string parameterId, string answer, string saved)
         {
             Do("tap SELECT");
@@ -103,6 +104,8 @@ namespace JALTETOR.Tests.App
             var driver = await Connect(Stereo);
             Assert.True((await driver.LoadParameterSetOnDevice()).state);
             Assert.Equal(saved, $"{await Value(driver, parameterId)}");
+            // What the page set for its own view (Device Information shows the left image) is not saved.
+            Assert.Equal("DisparityCAndRectified", $"{await Value(driver, "OutputMode")}");
         }
 
         [Fact]

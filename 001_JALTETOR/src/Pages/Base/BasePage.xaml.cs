@@ -80,10 +80,9 @@ namespace JALTETOR.Pages.Base
 
         public async Task<bool> ShowSavePage()
         {
-            // Every page checks the setup set's dirty flag (the current set also holds what the
-            // viewer writes for itself, such as the trigger and the page's lighting); SetupCamera
-            // pages save the setup set, every other page the current set. With nothing modified,
-            // leaving goes ahead without a prompt.
+            // Every page checks and saves the setup set (the current set also holds what the
+            // viewer writes for itself, such as the trigger, the output mode and the page's
+            // lighting). With nothing modified, leaving goes ahead without a prompt.
             if (_viewModel.ParameterService.SetupModified == false)
                 return true;
 
@@ -102,7 +101,7 @@ namespace JALTETOR.Pages.Base
             if (action == cancel)
                 return false;
             else if (action == yes)
-                await _viewModel.ParameterService.SaveParameters(PageId == Model.Services.eTaskId.SetupCamera ? Model.Models.Parameter.eParameterSet.Setup : Model.Models.Parameter.eParameterSet.Current);
+                await _viewModel.ParameterService.SaveParameters(Model.Models.Parameter.eParameterSet.Setup);
             else if (action == no)
                 await _viewModel.ParameterService.Cancel();
             return true;
@@ -114,7 +113,7 @@ namespace JALTETOR.Pages.Base
         /// </summary>
         public async Task<bool> SaveWithoutDialog()
         {
-            var res = await _viewModel.ParameterService.SaveParameters(PageId == Model.Services.eTaskId.SetupCamera ? Model.Models.Parameter.eParameterSet.Setup : Model.Models.Parameter.eParameterSet.Current);
+            var res = await _viewModel.ParameterService.SaveParameters(Model.Models.Parameter.eParameterSet.Setup);
             return res.success;
         }
     }
