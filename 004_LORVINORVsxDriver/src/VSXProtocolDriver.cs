@@ -39,7 +39,7 @@ namespace LORVINOR.VsxDriver
         private TaskCompletionSource<XmlNode> _setSingleDataTcs;
         private TaskCompletionSource<string> _sendNetworkDataTcs;
         private (bool state, String errorMessage) _updateFileCheck;
-        private TaskCompletionSource<string> statusDataTcs;
+        private Channel<string> statusDataChannel;
         private TaskCompletionSource<(string command, string outputValue, string status)> _sendTestSystemCommandTcs;
         private TaskCompletionSource<bool> _saveJobTcs;
         private TaskCompletionSource<(bool state, string msg)> _uploadParameterTcs;
@@ -858,10 +858,9 @@ namespace LORVINOR.VsxDriver
 
         private async Task<(bool state, Error error)> SendFirmwareWithoutRescue(string filename)
         {
-            // Each loop pass installs a new TCS before waiting, and the event handler completes
-            // whichever TCS is current. A status that arrives between two passes completes the
-            // previous, already-consumed TCS and is lost.
-            statusDataTcs = new TaskCompletionSource<string>();
+            // The event handlers queue each status in the channel, and each loop pass takes the
+            // next one, so a status that arrives during the send or between two passes waits there.
+            statusDataChannel = Channel.CreateUnbounded<string>();
             _vsxFactory.XmlStatusDataReceived += _vsxFactory_FwWithoutRescueStatusDataReceived;
             _vsxFactory.InvalidVsxDataReceived += _vsxFactory_InvalidVsxDataReceived;
 
@@ -871,18 +870,18 @@ namespace LORVINOR.VsxDriver
 
             while (true)
             {
-                statusDataTcs = new TaskCompletionSource<string>();
+                var statusData = statusDataChannel.Reader.ReadAsync().AsTask();
                 // Waits up to 300000 ms (5 minutes) for each status message. A silence of that
                 // length ends the loop and is reported as a failure.
-                await Task.WhenAny(statusDataTcs.Task, Task.Delay(300000)).ConfigureAwait(false);
+                await Task.WhenAny(statusData, Task.Delay(300000)).ConfigureAwait(false);
 
-                if (statusDataTcs.Task.IsCompleted)
+                if (statusData.IsCompleted)
                 {
                     try
                     {
                         XmlDocument doc = new XmlDocument();
                         doc.XmlResolver = null;
-                        doc.LoadXml(statusDataTcs.Task.Result);
+                        doc.LoadXml(statusData.Result);
                         var messageElement = doc.FirstChild as XmlElement;
                         statusMessageObject = new StatusMessage()
                         {
@@ -935,18 +934,18 @@ namespace LORVINOR.VsxDriver
         }
 
         /// <summary>
-        /// Invalid data still completes the wait with the raw XML, so the loop can try to parse it.
+        /// Invalid data is still queued with the raw XML, so the loop can try to parse it.
         /// The error text is appended to the update error.
         /// </summary>
         private void _vsxFactory_InvalidVsxDataReceived(string errorMessage, string xmlData)
         {
             _firmwareUpdateError.Message += errorMessage;
-            statusDataTcs?.TrySetResult(xmlData);
+            statusDataChannel?.Writer.TryWrite(xmlData);
         }
 
         private void _vsxFactory_FwWithoutRescueStatusDataReceived(string xmlMessage)
         {
-            statusDataTcs?.TrySetResult(xmlMessage);
+            statusDataChannel?.Writer.TryWrite(xmlMessage);
         }
 
         /// <summary>

@@ -204,11 +204,12 @@ namespace LORVINOR.Foundation.VsxFactory
 
         /// <summary>
         /// Sends a firmware file; the sensor reports its progress by status messages (XmlStatusDataReceived) that come spaced out,
-        /// or, with a rescue system, drops the link and shows it on its status page (VsxHttpClient).
+        /// or, with a rescue system, drops the link and shows it on its status page (VsxHttpClient). The send returns when the file is
+        /// over the link; the sensor checks the file as it arrives, so its first status message is received before that.
         /// </summary>
         public void sendFirmwareupdate(string fileName)
         {
-            Sensor?.StartFirmwareUpdate(this, fileName);
+            Sensor?.StartFirmwareUpdate(this, fileName).Wait();
         }
 
         public void SetTestSystem(string command, string inputValue) => Request(s =>
@@ -262,7 +263,19 @@ namespace LORVINOR.Foundation.VsxFactory
 
         internal void PushStatus(XmlNode items, ulong time) => Post(() => DeviceStatusDataReceived?.Invoke(items, Modifiers.DeviceStatusGetItem, Modifiers.DeviceStatusNewItems, time));
 
-        internal void PushFirmwareStatus(string xml) => Post(() => XmlStatusDataReceived?.Invoke(xml));
+        /// <summary>A status message sent while the firmware file is still arriving (sending not yet completed) is received at once and ends the send.</summary>
+        internal void PushFirmwareStatus(string xml, TaskCompletionSource sending = null)
+        {
+            if (sending?.Task.IsCompleted == false)
+            {
+                XmlStatusDataReceived?.Invoke(xml);
+                sending.SetResult();
+            }
+            else
+            {
+                Post(() => XmlStatusDataReceived?.Invoke(xml));
+            }
+        }
 
         /// <summary>The sensor ended the link (e.g. after a change of its network settings).</summary>
         internal void Dropped(string reason)

@@ -341,9 +341,13 @@ namespace LORVINOR.Foundation.Simulation
             return changedOnly && !root.HasElements ? null : ToXmlNode(root);
         }
 
-        /// <summary>Runs a firmware update from a file in the background; status messages go to the client, spaced out (see UpdateOverRescue for a sensor with a rescue system).</summary>
-        public void StartFirmwareUpdate(PFVsxFactory client, string fileName)
+        /// <summary>
+        /// Runs a firmware update from a file in the background; status messages go to the client, spaced out (see UpdateOverRescue for a
+        /// sensor with a rescue system). The returned task ends when the file is over the link: the first status message comes before.
+        /// </summary>
+        public Task StartFirmwareUpdate(PFVsxFactory client, string fileName)
         {
+            var sent = new TaskCompletionSource();
             Task.Run(async () =>
             {
                 var step = SimulatedSensors.FirmwareStepMs;
@@ -356,13 +360,14 @@ namespace LORVINOR.Foundation.Simulation
 
                 if (error != string.Empty)
                 {
-                    client.PushFirmwareStatus(FirmwareMessage(StatusMessage.State.ERROR, error));
+                    client.PushFirmwareStatus(FirmwareMessage(StatusMessage.State.ERROR, error), sent);
                     Log(LogMessageTypes.Error, error);
                     return;
                 }
 
                 if (RescueVersion != null)
                 {
+                    sent.SetResult();
                     await UpdateOverRescue(file, step);
                     return;
                 }
@@ -375,13 +380,14 @@ namespace LORVINOR.Foundation.Simulation
                         FlashingStatus = progress;
                     }
 
-                    client.PushFirmwareStatus(FirmwareMessage(StatusMessage.State.RUNNING, progress));
+                    client.PushFirmwareStatus(FirmwareMessage(StatusMessage.State.RUNNING, progress), sent);
                     await Task.Delay(step);
                 }
 
                 Install(file);
                 client.PushFirmwareStatus(FirmwareMessage(StatusMessage.State.OK, $"Firmware {file.Version} installed"));
             });
+            return sent.Task;
         }
 
         /// <summary>

@@ -128,7 +128,7 @@ namespace JALTETOR.Tests.Driver
             Assert.Equal(ErrorId.FileFormatError, VsxProtocolDriver.GetFirmwareVersion(other).error.Id);
             using var driver = await Connect(Stereo);
 
-            var refused = await driver.SendFirmware(other);
+            var refused = await driver.SendFirmware(other).WaitAsync(TimeSpan.FromSeconds(5));
             Assert.Equal((false, ErrorId.FileFormatError), (refused.state, refused.error.Id));
             var (state, error) = await driver.SendFirmware(update);
 
@@ -139,8 +139,7 @@ namespace JALTETOR.Tests.Driver
                 states.Add(firmwareState);
             }
 
-            Assert.Contains(states, s => s.Msg == "Flashing firmware 1.6.2");
-            Assert.Equal("Firmware 1.6.2 installed", states.Last().Msg);
+            Assert.Equal(new[] { "Checking device", "Receiving file", "Verifying file", "Flashing firmware 1.6.2", "Firmware 1.6.2 installed" }, states.Select(s => s.Msg).TakeLast(5));
             Assert.Equal("1.6.2", (await driver.GetDeviceInformation()).device.FirmwareVersion);
             File.Delete(update);
             File.Delete(other);
