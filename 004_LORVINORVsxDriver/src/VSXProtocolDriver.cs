@@ -481,12 +481,17 @@ namespace LORVINOR.VsxDriver
             try
             {
                 // XPath lookup by id within the returned node. If nothing matches, parameterNode
-                // is null and the attribute access below throws outside this try.
+                // is null and an error is returned below.
                 parameterNode = _getSingleDataTcs.Task.Result.SelectSingleNode(string.Format(@"//{0}[@{1}='{2}']", Elements.Parameter, Attributes.Id, parameterId));
             }
             catch (Exception e)
             {
                 return (false, 0, new Error { Id = ErrorId.NullParameterError, Message = @"Error parsing received parameter value version " + configVersion + " with configId " + configId + " and parameterId " + parameterId + ": " + e.Message });
+            }
+
+            if (parameterNode == null)
+            {
+                return (false, 0, new Error { Id = ErrorId.NullParameterError, Message = @"Received no parameter version " + configVersion + " with configId " + configId + " and parameterId " + parameterId });
             }
 
             // Throws if the Format attribute is missing or unknown, because the attribute access
@@ -861,6 +866,7 @@ namespace LORVINOR.VsxDriver
             // The event handlers queue each status in the channel, and each loop pass takes the
             // next one, so a status that arrives during the send or between two passes waits there.
             statusDataChannel = Channel.CreateUnbounded<string>();
+            _firmwareUpdateError = new Error();
             _vsxFactory.XmlStatusDataReceived += _vsxFactory_FwWithoutRescueStatusDataReceived;
             _vsxFactory.InvalidVsxDataReceived += _vsxFactory_InvalidVsxDataReceived;
 
