@@ -54,11 +54,14 @@ namespace JALTETOR.WPF.Core.Renderers
 
 
         /// <summary>
-        /// Fires on every move, pressed or not, so recognizers receive continue calls outside a
-        /// drag too.
+        /// Fires on every move, pressed or not; only moves while the mouse is captured, from mouse
+        /// down to mouse up, reach the recognizers as continue calls.
         /// </summary>
         void Control_MouseMove(object sender, MouseEventArgs e)
         {
+            if (!Control.IsMouseCaptured)
+                return;
+
             foreach(var recognizer in Element.GestureRecognizers.Where(x => x.GetType() == typeof(MouseDragGestureRecognizer)))
             {
                 if(recognizer is MouseDragGestureRecognizer mouseDragRecognizer)

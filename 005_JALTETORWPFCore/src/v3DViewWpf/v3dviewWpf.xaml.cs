@@ -205,7 +205,6 @@ namespace JALTETOR.WPF.Core.v3DViewWpf
                 this._vtkInited = false;
                 _renderer?.RemoveActor(this._actor);
                 _renderer?.RemoveActor(this._textActor);
-                this._renderWindowInteractor?.Dispose();
                 this._camera = null;
                 this._actor?.Dispose();
                 this._points?.Dispose();
@@ -217,12 +216,14 @@ namespace JALTETOR.WPF.Core.v3DViewWpf
                 this._depths?.Dispose();
                 this._axes?.Dispose();
                 this._widget?.Dispose();
+                this._vertexFilter?.Dispose();
 
                 if (this._renderWindowInteractor != null)
                 {
                     this._renderWindowInteractor.LeftButtonPressEvt -= _renderWindowInteractor_ButtonPressEvt;
                     this._renderWindowInteractor.MiddleButtonPressEvt -= _renderWindowInteractor_ButtonPressEvt;
                     this._renderWindowInteractor.RightButtonPressEvt -= _renderWindowInteractor_ButtonPressEvt;
+                    this._renderWindowInteractor.Dispose();
                 }
 
                 this.RenderControl.Dispose();
@@ -270,12 +271,17 @@ namespace JALTETOR.WPF.Core.v3DViewWpf
         public void ShowPoints(DoubleBuffer3D data, float rangeMin, float rangeMax, ColorFormatId colorFormat)
         {
             // A non-empty information text replaces the cloud with a message and skips the frame.
-            // An empty text clears the message again.
-            if (!this._vtkInited || !this._vtkVisible) return;
+            // An empty text clears the message again. A skipped frame is released all the same.
+            if (!this._vtkInited || !this._vtkVisible)
+            {
+                data.Dispose();
+                return;
+            }
             if (data.InformationText != string.Empty)
             {
                 if (data.InformationText != NoImageText)
                     NoImageText = data.InformationText;
+                data.Dispose();
                 return;
             }
 
