@@ -274,6 +274,9 @@ namespace JALTETOR.Tests.App
         {
             SelectSensor(1);
             Show(eTaskId.SetTrigger);
+            // The frame rate's slider moves in the parameter's steps of 1 Hz.
+            Run("type 3 12.3");
+            WaitFor(() => SensorValue(Stereo, "AutoTriggerFrameRate")?.ToString() == "12");
             // Without a trigger on input line 1 no frame follows, so the last one stays.
             Run("type 1 Input line 1");
             WaitFor(() => SensorValue(Stereo, "TriggerSource")?.ToString() == "Line1");
