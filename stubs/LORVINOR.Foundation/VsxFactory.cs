@@ -94,7 +94,7 @@ namespace LORVINOR.Foundation.VsxFactory
             Sensor = null;
         }
 
-        public void GetAllParametersFromSensor() => Request(s => GetAllDataReceived?.Invoke(s.DeviceNode(), s.SettingsNode(), DataModifier.None));
+        public void GetAllParametersFromSensor() => Request(s => { if (!s.LosesSettingsReplies) GetAllDataReceived?.Invoke(s.DeviceNode(), s.SettingsNode(), DataModifier.None); });
 
         public void LoadSensorSettings() => Request(s =>
         {
@@ -105,7 +105,7 @@ namespace LORVINOR.Foundation.VsxFactory
         public void ResetSensor() => Request(s =>
         {
             s.LoadFactoryDefaults();
-            GetAllDataReceived?.Invoke(s.DeviceNode(), s.SettingsNode(), DataModifier.SetSensorToFactory);
+            if (!s.LosesSettingsReplies) GetAllDataReceived?.Invoke(s.DeviceNode(), s.SettingsNode(), DataModifier.SetSensorToFactory);
         });
 
         public void SaveSensorSettings() => Request(s =>

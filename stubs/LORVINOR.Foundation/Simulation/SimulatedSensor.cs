@@ -75,6 +75,8 @@ namespace LORVINOR.Foundation.Simulation
         public ulong Time => (ulong)(_clock.ElapsedTicks * 1_000_000 / Stopwatch.Frequency);
         /// <summary>The text of the status page while a firmware update runs, otherwise null.</summary>
         public string FlashingStatus { get; private set; }
+        /// <summary>While set, the replies that carry the parameter set (a read, a factory reset) are lost on the way.</summary>
+        public bool LosesSettingsReplies { get; set; }
 
         public static bool IsLoopback(string ipAddress) => IPAddress.TryParse(ipAddress, out var address) && address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork && IPAddress.IsLoopback(address);
 

@@ -38,6 +38,9 @@ namespace LORVINOR.Foundation.Simulation
 
         internal static SimulatedSensor Find(string ipAddress) => All.FirstOrDefault(s => s.IpAddress == ipAddress);
 
+        /// <summary>For tests: until the next Reset, the sensor's replies that carry its parameter set go missing, so such a request times out.</summary>
+        public static void LoseSettingsReplies(string ipAddress) => Find(ipAddress).LosesSettingsReplies = true;
+
         internal static SimulatedSensor FindSerial(string portName) => All.FirstOrDefault(s => string.Equals(s.SerialPort, portName, StringComparison.OrdinalIgnoreCase));
 
         /// <summary>

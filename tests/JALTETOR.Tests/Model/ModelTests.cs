@@ -16,6 +16,7 @@ using JALTETOR.Utils.Akavache.ContainerWrappers.Secure;
 using JALTETOR.Utils.AppState;
 using JALTETOR.Utils.AppState.ReadBuffering;
 using JALTETOR.Utils.UnitNS;
+using LORVINOR.Foundation.Simulation;
 using LORVINOR.VsxDriver;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -107,6 +108,15 @@ namespace JALTETOR.Tests.Model
 
             Assert.Equal(6000, await SensorValue(Stereo, "ExposureTime"));
             Assert.Equal(6000, parameters.GetParameter(eParameterSet.Current, ParameterId.ExposureTime));
+
+            // The sensor takes the file but its parameter set is not read back: the error is returned and the cache is left
+            // as it was, not set to the last list read (6000).
+            await parameters.SetParameter(eParameterSet.Current, ParameterId.ExposureTime, 8000);
+            Assert.True((await parameters.DownloadParameterSet(file)).success);
+            await parameters.SetParameter(eParameterSet.Current, ParameterId.ExposureTime, 9000);
+            SimulatedSensors.LoseSettingsReplies(Stereo);
+            Assert.False((await parameters.UploadParameterSet(file)).success);
+            Assert.Equal(9000, parameters.GetParameter(eParameterSet.Current, ParameterId.ExposureTime));
             File.Delete(file);
         }
 
@@ -121,6 +131,12 @@ namespace JALTETOR.Tests.Model
 
             Assert.Equal(4000, await SensorValue(Stereo, "ExposureTime"));
             Assert.Equal(4000, parameters.GetParameter(eParameterSet.Current, ParameterId.ExposureTime));
+
+            // No parameter set comes back from the reset: its error is returned and the cache keeps its entries.
+            await parameters.SetParameter(eParameterSet.Current, ParameterId.ExposureTime, 6000);
+            SimulatedSensors.LoseSettingsReplies(Stereo);
+            Assert.False((await parameters.LoadDefaultParameterSetOnDevice()).success);
+            Assert.Equal(6000, parameters.GetParameter(eParameterSet.Current, ParameterId.ExposureTime));
         }
 
         [Fact]

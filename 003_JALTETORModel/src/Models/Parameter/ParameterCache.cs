@@ -370,6 +370,9 @@ namespace JALTETOR.Model.Models.Parameter
 
             (success, VsxParameters, error) = await CurrentDevice.GetParameters(true);
             
+            if (!success)
+                return (false, error);
+
             UpdateParameterList(SetupParameters, VsxParameters);
             UpdateParameterList(CurrentParameters, VsxParameters);
 
@@ -391,9 +394,12 @@ namespace JALTETOR.Model.Models.Parameter
             if (CurrentDevice == null)
                 return (false, "No device selected");
 
-            // This declares a local that hides the field. If the call fails and the list is null,
-            // UpdateParameterList throws rather than returning the error.
+            // This declares a local that hides the field. A failed call returns its error before
+            // the lists are touched.
             var (success, VsxParameters, error) = await CurrentDevice.LoadDefaultParameterSetOnDevice();
+
+            if (!success)
+                return (false, error);
 
             UpdateParameterList(SetupParameters, VsxParameters);
             UpdateParameterList(CurrentParameters, VsxParameters);
