@@ -123,9 +123,13 @@ namespace JALTETOR.Model.Device
 
             device.OnDisconnect += OnDisconnect;
             device.OnModelUpdated += OnModelUpdated;
-            // Dictionary.Add throws if this MAC address is already connected, so an existing
-            // connection must be closed first.
-            _connections.Add(device.Model.MacAddress, new DeviceData { apiWrapper = device, parameterCache = parameterCache });
+            // A MAC address that is already connected keeps its connection; the new wrapper is
+            // disposed (which drops its handlers) and the connect fails.
+            if (!_connections.TryAdd(device.Model.MacAddress, new DeviceData { apiWrapper = device, parameterCache = parameterCache }))
+            {
+                device.Dispose();
+                return (false, null, "Device already connected");
+            }
             _logger?.LogDebug("[{_function_}] - Exit", nameof(Connect));
             return (true, device.Model, string.Empty);
         }

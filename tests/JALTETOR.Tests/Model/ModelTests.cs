@@ -70,6 +70,8 @@ namespace JALTETOR.Tests.Model
             Assert.Equal(new[] { (Stereo, DeviceModel.Sensortype.SR3D_STEREO), (Tof, DeviceModel.Sensortype.SR3D_TOF) },
                 manager.DeviceList.Select(d => (d.IpAddress, d.Type)).OrderBy(d => d.IpAddress));
             Assert.All(manager.DeviceList, d => Assert.True(d.IsReachable));
+            // A second connect to the open sensor (a refresh's probe overlapping the user's connect) is refused.
+            Assert.False((await manager.Connect(Stereo)).success);
             Assert.True(Get<IDeviceService>().IsConnected);
         }
 
