@@ -185,6 +185,10 @@ namespace JALTETOR.Tests.Model
 
             viewer.SetGrabberMode(GrabberMode.Play);
             Assert.True(camera.GrabImage(3000));
+            // StopReading returns once the read loop has ended: no container comes after it.
+            camera.StopReading();
+            camera.GrabberResetEvent.Reset();
+            Assert.False(camera.GrabImage(1500));
             viewer.SetGrabberMode(GrabberMode.Pause);
             camera.GrabberResetEvent.Reset();
             viewer.SetGrabberMode(GrabberMode.Snapshot);

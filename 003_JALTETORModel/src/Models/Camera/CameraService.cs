@@ -119,7 +119,7 @@ namespace JALTETOR.Model.Models.Camera
     /// Any exception ends the loop silently, and the task reference is cleared so StopReading has
     /// nothing to wait on.
     /// </summary>
-    private async void ReadContainer()
+    private async Task ReadContainer()
     {
       try
       {
