@@ -92,6 +92,10 @@ namespace JALTETOR.Tests.Model
 
             Assert.Equal(6000, parameters.GetParameter(eParameterSet.Current, ParameterId.ExposureTime));
             Assert.Equal(6000, await SensorValue(Stereo, "ExposureTime"));
+            // A Backup write reaches no device, so it copies no device values (none left from the 7000 write).
+            Assert.True((await parameters.SetParameter(eParameterSet.Backup, ParameterId.ExposureTime, 5000)).success);
+            Assert.Equal(5000, parameters.GetParameter(eParameterSet.Backup, ParameterId.ExposureTime));
+            Assert.Equal(6000, parameters.GetParameter(eParameterSet.Current, ParameterId.ExposureTime));
             using var driver = await Connect(Stereo);
             Assert.Equal(6000, (await driver.LoadParameterSetOnDevice()).parameterSet.Single(p => p.ParameterId == "ExposureTime").Value);
         }

@@ -199,14 +199,14 @@ namespace JALTETOR.Model.Models.Parameter
                 // Backup take only values the device changed on its own (not the written one or
                 // others Current already holds), so a write to Current alone leaves Setup as it was
                 // and the baseline follows device-side dependencies. If no device call was made,
-                // this list is whatever the last operation left in the field.
-                foreach(var newParam in VsxParameters ?? new List<LORVINOR.VsxDriver.Parameter>())
+                // nothing is copied (the field still holds the last operation's list).
+                foreach(var newParam in (currentModel != null ? VsxParameters : null) ?? new List<LORVINOR.VsxDriver.Parameter>())
                 {
                     // Compared as text: a written 6000.0 comes back as the device's 6000.
-                    var changedByDevice = !Equals(CurrentParameters.FirstOrDefault(x => x.Id == newParam.ParameterId && (configId == null || x.ConfigId == newParam.ConfigId))?.Value?.ToString(), newParam.Value?.ToString());
-                    // When configId is null the ConfigId test is skipped, so each returned value
-                    // goes to the first entry with the same Id, whatever its configuration.
-                    var param = SetupParameters.FirstOrDefault(x => x.Id == newParam.ParameterId && (configId == null || x.ConfigId == newParam.ConfigId));
+                    var changedByDevice = !Equals(CurrentParameters.FirstOrDefault(x => x.Id == newParam.ParameterId && x.ConfigId == newParam.ConfigId)?.Value?.ToString(), newParam.Value?.ToString());
+                    // Each returned value goes to the entry with its Id in its own configuration,
+                    // also when the written parameter was found by Id alone.
+                    var param = SetupParameters.FirstOrDefault(x => x.Id == newParam.ParameterId && x.ConfigId == newParam.ConfigId);
 
                     if (param != null)
                     {
@@ -214,7 +214,7 @@ namespace JALTETOR.Model.Models.Parameter
                         param.IsEnabled = newParam.Enable;
                     }
 
-                    param = CurrentParameters.FirstOrDefault(x => x.Id == newParam.ParameterId && (configId == null || x.ConfigId == newParam.ConfigId));
+                    param = CurrentParameters.FirstOrDefault(x => x.Id == newParam.ParameterId && x.ConfigId == newParam.ConfigId);
 
                     if (param != null)
                     {
@@ -222,7 +222,7 @@ namespace JALTETOR.Model.Models.Parameter
                         param.IsEnabled = newParam.Enable;
                     }
 
-                    param = BackupParameters.FirstOrDefault(x => x.Id == newParam.ParameterId && (configId == null || x.ConfigId == newParam.ConfigId));
+                    param = BackupParameters.FirstOrDefault(x => x.Id == newParam.ParameterId && x.ConfigId == newParam.ConfigId);
 
                     if (param != null)
                     {
