@@ -59,7 +59,7 @@ namespace JALTETOR.Model.Api
 
         public Models.Device.DeviceModel Model { get; private set; }
 
-        public bool IsConnected => _connection.Connected;
+        public bool IsConnected => _connection?.Connected ?? false;
 
         /// <summary>
         /// Returns a null device and the driver's error text when connecting or reading the device
@@ -548,6 +548,7 @@ namespace JALTETOR.Model.Api
                     "{_function_} - failed to connect with ipAddress = {IpAddress}",
                     nameof(Connect),
                     ipAddress);
+                connection.Dispose();
                 return (false, null, null, connectionError.Message);
             }
             // A link that connects but cannot report device information counts as failed. The

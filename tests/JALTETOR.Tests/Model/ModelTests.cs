@@ -151,7 +151,10 @@ namespace JALTETOR.Tests.Model
             await Open(Tof);
             var device = Get<IDeviceService>();
 
-            Assert.True((await device.SetNetworkSettings("127.0.0.5", "255.0.0.0", "127.0.0.254")).success);
+            var change = device.SetNetworkSettings("127.0.0.5", "255.0.0.0", "127.0.0.254");
+            // Read while the wrapper is between its old and its new link: no null reference.
+            await Task.Run(() => { while (!change.IsCompleted) _ = device.IsConnected; });
+            Assert.True((await change).success);
 
             Assert.True(device.IsConnected);
             Assert.Equal(("127.0.0.5", "255.0.0.0"), (device.DeviceModel.IpAddress, device.DeviceModel.NetworkMask));
