@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
 using JALTETOR.Model.AppModules;
+using JALTETOR.Model.Models.Camera;
 using JALTETOR.Model.Models.Device;
 using JALTETOR.Model.Models.Parameter;
 using JALTETOR.Model.Models.ViewerControl;
@@ -206,6 +207,27 @@ namespace JALTETOR.Tests.Model
             Assert.True(new FileInfo(file).Length > 0);
             Assert.Equal("AutoTrigger", Get<IParameterService>().GetParameter(eParameterSet.Current, ParameterId.TriggerSource));
             File.Delete(file);
+        }
+
+        [Fact]
+        public void TwoContainersEnqueuedTogetherLeaveTheLatestOneUndisposed()
+        {
+            var cache = new ContainerCache<MemoryStream>(1);
+            using var together = new Barrier(2);
+            var disposed = 0;
+            void Enqueue(bool check)
+            {
+                for (var i = 0; i < 20000; i++)
+                {
+                    together.SignalAndWait();
+                    cache.Enqueue(new MemoryStream());
+                    together.SignalAndWait();
+                    if (check && !cache.GetLastElement().CanRead) disposed++;
+                }
+            }
+
+            Parallel.Invoke(() => Enqueue(true), () => Enqueue(false));
+            Assert.Equal(0, disposed);
         }
 
         [Fact]

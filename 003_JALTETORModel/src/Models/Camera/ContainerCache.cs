@@ -39,12 +39,6 @@ namespace JALTETOR.Model.Models.Camera
       // A cache of size zero keeps nothing, so GetLastElement also returns the default.
       if (MaxSize == 0) return;
 
-      // The latest item has its own lock, so GetLastElement does not wait on list updates.
-      lock (_lockCurrentObject)
-      {
-        _currentObj = obj;
-      }
-
       lock (_lockListObject)
       {
         if (_containerList.Count == MaxSize)
@@ -54,6 +48,14 @@ namespace JALTETOR.Model.Models.Camera
         }
 
         _containerList.Add(obj);
+
+        // The latest item has its own lock, so GetLastElement does not wait on list updates. It
+        // is set under the list lock too, so it is always the item added last (never one that a
+        // concurrent Enqueue has already evicted).
+        lock (_lockCurrentObject)
+        {
+          _currentObj = obj;
+        }
       }
     }
 
@@ -95,6 +97,10 @@ namespace JALTETOR.Model.Models.Camera
           (element as IDisposable)?.Dispose();
         }
         _containerList.Clear();
+        lock (_lockCurrentObject)
+        {
+          _currentObj = default;
+        }
       }      
     }
 
