@@ -46,7 +46,11 @@ namespace JALTETOR.Model.Models.ViewerControl
         private void TriggerSourceModel_PropertyChanged(object sender, PropertyChangedEventArgs args)
         {
             // Keeps Selftrigger in line with the trigger source whenever the source value changes
-            // while a page is active.
+            // while a page is active. The snapshot switches the source itself and keeps
+            // Selftrigger off until it restores it.
+            if (_isSnapshot)
+                return;
+
             if (args.PropertyName == nameof(ParameterModel.Value))
             {
                 _cameraService.Selftrigger = _triggerSourceModel.Value.ToString() ==
