@@ -88,7 +88,7 @@ namespace JALTETOR.Model.Device
         public async Task<(bool success, DeviceModel device, string error)> CheckConnection(string ipAddress)
         {
             _logger?.LogDebug("[{_function_}] - Enter", nameof(CheckConnection));
-            // A device already open here is reachable; probing it again would add its MAC twice.
+            // A device already open here is reachable; probing it again would be refused as already connected.
             var open = _connections.Values.FirstOrDefault(a => a.apiWrapper.Model.IpAddress == ipAddress)?.apiWrapper;
             if (open != null)
                 return (true, open.Model, string.Empty);
