@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
 using JALTETOR.Model.AppModules;
+using JALTETOR.Model.Models.Camera;
 using JALTETOR.Model.Models.Device;
 using JALTETOR.Model.Models.Parameter;
 using JALTETOR.Model.Models.ViewerControl;
@@ -16,6 +17,7 @@ using JALTETOR.Utils.Akavache.ContainerWrappers.Secure;
 using JALTETOR.Utils.AppState;
 using JALTETOR.Utils.AppState.ReadBuffering;
 using JALTETOR.Utils.UnitNS;
+using LORVINOR.Foundation.Simulation;
 using LORVINOR.VsxDriver;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -69,6 +71,8 @@ namespace JALTETOR.Tests.Model
             Assert.Equal(new[] { (Stereo, DeviceModel.Sensortype.SR3D_STEREO), (Tof, DeviceModel.Sensortype.SR3D_TOF) },
                 manager.DeviceList.Select(d => (d.IpAddress, d.Type)).OrderBy(d => d.IpAddress));
             Assert.All(manager.DeviceList, d => Assert.True(d.IsReachable));
+            // A second connect to the open sensor (a refresh's probe overlapping the user's connect) is refused.
+            Assert.False((await manager.Connect(Stereo)).success);
             Assert.True(Get<IDeviceService>().IsConnected);
         }
 
@@ -89,6 +93,10 @@ namespace JALTETOR.Tests.Model
 
             Assert.Equal(6000, parameters.GetParameter(eParameterSet.Current, ParameterId.ExposureTime));
             Assert.Equal(6000, await SensorValue(Stereo, "ExposureTime"));
+            // A Backup write reaches no device, so it copies no device values (none left from the 7000 write).
+            Assert.True((await parameters.SetParameter(eParameterSet.Backup, ParameterId.ExposureTime, 5000)).success);
+            Assert.Equal(5000, parameters.GetParameter(eParameterSet.Backup, ParameterId.ExposureTime));
+            Assert.Equal(6000, parameters.GetParameter(eParameterSet.Current, ParameterId.ExposureTime));
             using var driver = await Connect(Stereo);
             Assert.Equal(6000, (await driver.LoadParameterSetOnDevice()).parameterSet.Single(p => p.ParameterId == "ExposureTime").Value);
         }
@@ -107,6 +115,15 @@ namespace JALTETOR.Tests.Model
 
             Assert.Equal(6000, await SensorValue(Stereo, "ExposureTime"));
             Assert.Equal(6000, parameters.GetParameter(eParameterSet.Current, ParameterId.ExposureTime));
+
+            // The sensor takes the file but its parameter set is not read back: the error is returned and the cache is left
+            // as it was, not set to the last list read (6000).
+            await parameters.SetParameter(eParameterSet.Current, ParameterId.ExposureTime, 8000);
+            Assert.True((await parameters.DownloadParameterSet(file)).success);
+            await parameters.SetParameter(eParameterSet.Current, ParameterId.ExposureTime, 9000);
+            SimulatedSensors.LoseSettingsReplies(Stereo);
+            Assert.False((await parameters.UploadParameterSet(file)).success);
+            Assert.Equal(9000, parameters.GetParameter(eParameterSet.Current, ParameterId.ExposureTime));
             File.Delete(file);
         }
 
@@ -121,6 +138,12 @@ namespace JALTETOR.Tests.Model
 
             Assert.Equal(4000, await SensorValue(Stereo, "ExposureTime"));
             Assert.Equal(4000, parameters.GetParameter(eParameterSet.Current, ParameterId.ExposureTime));
+
+            // No parameter set comes back from the reset: its error is returned and the cache keeps its entries.
+            await parameters.SetParameter(eParameterSet.Current, ParameterId.ExposureTime, 6000);
+            SimulatedSensors.LoseSettingsReplies(Stereo);
+            Assert.False((await parameters.LoadDefaultParameterSetOnDevice()).success);
+            Assert.Equal(6000, parameters.GetParameter(eParameterSet.Current, ParameterId.ExposureTime));
         }
 
         [Fact]
@@ -129,7 +152,10 @@ namespace JALTETOR.Tests.Model
             await Open(Tof);
             var device = Get<IDeviceService>();
 
-            Assert.True((await device.SetNetworkSettings("127.0.0.5", "255.0.0.0", "127.0.0.254")).success);
+            var change = device.SetNetworkSettings("127.0.0.5", "255.0.0.0", "127.0.0.254");
+            // Read while the wrapper is between its old and its new link: no null reference.
+            await Task.Run(() => { while (!change.IsCompleted) _ = device.IsConnected; });
+            Assert.True((await change).success);
 
             Assert.True(device.IsConnected);
             Assert.Equal(("127.0.0.5", "255.0.0.0"), (device.DeviceModel.IpAddress, device.DeviceModel.NetworkMask));
@@ -167,6 +193,10 @@ namespace JALTETOR.Tests.Model
 
             viewer.SetGrabberMode(GrabberMode.Play);
             Assert.True(camera.GrabImage(3000));
+            // StopReading returns once the read loop has ended: no container comes after it.
+            camera.StopReading();
+            camera.GrabberResetEvent.Reset();
+            Assert.False(camera.GrabImage(1500));
             viewer.SetGrabberMode(GrabberMode.Pause);
             camera.GrabberResetEvent.Reset();
             viewer.SetGrabberMode(GrabberMode.Snapshot);
@@ -177,6 +207,27 @@ namespace JALTETOR.Tests.Model
             Assert.True(new FileInfo(file).Length > 0);
             Assert.Equal("AutoTrigger", Get<IParameterService>().GetParameter(eParameterSet.Current, ParameterId.TriggerSource));
             File.Delete(file);
+        }
+
+        [Fact]
+        public void TwoContainersEnqueuedTogetherLeaveTheLatestOneUndisposed()
+        {
+            var cache = new ContainerCache<MemoryStream>(1);
+            using var together = new Barrier(2);
+            var disposed = 0;
+            void Enqueue(bool check)
+            {
+                for (var i = 0; i < 20000; i++)
+                {
+                    together.SignalAndWait();
+                    cache.Enqueue(new MemoryStream());
+                    together.SignalAndWait();
+                    if (check && !cache.GetLastElement().CanRead) disposed++;
+                }
+            }
+
+            Parallel.Invoke(() => Enqueue(true), () => Enqueue(false));
+            Assert.Equal(0, disposed);
         }
 
         [Fact]
