@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using JALTETOR.Controls.Buttons.BackButton;
 using JALTETOR.Controls.Buttons.CloseButton;
@@ -17,9 +16,6 @@ namespace JALTETOR.Tests.Controls
     /// </summary>
     public class ButtonHoverTests : HostedAppTest
     {
-        private static IEnumerable<Element> Descendants(Element element) =>
-            element.LogicalChildren.SelectMany(child => new[] { child }.Concat(Descendants(child)));
-
         private static Color Resource(string key) => Application.Current.Resources.TryGetValue(key, out var color) ? (Color)color : default;
 
         private static void Point(View hovered, TouchActionType type) =>

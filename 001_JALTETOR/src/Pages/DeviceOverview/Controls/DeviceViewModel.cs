@@ -99,21 +99,15 @@ namespace JALTETOR.Pages.DeviceOverview.Controls
             // so the model keeps this view model alive.
             if (sender == Model)
             {
-                // A change to Type re-raises Image as well as Type itself.
+                // Every model property is forwarded under its own name, which works because the
+                // wrapper properties here share the model's names.
+                OnPropertyChanged(e.PropertyName);
+                // A change to Type also re-raises Image; select is allowed only for a reachable
+                // device, so a reachability change has the command check again.
                 if (e.PropertyName == nameof(DeviceModel.Type))
-                {
                     OnPropertyChanged(nameof(Image));
-                    OnPropertyChanged(e.PropertyName);
-                }
-                else
-                {
-                    // Every other model property is forwarded under its own name, which works
-                    // because the wrapper properties here share the model's names.
-                    OnPropertyChanged(e.PropertyName);
-                    // Select is allowed only for a reachable device, so the command checks again.
-                    if (e.PropertyName == nameof(DeviceModel.IsReachable))
-                        SelectDeviceCommand.RaiseCanExecuteChanged();
-                }
+                else if (e.PropertyName == nameof(DeviceModel.IsReachable))
+                    SelectDeviceCommand.RaiseCanExecuteChanged();
             }
         }
 

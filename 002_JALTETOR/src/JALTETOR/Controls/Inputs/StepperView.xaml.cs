@@ -111,12 +111,9 @@ namespace JALTETOR.Controls.Inputs
             {
                 if (Value == value) return;
 
-                // The enabled flags are computed, so they are re-announced here. A binding or a
-                // direct SetValue on ValueProperty writes the value without passing through this
-                // setter; OnLimitsChanged re-announces them then.
+                // The enabled flags are computed; OnLimitsChanged re-announces them for this setter,
+                // a binding and a direct SetValue on ValueProperty alike.
                 SetValue(ValueProperty, value);
-                OnPropertyChanged(nameof(IsDecreaseButtonEnabled));
-                OnPropertyChanged(nameof(IsIncreaseButtonEnabled));
                 OnPropertyChanged(nameof(Value));
             }
         }
