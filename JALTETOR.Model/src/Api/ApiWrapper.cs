@@ -237,7 +237,7 @@ namespace JALTETOR.Model.Api
         {
             _logger.LogDebug("[{_function_}] - Enter", nameof(GetTemplate));
 
-            object template = (id == null) ? null : MockData.Templates.Single(tempalte => tempalte.Id == id);
+            object template = (id == null) ? null : MockData.Templates.Single(t => t.Id == id);
 
             _logger.LogDebug("[{_function_}] - Exit", nameof(GetTemplate));
 

@@ -187,7 +187,7 @@ namespace JALTETOR.Model.Models.Camera
       {
         case e2DViewerImageTypes.Disparity:
         case e2DViewerImageTypes.Left:
-          float wordlcoordinateX = 0, worldcoordinateY = 0, worldcoordinateZ = 0;
+          float worldcoordinateX = 0, worldcoordinateY = 0, worldcoordinateZ = 0;
           var disparityImage = _cameraModel.GetImage(DataTagNames.DisparityC, index);
           var transformation = _cameraModel.GetTransformation(index);
           var disparityDescriptor = _cameraModel.GetDisparityDescriptor(index);
@@ -229,7 +229,7 @@ namespace JALTETOR.Model.Models.Camera
                   float dZ = (float)disparityDescriptor.FocalLength * factor;
                   // The camera-space point is multiplied as a row vector by the transformation
                   // matrix, using the fourth row as translation.
-                  wordlcoordinateX = m.M11 * dX + m.M21 * dY + m.M31 * dZ + m.M41;
+                  worldcoordinateX = m.M11 * dX + m.M21 * dY + m.M31 * dZ + m.M41;
                   worldcoordinateY = m.M12 * dX + m.M22 * dY + m.M32 * dZ + m.M42;
                   worldcoordinateZ = m.M13 * dX + m.M23 * dY + m.M33 * dZ + m.M43;
                 }
@@ -237,14 +237,14 @@ namespace JALTETOR.Model.Models.Camera
                 {
                   // Zero or negative disparity places the point at infinity rather than dividing
                   // by zero.
-                  wordlcoordinateX = float.PositiveInfinity;
+                  worldcoordinateX = float.PositiveInfinity;
                   worldcoordinateY = float.PositiveInfinity;
                   worldcoordinateZ = float.PositiveInfinity;
                 }
               }
               else
               {
-                wordlcoordinateX = float.NaN;
+                worldcoordinateX = float.NaN;
                 worldcoordinateY = float.NaN;
                 worldcoordinateZ = float.NaN;
               }
@@ -291,7 +291,7 @@ namespace JALTETOR.Model.Models.Camera
 
           pointModel.WorldCoord = new s3DPoint
           {
-            X = wordlcoordinateX,
+            X = worldcoordinateX,
             Y = worldcoordinateY,
             Z = worldcoordinateZ
           };

@@ -278,9 +278,9 @@ namespace JALTETOR.Model.Models.Parameter
 
                 return (true, value, "");
             }
-            catch (Exception z)
+            catch (Exception e)
             {
-                return (false, default(T), z.Message);
+                return (false, default(T), e.Message);
             }
         }        
 
