@@ -408,16 +408,16 @@ namespace JALTETOR.Model.Api
             return (false, "Network settings change: Reconnect error!");
         }
 
-        public async Task<(bool success, List<Parameter> dependendParameters, string error)> SetParameter(Parameter parameter, object value)
+        public async Task<(bool success, List<Parameter> dependentParameters, string error)> SetParameter(Parameter parameter, object value)
         {
-            var (success, dependendParameters, error) = await _connection.SetSingleParameterValue(parameter, value);
-            return (success, dependendParameters, error.Message);
+            var (success, dependentParameters, error) = await _connection.SetSingleParameterValue(parameter, value);
+            return (success, dependentParameters, error.Message);
         }
 
-        public async Task<(bool success, List<Parameter> dependendParameters, string error)> SetParameter(string id, object value)
+        public async Task<(bool success, List<Parameter> dependentParameters, string error)> SetParameter(string id, object value)
         {
-            var (success, dependendParameters, error) = await _connection.SetSingleParameterValue(id, value);
-            return (success, dependendParameters, error.Message);
+            var (success, dependentParameters, error) = await _connection.SetSingleParameterValue(id, value);
+            return (success, dependentParameters, error.Message);
         }
 
         /// <summary>
@@ -425,32 +425,32 @@ namespace JALTETOR.Model.Api
         /// needing a caller's synchronization context that is itself blocked in Wait. The starting
         /// values are only returned if the task never assigns them.
         /// </summary>
-        public (bool success, List<Parameter> dependendParameters, string error) SetParameterSync(Parameter parameter, object value)
+        public (bool success, List<Parameter> dependentParameters, string error) SetParameterSync(Parameter parameter, object value)
         {
             bool success = false;
             Error error = new();
-            List<Parameter> dependendParameters = new();
+            List<Parameter> dependentParameters = new();
             Task.Run(async () =>
             {
-                (success, dependendParameters, error) = await _connection.SetSingleParameterValue(parameter, value);
-                return (success, dependendParameters, error);
+                (success, dependentParameters, error) = await _connection.SetSingleParameterValue(parameter, value);
+                return (success, dependentParameters, error);
             }).Wait();
 
-            return (success, dependendParameters, error.Message);
+            return (success, dependentParameters, error.Message);
         }
 
-        public (bool success, List<Parameter> dependendParameters, string error) SetParameterSync(string id, object value)
+        public (bool success, List<Parameter> dependentParameters, string error) SetParameterSync(string id, object value)
         {
             bool success = false;
             Error error = new();
-            List<Parameter> dependendParameters = new();
+            List<Parameter> dependentParameters = new();
             Task.Run(async () =>
             {
-                (success, dependendParameters, error) = await _connection.SetSingleParameterValue(id, value);
-                return (success, dependendParameters, error);
+                (success, dependentParameters, error) = await _connection.SetSingleParameterValue(id, value);
+                return (success, dependentParameters, error);
             }).Wait();
 
-            return (success, dependendParameters, error.Message);
+            return (success, dependentParameters, error.Message);
         }
 
         public async Task<(bool success, string error)> DownloadParameterSet(string destinationFileName)
