@@ -128,7 +128,7 @@ namespace JALTETOR.Model.Api
             return Task.FromResult((true, string.Empty));
         }
 
-        public Task<(bool success, object template, string error)> GetCurrentJob()
+        public Task<(bool success, object job, string error)> GetCurrentJob()
         {
             _logger.LogDebug("[{_function_}] - Enter", nameof(GetCurrentJob));
 
@@ -139,14 +139,14 @@ namespace JALTETOR.Model.Api
             return Task.FromResult((success, MockData.CurrentJob, string.Empty));
         }
 
-        public (bool success, object name, string error) GetCurrentUser()
+        public (bool success, object user, string error) GetCurrentUser()
         {
             bool success = (MockData.CurrentUser != null);
 
             return (success, MockData.CurrentUser, string.Empty);
         }
 
-        public async Task<(bool success, IVsxDynamicContainer dynamic_container, int timestamp, string error)> GetDynamicContainer(
+        public async Task<(bool success, IVsxDynamicContainer container, int missingFrames, string error)> GetDynamicContainer(
             int timeoutMs = -1)
         {
             var res = await _connection.GetDynamicContainer(timeoutMs);
