@@ -87,9 +87,9 @@ namespace JALTETOR.Model.Models.Device
         {
             try
             {
-                var deviceFirmwareVersionProblematicString = FirmwareVersion.Split('.');
-                Int32 firmwareVersionMajor = Int32.Parse(s: deviceFirmwareVersionProblematicString[0]);
-                Int32 firmwareVersionMinor = Int32.Parse(s: deviceFirmwareVersionProblematicString[1]);
+                var firmwareVersionParts = FirmwareVersion.Split('.');
+                Int32 firmwareVersionMajor = Int32.Parse(s: firmwareVersionParts[0]);
+                Int32 firmwareVersionMinor = Int32.Parse(s: firmwareVersionParts[1]);
 
                 NeedsFirmwareUpdate = false;
                 switch (Type)
@@ -129,9 +129,9 @@ namespace JALTETOR.Model.Models.Device
         {
             try
             {
-                string[] deviceFirmwareVersionProblematicString = FirmwareVersion.Split('.');
-                Int32 firmwareVersionMajor = Int32.Parse(s: deviceFirmwareVersionProblematicString[0]);
-                Int32 firmwareVersionMinor = Int32.Parse(s: deviceFirmwareVersionProblematicString[1]);
+                string[] firmwareVersionParts = FirmwareVersion.Split('.');
+                Int32 firmwareVersionMajor = Int32.Parse(s: firmwareVersionParts[0]);
+                Int32 firmwareVersionMinor = Int32.Parse(s: firmwareVersionParts[1]);
                 NeedsSoftwareUpdate = false;
                 switch (Type)
                 {
