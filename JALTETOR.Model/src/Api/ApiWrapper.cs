@@ -573,7 +573,7 @@ namespace JALTETOR.Model.Api
         private static Models.Device.DeviceModel CreateDeviceModel(Device device, string ipAddress)
         {
             // Every new model starts with status Ok. The status is not read from the device here.
-            Models.Device.DeviceModel model = new Models.Device.DeviceModel(
+            return new Models.Device.DeviceModel(
                 device.Identifier,
                 device.SensorType,
                 Models.DeviceStatus.Ok,
@@ -583,8 +583,6 @@ namespace JALTETOR.Model.Api
                 ipAddress,
                 device.NetworkMask,
                 device.Gateway);
-
-            return model;
         }
 
         private void OnDisconnectWrapper(string ip, string error)

@@ -117,7 +117,7 @@ namespace JALTETOR.Model.Device
         /// Returns null both for a missing device and for a missing or null parameter value; the
         /// caller cannot tell them apart.
         /// </summary>
-        public object GetParameter(eParameterSet parameterSet, ParameterId id) => CurrentParameterCache?.GetParameter(parameterSet, id) ?? null;
+        public object GetParameter(eParameterSet parameterSet, ParameterId id) => CurrentParameterCache?.GetParameter(parameterSet, id);
         public ParameterModel GetParameterModel(eParameterSet parameterSet, ParameterId id) => CurrentParameterCache?.GetParameterModel(parameterSet, id);
 
         /// <summary>

@@ -161,12 +161,11 @@ namespace JALTETOR.Model.Models.Camera
     public (bool success, string message) SaveContainer(int index, string filename)
     {
       // The container stays in the cache (and on show), so it is not disposed here.
-      var container = _cameraModel.GetContainer(index) as IVsxDynamicContainer;
+      var container = _cameraModel.GetContainer(index);
       {
         if (container is not null)
         {
-          var result = ApiWrapper.SaveData(filename, container);
-          return result;
+          return ApiWrapper.SaveData(filename, container);
         }
         else
           return (false, "No container found");

@@ -295,9 +295,7 @@ namespace JALTETOR.Model.Models.Parameter
                 return (false, "No device selected");
 
             var vsxParameterList = parameters.list.Select(vp => vp.VsxParameter).ToList();
-            var res = await CurrentDevice.UploadParameterSet(vsxParameterList);
-
-            return res;
+            return await CurrentDevice.UploadParameterSet(vsxParameterList);
         }
 
         /// <summary>

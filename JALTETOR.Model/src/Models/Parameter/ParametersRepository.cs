@@ -95,8 +95,7 @@ namespace JALTETOR.Model.Models.Parameter
             
             // The parameter argument is not null-checked, so a null parameter throws here. The
             // value is dynamic, and the call passes the wrapper's result through unchanged.
-            var parameterResult = await device.SetParameter(parameter.VsxParameter, value);        
-            return parameterResult;
+            return await device.SetParameter(parameter.VsxParameter, value);
         }
 
         internal static ParameterModel CreateParameterModel(LORVINOR.VsxDriver.Parameter parameter, eParameterSet parameterSet)
