@@ -36,10 +36,10 @@ namespace JALTETOR.Controls.Inputs
             propertyChanged: (bindable, value, newValue) =>
             {
                 var thisObject = (RangeSliderView) bindable;
-                // While _bussy is set, this handler is being re-entered from a Min change (or from
+                // While _busy is set, this handler is being re-entered from a Min change (or from
                 // itself) and must not adjust the bounds again. Without this return, Min and Max
                 // would keep pushing each other.
-                if (thisObject._bussy)
+                if (thisObject._busy)
                 {
                     return;
                 }
@@ -52,10 +52,10 @@ namespace JALTETOR.Controls.Inputs
                     var maxValue = (double) newValue;
                     if (!(maxValue > thisObject.Min) || Math.Abs(maxValue - thisObject.Min) < thisObject.DecimalStep)
                     {
-                        // _bussy is raised before any write so the LowerValue/UpperValue clamps
+                        // _busy is raised before any write so the LowerValue/UpperValue clamps
                         // against the old bounds are skipped. It also stops the Min handler from
                         // reacting to the Min set below.
-                        thisObject._bussy = true;
+                        thisObject._busy = true;
                         //UpdateUpperValue 
                         thisObject.UpperValue = maxValue;
                         //UpdateLowerValue
@@ -63,7 +63,7 @@ namespace JALTETOR.Controls.Inputs
                         //UpdateMinValue
                         thisObject.Min = maxValue - 2 * thisObject.DecimalStep;
 
-                        thisObject._bussy = false;
+                        thisObject._busy = false;
                         return;
                     }
 
@@ -72,7 +72,7 @@ namespace JALTETOR.Controls.Inputs
                     // LowerValue.
                     if (!(maxValue > thisObject.LowerValue) || Math.Abs(maxValue - thisObject.LowerValue) < thisObject.DecimalStep)
                     {
-                        thisObject._bussy = true;
+                        thisObject._busy = true;
                         //UpdateUpperValue 
                         thisObject.UpperValue = maxValue;
                         //UpdateLowerValue
@@ -84,7 +84,7 @@ namespace JALTETOR.Controls.Inputs
 
                         }
 
-                        thisObject._bussy = false;
+                        thisObject._busy = false;
                         return;
                     }
 
@@ -92,7 +92,7 @@ namespace JALTETOR.Controls.Inputs
                     // are pushed down only when the gap to the next value drops below one step.
                     if (!(maxValue > thisObject.UpperValue) || Math.Abs(maxValue - thisObject.UpperValue) < thisObject.DecimalStep)
                     {
-                        thisObject._bussy = true;
+                        thisObject._busy = true;
                         //UpdateUpperValue 
                         thisObject.UpperValue = maxValue;
                         if (Math.Abs(thisObject.UpperValue - thisObject.LowerValue) < thisObject.DecimalStep)
@@ -106,12 +106,12 @@ namespace JALTETOR.Controls.Inputs
                             }
                         }
 
-                        thisObject._bussy = false;
+                        thisObject._busy = false;
                         return;
                     }
 
                     //other values
-                    thisObject._bussy = false;
+                    thisObject._busy = false;
                 }
                 // Same cascade with IntegerStep. Example with step 1 and Min 3: setting Max to 3
                 // gives UpperValue 3, LowerValue 2 and Min 1.
@@ -120,7 +120,7 @@ namespace JALTETOR.Controls.Inputs
                     var maxValue = (double) newValue;
                     if (!(maxValue > thisObject.Min) || Math.Abs(maxValue - thisObject.Min) < thisObject.IntegerStep)
                     {
-                        thisObject._bussy = true;
+                        thisObject._busy = true;
                         //UpdateUpperValue 
                         thisObject.UpperValue = maxValue;
                         //UpdateLowerValue
@@ -128,11 +128,11 @@ namespace JALTETOR.Controls.Inputs
                         //UpdateMinValue
                         thisObject.Min = maxValue - 2 * thisObject.IntegerStep;
 
-                        thisObject._bussy = false;
+                        thisObject._busy = false;
                     }
                     else if (!(maxValue > thisObject.LowerValue) || Math.Abs(maxValue - thisObject.LowerValue) < thisObject.IntegerStep)
                     {
-                        thisObject._bussy = true;
+                        thisObject._busy = true;
                         //UpdateUpperValue 
                         thisObject.UpperValue = maxValue;
                         //UpdateLowerValue
@@ -143,11 +143,11 @@ namespace JALTETOR.Controls.Inputs
                             thisObject.Min = thisObject.LowerValue - thisObject.IntegerStep;
                         }
 
-                        thisObject._bussy = false;
+                        thisObject._busy = false;
                     }
                     else if (!(maxValue > thisObject.UpperValue) || Math.Abs(maxValue - thisObject.UpperValue) < thisObject.IntegerStep)
                     {
-                        thisObject._bussy = true;
+                        thisObject._busy = true;
                         //UpdateUpperValue 
                         thisObject.UpperValue = maxValue;
                         if (Math.Abs(thisObject.UpperValue - thisObject.LowerValue) < thisObject.IntegerStep)
@@ -161,11 +161,11 @@ namespace JALTETOR.Controls.Inputs
                             }
                         }
 
-                        thisObject._bussy = false;
+                        thisObject._busy = false;
                     }
                     else //other values
                     {
-                        thisObject._bussy = false;
+                        thisObject._busy = false;
                     }
                 }
             });
@@ -200,7 +200,7 @@ namespace JALTETOR.Controls.Inputs
                 var thisObject = (RangeSliderView) bindable;
                 // Mirror of the Max handler. A Min change pushes LowerValue, UpperValue and Max
                 // upward so each stays at least one step apart.
-                if (thisObject._bussy)
+                if (thisObject._busy)
                 {
                     return;
                 }
@@ -211,12 +211,12 @@ namespace JALTETOR.Controls.Inputs
                     // Max 5: setting Min to 5 gives LowerValue 5, UpperValue 5.1 and Max 5.2.
                     if (!(minValue < thisObject.Max) || Math.Abs(minValue - thisObject.Max) < thisObject.DecimalStep)
                     {
-                        thisObject._bussy = true;
+                        thisObject._busy = true;
                         thisObject.LowerValue = minValue;
                         thisObject.UpperValue = minValue + thisObject.DecimalStep;
                         thisObject.Max = minValue + 2 * thisObject.DecimalStep;
 
-                        thisObject._bussy = false;
+                        thisObject._busy = false;
                         return;
                     }
 
@@ -224,7 +224,7 @@ namespace JALTETOR.Controls.Inputs
                     // then be within a step of it.
                     if (!(minValue < thisObject.UpperValue) || Math.Abs(minValue - thisObject.UpperValue) < thisObject.DecimalStep)
                     {
-                        thisObject._bussy = true;
+                        thisObject._busy = true;
                         thisObject.LowerValue = minValue;
                         thisObject.UpperValue = minValue + thisObject.DecimalStep;
                         if (Math.Abs(thisObject.Max - thisObject.UpperValue) < thisObject.DecimalStep)
@@ -232,7 +232,7 @@ namespace JALTETOR.Controls.Inputs
                             thisObject.Max = thisObject.UpperValue + thisObject.DecimalStep;
                         }
 
-                        thisObject._bussy = false;
+                        thisObject._busy = false;
                         return;
                     }
 
@@ -240,7 +240,7 @@ namespace JALTETOR.Controls.Inputs
                     // falls below one step.
                     if (!(minValue < thisObject.LowerValue) || Math.Abs(minValue - thisObject.LowerValue) < thisObject.DecimalStep)
                     {
-                        thisObject._bussy = true;
+                        thisObject._busy = true;
                         thisObject.LowerValue = minValue;
                         if (Math.Abs(thisObject.UpperValue - thisObject.LowerValue) < thisObject.DecimalStep)
                         {
@@ -251,12 +251,12 @@ namespace JALTETOR.Controls.Inputs
                             }
                         }
 
-                        thisObject._bussy = false;
+                        thisObject._busy = false;
                         return;
                     }
 
                     //other vlaues
-                    thisObject._bussy = false;
+                    thisObject._busy = false;
                 }
                 // Integer form of the same cascade. Example with step 1 and Max 10: setting Min to
                 // 10 gives LowerValue 10, UpperValue 11 and Max 12.
@@ -265,16 +265,16 @@ namespace JALTETOR.Controls.Inputs
                     var minValue = (double) newValue;
                     if (!(minValue < thisObject.Max) || Math.Abs(minValue - thisObject.Max) < thisObject.IntegerStep)
                     {
-                        thisObject._bussy = true;
+                        thisObject._busy = true;
                         thisObject.LowerValue = minValue;
                         thisObject.UpperValue = minValue + thisObject.IntegerStep;
                         thisObject.Max = minValue + 2 * thisObject.IntegerStep;
 
-                        thisObject._bussy = false;
+                        thisObject._busy = false;
                     }
                     else if (!(minValue < thisObject.UpperValue) || Math.Abs(minValue - thisObject.UpperValue) < thisObject.IntegerStep)
                     {
-                        thisObject._bussy = true;
+                        thisObject._busy = true;
                         thisObject.LowerValue = minValue;
                         thisObject.UpperValue = minValue + thisObject.IntegerStep;
                         if (Math.Abs(thisObject.Max - thisObject.UpperValue) < thisObject.IntegerStep)
@@ -282,11 +282,11 @@ namespace JALTETOR.Controls.Inputs
                             thisObject.Max = thisObject.UpperValue + thisObject.IntegerStep;
                         }
 
-                        thisObject._bussy = false;
+                        thisObject._busy = false;
                     }
                     else if (!(minValue < thisObject.LowerValue) || Math.Abs(minValue - thisObject.LowerValue) < thisObject.IntegerStep)
                     {
-                        thisObject._bussy = true;
+                        thisObject._busy = true;
                         thisObject.LowerValue = minValue;
                         if (Math.Abs(thisObject.UpperValue - thisObject.LowerValue) < thisObject.IntegerStep)
                         {
@@ -297,11 +297,11 @@ namespace JALTETOR.Controls.Inputs
                             }
                         }
 
-                        thisObject._bussy = false;
+                        thisObject._busy = false;
                     }
                     else //other values
                     {
-                        thisObject._bussy = false;
+                        thisObject._busy = false;
                     }
                 }
             });
@@ -482,13 +482,13 @@ namespace JALTETOR.Controls.Inputs
                     var newLowerValue = (double) newValue;
 
                     //check for correctness
-                    if (!thisObject._bussy && newLowerValue < thisObject.Min)
+                    if (!thisObject._busy && newLowerValue < thisObject.Min)
                     {
                         thisObject.LowerValue = thisObject.Min;
                         return;
                     }
 
-                    if (!thisObject._bussy && newLowerValue > thisObject.UpperValue)
+                    if (!thisObject._busy && newLowerValue > thisObject.UpperValue)
                     {
                         thisObject.LowerValue = thisObject.UpperValue;
                         return;
@@ -543,13 +543,13 @@ namespace JALTETOR.Controls.Inputs
                     var newUpperValue = (double) newValue;
 
                     //check for correctness
-                    if (!thisObject._bussy && newUpperValue > thisObject.Max)
+                    if (!thisObject._busy && newUpperValue > thisObject.Max)
                     {
                         thisObject.UpperValue = thisObject.Max;
                         return;
                     }
 
-                    if (!thisObject._bussy && newUpperValue < thisObject.LowerValue)
+                    if (!thisObject._busy && newUpperValue < thisObject.LowerValue)
                     {
                         thisObject.UpperValue = thisObject.LowerValue;
                         return;
@@ -682,7 +682,7 @@ namespace JALTETOR.Controls.Inputs
 
         private readonly NumericEntryEffect _lowerValueNumericEntryEffect;
 
-        private readonly NumericEntryEffect _uperValueNumericEntryEffect;
+        private readonly NumericEntryEffect _upperValueNumericEntryEffect;
 
         #endregion
 
@@ -692,7 +692,7 @@ namespace JALTETOR.Controls.Inputs
         private double _lowerValueField;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private double _upperValueField = _defaultUpperValue;
-        private bool _bussy;
+        private bool _busy;
         private DynamicCommandCaller _lowerValueChangedCommandCaller;
         private DynamicCommandCaller _upperValueChangedCommandCaller;
 
@@ -731,12 +731,12 @@ namespace JALTETOR.Controls.Inputs
             // Set to null for both entries.
             _lowerValueNumericEntryEffect.EmptyValue = null;
 
-            _uperValueNumericEntryEffect =
+            _upperValueNumericEntryEffect =
                 EntryUpperValue.Effects.First(x => x is NumericEntryEffect) as NumericEntryEffect;
-            _uperValueNumericEntryEffect.ValueTypeProvider = () => ValueType;
-            _uperValueNumericEntryEffect.MinProvider = () => LowerValue;
-            _uperValueNumericEntryEffect.MaxProvider = () => Max;
-            _uperValueNumericEntryEffect.EmptyValue = null;
+            _upperValueNumericEntryEffect.ValueTypeProvider = () => ValueType;
+            _upperValueNumericEntryEffect.MinProvider = () => LowerValue;
+            _upperValueNumericEntryEffect.MaxProvider = () => Max;
+            _upperValueNumericEntryEffect.EmptyValue = null;
 
             // The entries start from the static defaults 0 and 1, which match the defaults of Min,
             // Max, LowerValue and UpperValue.
@@ -811,7 +811,7 @@ namespace JALTETOR.Controls.Inputs
 
         private void EntryUpperValue_OnCompleted(object sender, EventArgs e)
         {
-            var parsedValue = _uperValueNumericEntryEffect.TryParseInRange(EntryUpperValue.Text);
+            var parsedValue = _upperValueNumericEntryEffect.TryParseInRange(EntryUpperValue.Text);
             if (!parsedValue.HasValue)
             {
                 SetEntryToLastOkValue(EntryUpperValue, UpperValue);
@@ -823,7 +823,7 @@ namespace JALTETOR.Controls.Inputs
 
         private void EntryUpperValueUnfocusedHandler(object sender, FocusEventArgs e)
         {
-            var parsedValue = _uperValueNumericEntryEffect.TryParseInRange(EntryUpperValue.Text);
+            var parsedValue = _upperValueNumericEntryEffect.TryParseInRange(EntryUpperValue.Text);
             if (!parsedValue.HasValue)
             {
                 SetEntryToLastOkValue(EntryUpperValue, UpperValue);
