@@ -24,8 +24,8 @@ namespace JALTETOR.Controls.Inputs
             BindableProperty.Create(nameof(EmptyEntryValueToUse), typeof(double?), typeof(SliderView), default(double?),
                 BindingMode.OneWay);
 
-        public static readonly BindableProperty UseMinValueAEmptyEntryValueProperty =
-            BindableProperty.Create(nameof(UseMinValueAEmptyEntryValue), typeof(bool), typeof(SliderView), false,
+        public static readonly BindableProperty UseMinValueAsEmptyEntryValueProperty =
+            BindableProperty.Create(nameof(UseMinValueAsEmptyEntryValue), typeof(bool), typeof(SliderView), false,
                 BindingMode.OneWay);
         
         public static readonly BindableProperty DecimalPrecisionProperty =
@@ -65,12 +65,12 @@ namespace JALTETOR.Controls.Inputs
                     {
                         var thisObject = (SliderView) bindable;
 
-                        var parsedValueString = (double) value;
+                        var parsedValue = (double) value;
 
                         // A value outside Min..Max is rejected here, so it never reaches
                         // propertyChanged; because Max defaults to double.MaxValue, only Min
                         // limits the value unless Max is set.
-                        return parsedValueString >= thisObject.Min && parsedValueString <= thisObject.Max;
+                        return parsedValue >= thisObject.Min && parsedValue <= thisObject.Max;
                     }
                     catch (Exception ex)
                     {
@@ -155,15 +155,15 @@ namespace JALTETOR.Controls.Inputs
                 OnPropertyChanged(nameof(EmptyEntryValueToUse));
             }
         }
-        public bool UseMinValueAEmptyEntryValue
+        public bool UseMinValueAsEmptyEntryValue
         {
-            get => (bool) GetValue(UseMinValueAEmptyEntryValueProperty);
+            get => (bool) GetValue(UseMinValueAsEmptyEntryValueProperty);
             set
             {
-                if(UseMinValueAEmptyEntryValue == value)
+                if(UseMinValueAsEmptyEntryValue == value)
                     return;
-                SetValue(UseMinValueAEmptyEntryValueProperty, value);
-                OnPropertyChanged(nameof(UseMinValueAEmptyEntryValue));
+                SetValue(UseMinValueAsEmptyEntryValueProperty, value);
+                OnPropertyChanged(nameof(UseMinValueAsEmptyEntryValue));
             }
         }
         public uint DecimalPrecision
@@ -261,10 +261,10 @@ namespace JALTETOR.Controls.Inputs
             _numericEntryEffect.ValueTypeProvider = () => ValueType;
             _numericEntryEffect.MinProvider = () => Min;
             _numericEntryEffect.MaxProvider = () => Max;
-            // UseMinValueAEmptyEntryValue takes priority, so EmptyEntryValueToUse is used only
+            // UseMinValueAsEmptyEntryValue takes priority, so EmptyEntryValueToUse is used only
             // when that flag is false.
             _numericEntryEffect.EmptyValueProvider = () =>
-                UseMinValueAEmptyEntryValue ? Min : EmptyEntryValueToUse;
+                UseMinValueAsEmptyEntryValue ? Min : EmptyEntryValueToUse;
             Entry.Text = Value.ToString(Thread.CurrentThread.CurrentUICulture);
         }
         
