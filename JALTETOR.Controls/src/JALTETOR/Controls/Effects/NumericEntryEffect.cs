@@ -68,7 +68,7 @@ namespace JALTETOR.Controls.Effects
         /// <summary>
         /// Checks only the upper bound, so text below Min still passes.
         /// </summary>
-        public bool IsValidNumberMaxCaped(string text)
+        public bool IsValidNumberMaxCapped(string text)
         {
             return text.IsValidNumberMaxCaped(ValueType, Max);
         }
