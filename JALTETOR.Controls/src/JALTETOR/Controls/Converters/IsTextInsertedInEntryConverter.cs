@@ -13,7 +13,7 @@ namespace JALTETOR.Controls.Converters
         {
             var entry = (Entry)parameter;
             // On WPF an empty entry reports text as inserted, unlike other platforms.
-            if (Device.RuntimePlatform == "WPF" && entry.Text == "")
+            if (Device.RuntimePlatform == Device.WPF && entry.Text == "")
             {
                 return true;
             }

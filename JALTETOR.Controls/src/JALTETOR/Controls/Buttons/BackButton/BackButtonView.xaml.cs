@@ -62,7 +62,7 @@ namespace JALTETOR.Controls.Buttons.BackButton
             // platform.
             switch (Device.RuntimePlatform)
             {
-                case "WPF":
+                case Device.WPF:
                     var effect = new TouchEffect
                     {
                         Capture = true
