@@ -172,7 +172,7 @@ namespace LORVINOR.VsxDriver
             var (devices, errorMessage) = await Task.Run(() =>
             {
                 PFVsxFactoryVC vsxFactory = new PFVsxFactoryVC();
-                return (((PFVsxFactory)vsxFactory).GetUdpDeviceList());
+                return vsxFactory.GetUdpDeviceList();
             }).ConfigureAwait(false);
 
             // Any non-empty error text, including a partial failure, is reported as a failure. The
@@ -1167,7 +1167,7 @@ namespace LORVINOR.VsxDriver
         {
             return await Task.Run(() =>
             {
-                return (_vsxFactory.UploadData(filename));
+                return _vsxFactory.UploadData(filename);
             }).ConfigureAwait(false);
         }
 
