@@ -366,16 +366,14 @@ namespace LORVINOR.VsxDriver
             await Task.WhenAny(_getNetworkDataTcs.Task, Task.Delay(WaitTimeout)).ConfigureAwait(false);
             if (_getNetworkDataTcs.Task.IsCompleted)
             {
-                // The third value is delivered by the handler as the gateway, although it is
-                // deconstructed here as subnetwork.
-                var (ipAddress, subnetMask, subnetwork) = _getNetworkDataTcs.Task.Result;
+                var (ipAddress, subnetMask, gateway) = _getNetworkDataTcs.Task.Result;
                 dev = new Device(
                     _vsxFactory.PhysicalAddress,
                     VSXPORT,
                     ipAddress,
                     VSXPORT.ToString(),
                     subnetMask,
-                    subnetwork,
+                    gateway,
                     _vsxFactory.MacAddress,
                     _vsxFactory.SensorName,
                     _vsxFactory.FirmwareVersion,
