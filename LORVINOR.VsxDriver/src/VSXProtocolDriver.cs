@@ -817,7 +817,7 @@ namespace LORVINOR.VsxDriver
             {
                 Task.Delay(1000).Wait();
 
-                connectionResult = await Connect(1000);
+                connectionResult = await Connect(CONNECTION_TIMEOUT_MS);
 
                 if (connectionResult.state)
                 {

@@ -126,7 +126,7 @@ namespace LORVINOR.VsxDriver
         /// </summary>
         /// <param name="ipAddress"></param>
         /// <param name="port"></param>
-        public static VsxProtocolDriverSync InitTcpDevice(string ipAddress, int port = 50005, string pluginName = "")
+        public static VsxProtocolDriverSync InitTcpDevice(string ipAddress, int port = VsxProtocolDriver.VSXPORT, string pluginName = "")
         {
             // pluginName goes both to the constructor and to the static factory below. The driver
             // built by the constructor is the one that gets replaced.
@@ -153,7 +153,7 @@ namespace LORVINOR.VsxDriver
         /// Establishes a connection and loads parameters from the sensor. If you want to load a setting from a file you need to call LoadParameterSetOnDevice() after successfully calling ConnectDevice().
         /// </summary>
         /// <returns>Returns (true, null) on success, (false,error) otherwise.</returns>
-        public (bool, Error) Connect(int timeout = 1000)
+        public (bool, Error) Connect(int timeout = VsxProtocolDriver.CONNECTION_TIMEOUT_MS)
         {
             // When the caller omits timeout, the wrapped driver receives this default of 1000. The
             // async interface's own default of 3000 applies only to callers of VsxProtocolDriver
@@ -178,7 +178,7 @@ namespace LORVINOR.VsxDriver
 
         #region General Update
 
-        public (bool, Error) ReConnectTcpDevice(string ipAddress, int port = 50005)
+        public (bool, Error) ReConnectTcpDevice(string ipAddress, int port = VsxProtocolDriver.VSXPORT)
         {
             // Port defaults to 50005 here, the same default InitTcpDevice uses. The async
             // interface method takes no default.
@@ -304,7 +304,7 @@ namespace LORVINOR.VsxDriver
         /// <param name="command">Command.</param>
         /// <param name="inputValue">Optional input after command.</param>
         /// <param name="timeout">Timeout in seconds.</param>
-        public (bool, string, string, string, Error) SendTestSystemCommand(string command, string inputValue, int timeout = 3000)
+        public (bool, string, string, string, Error) SendTestSystemCommand(string command, string inputValue, int timeout = VsxProtocolDriver.DEFAULT_ETHERNET_TIMEOUT_MS)
         {
             // timeout is passed through unchanged, and its default of 3000 matches the async
             // interface.
