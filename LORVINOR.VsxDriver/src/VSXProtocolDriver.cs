@@ -78,39 +78,39 @@ namespace LORVINOR.VsxDriver
         {
             // These counters and sizes read 0, and the strategies read PreferNewestMessages, while
             // the grabber lists are null, which is the case when not connected.
-            get => _vsxFactory.ContainerMessageList ? .MissingFrames ?? 0;
+            get => _vsxFactory.ContainerMessageList?.MissingFrames ?? 0;
         }
         /// <summary>
         /// returns the counter of missing log messages which were sent out by the sensor
         /// </summary>
         public int MissingLogMessagesCounter
         {
-            get => _vsxFactory.LogMessageList ? .MissingFrames ?? 0;
+            get => _vsxFactory.LogMessageList?.MissingFrames ?? 0;
         }
 
         public int DynamicContainerQueueSize
         {
-            get => _vsxFactory.ContainerMessageList ? .Capacity ?? 0;
+            get => _vsxFactory.ContainerMessageList?.Capacity ?? 0;
         }
 
         public int NumberOfCachedContainers
         {
-            get => _vsxFactory.ContainerMessageList ? .Count ?? 0;
+            get => _vsxFactory.ContainerMessageList?.Count ?? 0;
         }
 
         public int LogMessageQueueSize
         {
-            get => _vsxFactory.LogMessageList ? .Capacity ?? 0;
+            get => _vsxFactory.LogMessageList?.Capacity ?? 0;
         }
 
         public Strategy ContainerGrabberStrategy
         {
-            get => _vsxFactory.ContainerMessageList ? .CurrentStrategy ?? Strategy.PreferNewestMessages;
+            get => _vsxFactory.ContainerMessageList?.CurrentStrategy ?? Strategy.PreferNewestMessages;
         }
 
         public Strategy LogGrabberStrategy
         {
-            get => _vsxFactory.LogMessageList ? .CurrentStrategy ?? Strategy.PreferNewestMessages;
+            get => _vsxFactory.LogMessageList?.CurrentStrategy ?? Strategy.PreferNewestMessages;
         }
 
         #endregion
@@ -1100,7 +1100,7 @@ namespace LORVINOR.VsxDriver
         public void ResetDynamicContainerGrabber(int bufferSize, Strategy strategy = Strategy.PreferNewestMessages)
         {
             // Does nothing while not connected, because the list is null.
-            _vsxFactory.ContainerMessageList ? .Reset(bufferSize, strategy);
+            _vsxFactory.ContainerMessageList?.Reset(bufferSize, strategy);
         }
 
         public async Task<(bool state, IVsxDynamicContainer container, int missingFrames, Error error)> GetDynamicContainer(int timeoutMs = -1, CancellationTokenSource cts = null)
@@ -1136,7 +1136,7 @@ namespace LORVINOR.VsxDriver
         /// </summary>
         public void ResetLogMessageGrabber(int bufferSize, int typeMask, Strategy strategy = Strategy.PreferNewestMessages)
         {
-            _vsxFactory.LogMessageList ? .Reset(bufferSize, strategy);
+            _vsxFactory.LogMessageList?.Reset(bufferSize, strategy);
         }
 
         public async Task<(bool state, VsxLogMessage logMessage, int missingFrames, Error error)> GetLogMessage(int timeoutMs = -1, CancellationTokenSource cts = null)
