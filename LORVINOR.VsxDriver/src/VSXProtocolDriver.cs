@@ -590,8 +590,7 @@ namespace LORVINOR.VsxDriver
                     {
                         using (XmlReader xmlReader = new XmlNodeReader(configNode))
                         {
-                            var temp = XDocument.Load(xmlReader).Descendants(Elements.Parameter.ToString()).Select(r => CreateParameter(settingsNode, configNode, r)).ToList();
-                            receivedParameterList.AddRange(temp);
+                            receivedParameterList.AddRange(XDocument.Load(xmlReader).Descendants(Elements.Parameter.ToString()).Select(r => CreateParameter(settingsNode, configNode, r)).ToList());
                         }
                     }
                 }
@@ -1291,8 +1290,7 @@ namespace LORVINOR.VsxDriver
                     {
                         using (XmlReader xmlReader = new XmlNodeReader(configNode))
                         {
-                            var temp = XDocument.Load(xmlReader).Descendants(Elements.Parameter.ToString()).Select(r => CreateParameter(settingsNode, configNode, r)).ToList();
-                            allParameterList.AddRange(temp);
+                            allParameterList.AddRange(XDocument.Load(xmlReader).Descendants(Elements.Parameter.ToString()).Select(r => CreateParameter(settingsNode, configNode, r)).ToList());
                         }
                     }
                 }
@@ -1436,8 +1434,7 @@ namespace LORVINOR.VsxDriver
                     {
                         using (XmlReader xmlReader = new XmlNodeReader(configNode))
                         {
-                            var temp = XDocument.Load(xmlReader).Descendants(Elements.StatusItem.ToString()).Select(r => CreateStatusItem(settingsNode, configNode, r, sensorTime)).ToList();
-                            allStatusItemsList.AddRange(temp);
+                            allStatusItemsList.AddRange(XDocument.Load(xmlReader).Descendants(Elements.StatusItem.ToString()).Select(r => CreateStatusItem(settingsNode, configNode, r, sensorTime)).ToList());
                         }
                     }
 
