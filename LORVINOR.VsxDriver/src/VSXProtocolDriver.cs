@@ -1146,10 +1146,10 @@ namespace LORVINOR.VsxDriver
             }
 
             // block in seperate thread, GetElement is blocking 
-            var resultGetLogMessageMessage = await Task.Run(() => _vsxFactory.LogMessageList.GetElement(timeoutMs, cts));
-            if (resultGetLogMessageMessage.state)
+            var resultGetLogMessage = await Task.Run(() => _vsxFactory.LogMessageList.GetElement(timeoutMs, cts));
+            if (resultGetLogMessage.state)
             {
-                return (true, resultGetLogMessageMessage.element, MissingLogMessagesCounter, new Error());
+                return (true, resultGetLogMessage.element, MissingLogMessagesCounter, new Error());
             }
             else
             {
