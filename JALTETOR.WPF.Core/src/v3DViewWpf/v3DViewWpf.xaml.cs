@@ -17,7 +17,7 @@ using Image = JALTETOR.Model.Models.Camera.Image;
 namespace JALTETOR.WPF.Core.v3DViewWpf
 {
     /// <summary>
-    /// Interaction logic for v3dviewWpf.xaml
+    /// Interaction logic for v3DViewWpf.xaml
     /// </summary>
     public partial class v3DViewWpf : UserControl, IDisposable, INotifyPropertyChanged
     {
