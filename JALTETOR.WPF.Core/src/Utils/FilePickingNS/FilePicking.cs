@@ -22,25 +22,25 @@ namespace JALTETOR.WPF.Core.Utils.FilePickingNS
             // Entries must each be "label|pattern" so the joined Filter keeps label and pattern
             // pairs aligned.
             var aggregated = osFileTypes.Value.AggregateRight((s, s1) => $"{s}|{s1}");
-            var val = new OpenFileDialog()
+            var dialog = new OpenFileDialog()
             {
                 Title = pickerTitle,
                 Filter = aggregated
             };
             if (!string.IsNullOrEmpty(initialDirPath) && !string.IsNullOrWhiteSpace(initialDirPath))
             {
-                val.InitialDirectory = initialDirPath;
+                dialog.InitialDirectory = initialDirPath;
             }
 
             // Runs modally and synchronously; the task is returned already completed.
-            var dialogResult = val.ShowDialog();
+            var dialogResult = dialog.ShowDialog();
             if (dialogResult != true)
                 return Task.FromResult<FilePickingResult?>(null);
 
-            var fi = new FileInfo(val.FileName);
+            var fi = new FileInfo(dialog.FileName);
             // Reading Length touches the file on disk, so the picked file must still exist here.
-            return Task.FromResult<FilePickingResult?>(new FilePickingResult(val.FileName,
-                Path.GetFileName(val.FileName), fi.Length, fi.Directory.FullName));
+            return Task.FromResult<FilePickingResult?>(new FilePickingResult(dialog.FileName,
+                Path.GetFileName(dialog.FileName), fi.Length, fi.Directory.FullName));
 
         }
     }

@@ -22,30 +22,30 @@ namespace JALTETOR.WPF.Core.Utils.FileSaveNS
             // itself be a "label|pattern" pair, e.g. "Text|*.txt" and "All|*.*" give
             // "Text|*.txt|All|*.*".
             var aggregated = osFileTypes.Value.AggregateRight((s, s1) => $"{s}|{s1}");
-            var val = new SaveFileDialog()
+            var dialog = new SaveFileDialog()
             {
                 Title = pickerTitle,
                 Filter = aggregated
             };
             if (!string.IsNullOrEmpty(initialDirPath) && !string.IsNullOrWhiteSpace(initialDirPath))
             {
-                val.InitialDirectory = initialDirPath;
+                dialog.InitialDirectory = initialDirPath;
             }
 
             if (!string.IsNullOrEmpty(fileName) && !string.IsNullOrWhiteSpace(fileName))
             {
-                val.FileName = fileName;
+                dialog.FileName = fileName;
             }
 
             // ShowDialog blocks until the dialog closes, so the returned task is already
             // completed.
-            var dialogResult = val.ShowDialog();
+            var dialogResult = dialog.ShowDialog();
             // Cancel or a closed dialog yields null, not an exception.
             if (dialogResult != true)
                 return Task.FromResult<FileSaveResult?>(null);
 
-            var fi = new FileInfo(val.FileName);
-            return Task.FromResult<FileSaveResult?>(new FileSaveResult(val.FileName,
+            var fi = new FileInfo(dialog.FileName);
+            return Task.FromResult<FileSaveResult?>(new FileSaveResult(dialog.FileName,
                 fi.Name, fi.Directory.FullName));
         }
     }
