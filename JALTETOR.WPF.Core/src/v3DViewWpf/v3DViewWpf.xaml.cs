@@ -352,7 +352,7 @@ namespace JALTETOR.WPF.Core.v3DViewWpf
                             // LinePitch is in bytes per image line and may exceed Width * 2. Rows
                             // are therefore addressed by pitch, and di steps 2 bytes per pixel.
                             sp = line * d.LinePitch;
-                            for (int row = 0; row < d.Width; row++)
+                            for (int column = 0; column < d.Width; column++)
                             {
                                 // Two bytes form one sample, low byte first (little-endian).
                                 v = (ushort)(d.Data[sp + di] | (d.Data[sp + di + 1] << 8)); //marshal.copy is not faster on wpf native.
@@ -369,7 +369,7 @@ namespace JALTETOR.WPF.Core.v3DViewWpf
                                         // is 5. A pixel 10 columns right of the centre gets cx2 =
                                         // 0.05.
                                         factor = basel / depth;
-                                        cx2 = (row - cx) * factor;
+                                        cx2 = (column - cx) * factor;
                                         cy2 = (line - cy) * factor;
                                         cz2 = f * factor;
 
@@ -422,7 +422,7 @@ namespace JALTETOR.WPF.Core.v3DViewWpf
                             di = 0;
                             scratch = line * dx.LinePitch;
 
-                            for (int row = 0; row < dx.Width; row++)
+                            for (int column = 0; column < dx.Width; column++)
                             {
                                 // All three calibrated images are read at the same byte offset.
                                 // They are taken to share size and line pitch with A.
