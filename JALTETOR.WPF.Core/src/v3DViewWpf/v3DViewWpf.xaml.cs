@@ -297,7 +297,7 @@ namespace JALTETOR.WPF.Core.v3DViewWpf
                 {
                     using (var d = data.DisparityData)
                     {
-                        Transformation x = data.Transformation;
+                        Transformation transformation = data.Transformation;
                         DisparityDescriptor desc = data.DisparityDescriptor;
                         float f = (float)desc.FocalLength;
                         int l = d.Width * d.Height;
@@ -316,7 +316,7 @@ namespace JALTETOR.WPF.Core.v3DViewWpf
                         // System.Numerics uses row vectors, so the translation sits in M41..M43
                         // and each output axis reads one matrix column. That is why t14 maps to
                         // M41 and not to M14.
-                        System.Numerics.Matrix4x4 transmatrix = x.TransformationMatrix;
+                        System.Numerics.Matrix4x4 transmatrix = transformation.TransformationMatrix;
                         ushort v;
                         float depth, factor, cx2, cy2, cz2, p_x, p_y, p_z;
                         uint pi = 0;
@@ -401,7 +401,7 @@ namespace JALTETOR.WPF.Core.v3DViewWpf
                     using (Image dy = data.CalibratedB)
                     using (Image dz = data.CalibratedC)
                     {
-                        int di, scratch;
+                        int di, sampleOffset;
                         int pi = 0;
                         short z;
                         short x = 0;
@@ -420,22 +420,22 @@ namespace JALTETOR.WPF.Core.v3DViewWpf
                         for (int line = 0; line < dx.Height; line++)
                         {
                             di = 0;
-                            scratch = line * dx.LinePitch;
+                            sampleOffset = line * dx.LinePitch;
 
                             for (int column = 0; column < dx.Width; column++)
                             {
                                 // All three calibrated images are read at the same byte offset.
                                 // They are taken to share size and line pitch with A.
-                                scratch = line * dx.LinePitch + di;
+                                sampleOffset = line * dx.LinePitch + di;
 
                                 // Each coordinate is a signed 16-bit little-endian sample, unlike
                                 // the unsigned disparity samples.
-                                z = (short)(dz.Data[scratch] | (dz.Data[scratch + 1] << 8));
+                                z = (short)(dz.Data[sampleOffset] | (dz.Data[sampleOffset + 1] << 8));
                                 if (z != (int)invalid)
                                 {
-                                    x = (short)(dx.Data[scratch] |
-                                                (dx.Data[scratch + 1] << 8)); //marshal.copy is not faster on wpf native.
-                                    y = (short)(dy.Data[scratch] | (dy.Data[scratch + 1] << 8));
+                                    x = (short)(dx.Data[sampleOffset] |
+                                                (dx.Data[sampleOffset + 1] << 8)); //marshal.copy is not faster on wpf native.
+                                    y = (short)(dy.Data[sampleOffset] | (dy.Data[sampleOffset + 1] << 8));
 
                                     r.CalcDepth2[pointcount] = z;
                                     r.CalcPoints2[pi++] = x;
