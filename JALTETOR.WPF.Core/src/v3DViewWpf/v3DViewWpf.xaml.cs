@@ -568,8 +568,7 @@ namespace JALTETOR.WPF.Core.v3DViewWpf
                 // it is not shown after the viewer becomes visible again.
                 if(!vis)
                 {
-                    var x = this._renderBuffers.GetRenderBuffer();
-                    this._renderBuffers.Enqueue( x );
+                    this._renderBuffers.Enqueue(this._renderBuffers.GetRenderBuffer());
                 }
             }
             finally
