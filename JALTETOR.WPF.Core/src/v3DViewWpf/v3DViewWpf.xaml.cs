@@ -97,8 +97,8 @@ namespace JALTETOR.WPF.Core.v3DViewWpf
             public float RangeMin;
             public float RangeMax;
             public ColorFormatId ColorFormat;
-            public float[] CalcPoints2 = new float[1];
-            public short[] CalcDepth2 = new short[1];
+            public float[] CalcPoints = new float[1];
+            public short[] CalcDepth = new short[1];
         }
         #endregion
 
@@ -340,11 +340,11 @@ namespace JALTETOR.WPF.Core.v3DViewWpf
                         // and are reused across frames. PointsToRender is replaced by the real
                         // count once the loop ends.
                         r.PointsToRender = l;
-                        if (r.CalcPoints2.Length < (l * 3))
-                            r.CalcPoints2 = new float[l * 3];
+                        if (r.CalcPoints.Length < (l * 3))
+                            r.CalcPoints = new float[l * 3];
 
-                        if (r.CalcDepth2.Length < l)
-                            r.CalcDepth2 = new short[l];
+                        if (r.CalcDepth.Length < l)
+                            r.CalcDepth = new short[l];
 
                         for (int line = 0; line < d.Height; line++)
                         {
@@ -381,12 +381,12 @@ namespace JALTETOR.WPF.Core.v3DViewWpf
 
                                         // Output z, truncated to short, becomes the per-point
                                         // scalar that drives coloring.
-                                        r.CalcDepth2[pointcount] = (short)(p_z);
+                                        r.CalcDepth[pointcount] = (short)(p_z);
                                         // Points are packed as consecutive x, y, z floats. pi
                                         // therefore always stays at 3 * pointcount.
-                                        r.CalcPoints2[pi++] = p_x;
-                                        r.CalcPoints2[pi++] = p_y;
-                                        r.CalcPoints2[pi++] = p_z;
+                                        r.CalcPoints[pi++] = p_x;
+                                        r.CalcPoints[pi++] = p_y;
+                                        r.CalcPoints[pi++] = p_z;
                                         pointcount++;
                                     }
                                 }
@@ -411,11 +411,11 @@ namespace JALTETOR.WPF.Core.v3DViewWpf
                         int l = dx.Width * dx.Height;
                         
                         r.PointsToRender = l;
-                        if (r.CalcPoints2.Length < (l * 3))
-                            r.CalcPoints2 = new float[l * 3];
+                        if (r.CalcPoints.Length < (l * 3))
+                            r.CalcPoints = new float[l * 3];
 
-                        if (r.CalcDepth2.Length < l)
-                            r.CalcDepth2 = new short[l];
+                        if (r.CalcDepth.Length < l)
+                            r.CalcDepth = new short[l];
 
                         for (int line = 0; line < dx.Height; line++)
                         {
@@ -437,10 +437,10 @@ namespace JALTETOR.WPF.Core.v3DViewWpf
                                                 (dx.Data[sampleOffset + 1] << 8)); //marshal.copy is not faster on wpf native.
                                     y = (short)(dy.Data[sampleOffset] | (dy.Data[sampleOffset + 1] << 8));
 
-                                    r.CalcDepth2[pointcount] = z;
-                                    r.CalcPoints2[pi++] = x;
-                                    r.CalcPoints2[pi++] = y;
-                                    r.CalcPoints2[pi++] = z;
+                                    r.CalcDepth[pointcount] = z;
+                                    r.CalcPoints[pi++] = x;
+                                    r.CalcPoints[pi++] = y;
+                                    r.CalcPoints[pi++] = z;
                                     pointcount++;
                                 }
 
@@ -499,8 +499,8 @@ namespace JALTETOR.WPF.Core.v3DViewWpf
                 this._depths.SetNumberOfTuples(data.PointsToRender);
                 // The copy is PointsToRender * 3 floats, matching the x, y, z packing done in
                 // ShowPoints.
-                Marshal.Copy(data.CalcPoints2, 0, this._points.GetVoidPointer(0), data.PointsToRender * 3);
-                Marshal.Copy(data.CalcDepth2, 0, this._depths.GetVoidPointer(0), data.PointsToRender);
+                Marshal.Copy(data.CalcPoints, 0, this._points.GetVoidPointer(0), data.PointsToRender * 3);
+                Marshal.Copy(data.CalcDepth, 0, this._depths.GetVoidPointer(0), data.PointsToRender);
 
                 // Scalars between RangeMin and RangeMax are spread over the full lookup table.
                 // Values outside are clamped to its ends.
