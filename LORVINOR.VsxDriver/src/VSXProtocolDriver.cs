@@ -78,39 +78,39 @@ namespace LORVINOR.VsxDriver
         {
             // These counters and sizes read 0, and the strategies read PreferNewestMessages, while
             // the grabber lists are null, which is the case when not connected.
-            get => _vsxFactory.ContainerMessageList ? .MissingFrames ?? 0;
+            get => _vsxFactory.ContainerMessageList?.MissingFrames ?? 0;
         }
         /// <summary>
         /// returns the counter of missing log messages which were sent out by the sensor
         /// </summary>
         public int MissingLogMessagesCounter
         {
-            get => _vsxFactory.LogMessageList ? .MissingFrames ?? 0;
+            get => _vsxFactory.LogMessageList?.MissingFrames ?? 0;
         }
 
         public int DynamicContainerQueueSize
         {
-            get => _vsxFactory.ContainerMessageList ? .Capacity ?? 0;
+            get => _vsxFactory.ContainerMessageList?.Capacity ?? 0;
         }
 
         public int NumberOfCachedContainers
         {
-            get => _vsxFactory.ContainerMessageList ? .Count ?? 0;
+            get => _vsxFactory.ContainerMessageList?.Count ?? 0;
         }
 
         public int LogMessageQueueSize
         {
-            get => _vsxFactory.LogMessageList ? .Capacity ?? 0;
+            get => _vsxFactory.LogMessageList?.Capacity ?? 0;
         }
 
         public Strategy ContainerGrabberStrategy
         {
-            get => _vsxFactory.ContainerMessageList ? .CurrentStrategy ?? Strategy.PreferNewestMessages;
+            get => _vsxFactory.ContainerMessageList?.CurrentStrategy ?? Strategy.PreferNewestMessages;
         }
 
         public Strategy LogGrabberStrategy
         {
-            get => _vsxFactory.LogMessageList ? .CurrentStrategy ?? Strategy.PreferNewestMessages;
+            get => _vsxFactory.LogMessageList?.CurrentStrategy ?? Strategy.PreferNewestMessages;
         }
 
         #endregion
@@ -172,7 +172,7 @@ namespace LORVINOR.VsxDriver
             var (devices, errorMessage) = await Task.Run(() =>
             {
                 PFVsxFactoryVC vsxFactory = new PFVsxFactoryVC();
-                return (((PFVsxFactory)vsxFactory).GetUdpDeviceList());
+                return vsxFactory.GetUdpDeviceList();
             }).ConfigureAwait(false);
 
             // Any non-empty error text, including a partial failure, is reported as a failure. The
@@ -366,16 +366,14 @@ namespace LORVINOR.VsxDriver
             await Task.WhenAny(_getNetworkDataTcs.Task, Task.Delay(WaitTimeout)).ConfigureAwait(false);
             if (_getNetworkDataTcs.Task.IsCompleted)
             {
-                // The third value is delivered by the handler as the gateway, although it is
-                // deconstructed here as subnetwork.
-                var (ipAddress, subnetMask, subnetwork) = _getNetworkDataTcs.Task.Result;
+                var (ipAddress, subnetMask, gateway) = _getNetworkDataTcs.Task.Result;
                 dev = new Device(
                     _vsxFactory.PhysicalAddress,
                     VSXPORT,
                     ipAddress,
                     VSXPORT.ToString(),
                     subnetMask,
-                    subnetwork,
+                    gateway,
                     _vsxFactory.MacAddress,
                     _vsxFactory.SensorName,
                     _vsxFactory.FirmwareVersion,
@@ -592,8 +590,7 @@ namespace LORVINOR.VsxDriver
                     {
                         using (XmlReader xmlReader = new XmlNodeReader(configNode))
                         {
-                            var temp = XDocument.Load(xmlReader).Descendants(Elements.Parameter.ToString()).Select(r => CreateParameter(settingsNode, configNode, r)).ToList();
-                            receivedParameterList.AddRange(temp);
+                            receivedParameterList.AddRange(XDocument.Load(xmlReader).Descendants(Elements.Parameter.ToString()).Select(r => CreateParameter(settingsNode, configNode, r)).ToList());
                         }
                     }
                 }
@@ -819,7 +816,7 @@ namespace LORVINOR.VsxDriver
             {
                 Task.Delay(1000).Wait();
 
-                connectionResult = await Connect(1000);
+                connectionResult = await Connect(CONNECTION_TIMEOUT_MS);
 
                 if (connectionResult.state)
                 {
@@ -1102,7 +1099,7 @@ namespace LORVINOR.VsxDriver
         public void ResetDynamicContainerGrabber(int bufferSize, Strategy strategy = Strategy.PreferNewestMessages)
         {
             // Does nothing while not connected, because the list is null.
-            _vsxFactory.ContainerMessageList ? .Reset(bufferSize, strategy);
+            _vsxFactory.ContainerMessageList?.Reset(bufferSize, strategy);
         }
 
         public async Task<(bool state, IVsxDynamicContainer container, int missingFrames, Error error)> GetDynamicContainer(int timeoutMs = -1, CancellationTokenSource cts = null)
@@ -1138,7 +1135,7 @@ namespace LORVINOR.VsxDriver
         /// </summary>
         public void ResetLogMessageGrabber(int bufferSize, int typeMask, Strategy strategy = Strategy.PreferNewestMessages)
         {
-            _vsxFactory.LogMessageList ? .Reset(bufferSize, strategy);
+            _vsxFactory.LogMessageList?.Reset(bufferSize, strategy);
         }
 
         public async Task<(bool state, VsxLogMessage logMessage, int missingFrames, Error error)> GetLogMessage(int timeoutMs = -1, CancellationTokenSource cts = null)
@@ -1149,10 +1146,10 @@ namespace LORVINOR.VsxDriver
             }
 
             // block in seperate thread, GetElement is blocking 
-            var resultGetLogMessageMessage = await Task.Run(() => _vsxFactory.LogMessageList.GetElement(timeoutMs, cts));
-            if (resultGetLogMessageMessage.state)
+            var resultGetLogMessage = await Task.Run(() => _vsxFactory.LogMessageList.GetElement(timeoutMs, cts));
+            if (resultGetLogMessage.state)
             {
-                return (true, resultGetLogMessageMessage.element, MissingLogMessagesCounter, new Error());
+                return (true, resultGetLogMessage.element, MissingLogMessagesCounter, new Error());
             }
             else
             {
@@ -1167,7 +1164,7 @@ namespace LORVINOR.VsxDriver
         {
             return await Task.Run(() =>
             {
-                return (_vsxFactory.UploadData(filename));
+                return _vsxFactory.UploadData(filename);
             }).ConfigureAwait(false);
         }
 
@@ -1293,8 +1290,7 @@ namespace LORVINOR.VsxDriver
                     {
                         using (XmlReader xmlReader = new XmlNodeReader(configNode))
                         {
-                            var temp = XDocument.Load(xmlReader).Descendants(Elements.Parameter.ToString()).Select(r => CreateParameter(settingsNode, configNode, r)).ToList();
-                            allParameterList.AddRange(temp);
+                            allParameterList.AddRange(XDocument.Load(xmlReader).Descendants(Elements.Parameter.ToString()).Select(r => CreateParameter(settingsNode, configNode, r)).ToList());
                         }
                     }
                 }
@@ -1438,8 +1434,7 @@ namespace LORVINOR.VsxDriver
                     {
                         using (XmlReader xmlReader = new XmlNodeReader(configNode))
                         {
-                            var temp = XDocument.Load(xmlReader).Descendants(Elements.StatusItem.ToString()).Select(r => CreateStatusItem(settingsNode, configNode, r, sensorTime)).ToList();
-                            allStatusItemsList.AddRange(temp);
+                            allStatusItemsList.AddRange(XDocument.Load(xmlReader).Descendants(Elements.StatusItem.ToString()).Select(r => CreateStatusItem(settingsNode, configNode, r, sensorTime)).ToList());
                         }
                     }
 

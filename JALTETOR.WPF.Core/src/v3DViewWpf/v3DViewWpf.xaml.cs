@@ -17,7 +17,7 @@ using Image = JALTETOR.Model.Models.Camera.Image;
 namespace JALTETOR.WPF.Core.v3DViewWpf
 {
     /// <summary>
-    /// Interaction logic for v3dviewWpf.xaml
+    /// Interaction logic for v3DViewWpf.xaml
     /// </summary>
     public partial class v3DViewWpf : UserControl, IDisposable, INotifyPropertyChanged
     {
@@ -97,8 +97,8 @@ namespace JALTETOR.WPF.Core.v3DViewWpf
             public float RangeMin;
             public float RangeMax;
             public ColorFormatId ColorFormat;
-            public float[] CalcPoints2 = new float[1];
-            public short[] CalcDepth2 = new short[1];
+            public float[] CalcPoints = new float[1];
+            public short[] CalcDepth = new short[1];
         }
         #endregion
 
@@ -297,7 +297,7 @@ namespace JALTETOR.WPF.Core.v3DViewWpf
                 {
                     using (var d = data.DisparityData)
                     {
-                        Transformation x = data.Transformation;
+                        Transformation transformation = data.Transformation;
                         DisparityDescriptor desc = data.DisparityDescriptor;
                         float f = (float)desc.FocalLength;
                         int l = d.Width * d.Height;
@@ -316,7 +316,7 @@ namespace JALTETOR.WPF.Core.v3DViewWpf
                         // System.Numerics uses row vectors, so the translation sits in M41..M43
                         // and each output axis reads one matrix column. That is why t14 maps to
                         // M41 and not to M14.
-                        System.Numerics.Matrix4x4 transmatrix = x.TransformationMatrix;
+                        System.Numerics.Matrix4x4 transmatrix = transformation.TransformationMatrix;
                         ushort v;
                         float depth, factor, cx2, cy2, cz2, p_x, p_y, p_z;
                         uint pi = 0;
@@ -340,11 +340,11 @@ namespace JALTETOR.WPF.Core.v3DViewWpf
                         // and are reused across frames. PointsToRender is replaced by the real
                         // count once the loop ends.
                         r.PointsToRender = l;
-                        if (r.CalcPoints2.Length < (l * 3))
-                            r.CalcPoints2 = new float[l * 3];
+                        if (r.CalcPoints.Length < (l * 3))
+                            r.CalcPoints = new float[l * 3];
 
-                        if (r.CalcDepth2.Length < l)
-                            r.CalcDepth2 = new short[l];
+                        if (r.CalcDepth.Length < l)
+                            r.CalcDepth = new short[l];
 
                         for (int line = 0; line < d.Height; line++)
                         {
@@ -352,7 +352,7 @@ namespace JALTETOR.WPF.Core.v3DViewWpf
                             // LinePitch is in bytes per image line and may exceed Width * 2. Rows
                             // are therefore addressed by pitch, and di steps 2 bytes per pixel.
                             sp = line * d.LinePitch;
-                            for (int row = 0; row < d.Width; row++)
+                            for (int column = 0; column < d.Width; column++)
                             {
                                 // Two bytes form one sample, low byte first (little-endian).
                                 v = (ushort)(d.Data[sp + di] | (d.Data[sp + di + 1] << 8)); //marshal.copy is not faster on wpf native.
@@ -369,7 +369,7 @@ namespace JALTETOR.WPF.Core.v3DViewWpf
                                         // is 5. A pixel 10 columns right of the centre gets cx2 =
                                         // 0.05.
                                         factor = basel / depth;
-                                        cx2 = (row - cx) * factor;
+                                        cx2 = (column - cx) * factor;
                                         cy2 = (line - cy) * factor;
                                         cz2 = f * factor;
 
@@ -381,12 +381,12 @@ namespace JALTETOR.WPF.Core.v3DViewWpf
 
                                         // Output z, truncated to short, becomes the per-point
                                         // scalar that drives coloring.
-                                        r.CalcDepth2[pointcount] = (short)(p_z);
+                                        r.CalcDepth[pointcount] = (short)(p_z);
                                         // Points are packed as consecutive x, y, z floats. pi
                                         // therefore always stays at 3 * pointcount.
-                                        r.CalcPoints2[pi++] = p_x;
-                                        r.CalcPoints2[pi++] = p_y;
-                                        r.CalcPoints2[pi++] = p_z;
+                                        r.CalcPoints[pi++] = p_x;
+                                        r.CalcPoints[pi++] = p_y;
+                                        r.CalcPoints[pi++] = p_z;
                                         pointcount++;
                                     }
                                 }
@@ -401,7 +401,7 @@ namespace JALTETOR.WPF.Core.v3DViewWpf
                     using (Image dy = data.CalibratedB)
                     using (Image dz = data.CalibratedC)
                     {
-                        int di, scratch;
+                        int di, sampleOffset;
                         int pi = 0;
                         short z;
                         short x = 0;
@@ -411,36 +411,36 @@ namespace JALTETOR.WPF.Core.v3DViewWpf
                         int l = dx.Width * dx.Height;
                         
                         r.PointsToRender = l;
-                        if (r.CalcPoints2.Length < (l * 3))
-                            r.CalcPoints2 = new float[l * 3];
+                        if (r.CalcPoints.Length < (l * 3))
+                            r.CalcPoints = new float[l * 3];
 
-                        if (r.CalcDepth2.Length < l)
-                            r.CalcDepth2 = new short[l];
+                        if (r.CalcDepth.Length < l)
+                            r.CalcDepth = new short[l];
 
                         for (int line = 0; line < dx.Height; line++)
                         {
                             di = 0;
-                            scratch = line * dx.LinePitch;
+                            sampleOffset = line * dx.LinePitch;
 
-                            for (int row = 0; row < dx.Width; row++)
+                            for (int column = 0; column < dx.Width; column++)
                             {
                                 // All three calibrated images are read at the same byte offset.
                                 // They are taken to share size and line pitch with A.
-                                scratch = line * dx.LinePitch + di;
+                                sampleOffset = line * dx.LinePitch + di;
 
                                 // Each coordinate is a signed 16-bit little-endian sample, unlike
                                 // the unsigned disparity samples.
-                                z = (short)(dz.Data[scratch] | (dz.Data[scratch + 1] << 8));
+                                z = (short)(dz.Data[sampleOffset] | (dz.Data[sampleOffset + 1] << 8));
                                 if (z != (int)invalid)
                                 {
-                                    x = (short)(dx.Data[scratch] |
-                                                (dx.Data[scratch + 1] << 8)); //marshal.copy is not faster on wpf native.
-                                    y = (short)(dy.Data[scratch] | (dy.Data[scratch + 1] << 8));
+                                    x = (short)(dx.Data[sampleOffset] |
+                                                (dx.Data[sampleOffset + 1] << 8)); //marshal.copy is not faster on wpf native.
+                                    y = (short)(dy.Data[sampleOffset] | (dy.Data[sampleOffset + 1] << 8));
 
-                                    r.CalcDepth2[pointcount] = z;
-                                    r.CalcPoints2[pi++] = x;
-                                    r.CalcPoints2[pi++] = y;
-                                    r.CalcPoints2[pi++] = z;
+                                    r.CalcDepth[pointcount] = z;
+                                    r.CalcPoints[pi++] = x;
+                                    r.CalcPoints[pi++] = y;
+                                    r.CalcPoints[pi++] = z;
                                     pointcount++;
                                 }
 
@@ -499,8 +499,8 @@ namespace JALTETOR.WPF.Core.v3DViewWpf
                 this._depths.SetNumberOfTuples(data.PointsToRender);
                 // The copy is PointsToRender * 3 floats, matching the x, y, z packing done in
                 // ShowPoints.
-                Marshal.Copy(data.CalcPoints2, 0, this._points.GetVoidPointer(0), data.PointsToRender * 3);
-                Marshal.Copy(data.CalcDepth2, 0, this._depths.GetVoidPointer(0), data.PointsToRender);
+                Marshal.Copy(data.CalcPoints, 0, this._points.GetVoidPointer(0), data.PointsToRender * 3);
+                Marshal.Copy(data.CalcDepth, 0, this._depths.GetVoidPointer(0), data.PointsToRender);
 
                 // Scalars between RangeMin and RangeMax are spread over the full lookup table.
                 // Values outside are clamped to its ends.
@@ -568,8 +568,7 @@ namespace JALTETOR.WPF.Core.v3DViewWpf
                 // it is not shown after the viewer becomes visible again.
                 if(!vis)
                 {
-                    var x = this._renderBuffers.GetRenderBuffer();
-                    this._renderBuffers.Enqueue( x );
+                    this._renderBuffers.Enqueue(this._renderBuffers.GetRenderBuffer());
                 }
             }
             finally
