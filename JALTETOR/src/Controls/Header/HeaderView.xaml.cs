@@ -17,7 +17,7 @@ namespace JALTETOR.Controls.Header
 
             // The hover effects are attached only on the WPF build, so on other platforms these
             // handlers never run and the dropdowns do not open on hover.
-            if (Device.RuntimePlatform == "WPF")
+            if (Device.RuntimePlatform == Device.WPF)
             {
                 // only enable on mouse
                 var showNotificationDropdownTouch = new TouchEffect { Capture = true };

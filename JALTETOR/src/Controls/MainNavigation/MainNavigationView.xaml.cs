@@ -19,7 +19,7 @@ namespace JALTETOR.Controls.MainNavigation
             {
                 // Hover tracking is wired up only on WPF; other platforms get no touch effect, so
                 // IsHovered is never changed here.
-                case "WPF":
+                case Device.WPF:
                     var touchEffect = new TouchEffect
                     {
                         Capture = true

@@ -18,7 +18,7 @@ namespace JALTETOR.Controls.Header.Controls
 
             // Pointer hover tracking is attached only on WPF. Other platforms get just the tap
             // gesture and the IsActive highlight.
-            if (Device.RuntimePlatform == "WPF")
+            if (Device.RuntimePlatform == Device.WPF)
             {
                 var touchEffect = new TouchEffect { Capture = true };
                 touchEffect.TouchAction += OnTouchEffectAction;

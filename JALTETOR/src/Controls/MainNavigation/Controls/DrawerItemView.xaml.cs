@@ -38,7 +38,7 @@ namespace JALTETOR.Controls.MainNavigation.Controls
             // other platforms rely on the tap recognizer and the IsActive triggers alone.
             switch (Device.RuntimePlatform)
             {
-                case "WPF":
+                case Device.WPF:
                     var touchEffect = new TouchEffect
                     {
                         Capture = true

@@ -68,7 +68,7 @@ namespace JALTETOR.Controls.SubNavigation.Controls
             // handling.
             switch (Device.RuntimePlatform)
             {
-                case "WPF":
+                case Device.WPF:
                     var touchEffect = new TouchEffect { Capture = true };
                     touchEffect.TouchAction += OnTouchEffectAction;
                     MenuItemViewContainer.Effects.Add(touchEffect);
