@@ -29,7 +29,7 @@ namespace JALTETOR.Controls.MainNavigation
 
             BindingBase Translate(string text)
             {
-                return ((IMarkupExtension<BindingBase>)new TranslateExtension { Text = text }).ProvideValue(null);
+                return new TranslateExtension { Text = text }.ProvideValue(null);
             }
 
             Binding ImageBinding(string path, string fileName)

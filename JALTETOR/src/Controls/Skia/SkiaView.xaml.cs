@@ -168,7 +168,7 @@ namespace JALTETOR.Controls.Skia
             {
                 var deltawheel = e.WheelDelta;
                 // Using 100/110 for zooming out exactly undoes one 1.1 step.
-                var scaleFactor = deltawheel > 0 ? 1.1f : (float)100 / (float)110;
+                var scaleFactor = deltawheel > 0 ? 1.1f : 100f / 110f;
                 var actualScale = _scene.GetScale();
 
                 // Zooming out by a further division by 1.1 from here would fall below MinScale 1, so

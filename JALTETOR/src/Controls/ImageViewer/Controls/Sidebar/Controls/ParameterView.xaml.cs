@@ -125,7 +125,7 @@ namespace JALTETOR.Controls.ImageViewer.Controls.Sidebar.Controls
             {
                 BindingContext = _viewModel,
                 SelectedItem = _viewModel.Value,
-                Items = (IList)_viewModel.Items,
+                Items = _viewModel.Items,
                 ItemDisplayBinding = new Binding("Name"),
                 IsEnabled = _viewModel.IsEnabled,
                 IsVisible = _viewModel.IsVisible,
