@@ -355,8 +355,8 @@ public class HeaderViewModel : BaseViewModel
                 var parameter = result.list.First(parameter => parameter.Id == ParameterId.ApplicationSpecificTag.ToString());
                 ApplicationSpecificTag = _parameterViewModelFactory.Invoke(parameter);
 
-                var parameterTemp = result.list.First(parameter => parameter.Id == ParameterId.LocationTag.ToString());
-                LocationTag = _parameterViewModelFactory.Invoke(parameterTemp);
+                var locationTagParameter = result.list.First(parameter => parameter.Id == ParameterId.LocationTag.ToString());
+                LocationTag = _parameterViewModelFactory.Invoke(locationTagParameter);
             }
         }
         catch (Exception)

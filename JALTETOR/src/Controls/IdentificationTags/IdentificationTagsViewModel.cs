@@ -95,10 +95,10 @@ namespace JALTETOR.Controls.IdentificationTags
                 // without any log entry.
                 var parameter = parameters.list.First(parameter => parameter.Id == ParameterId.ApplicationSpecificTag.ToString());
                 ApplicationSpecificTag = _parameterViewModelFactory(parameter);
-                var parameter2 = parameters.list.First(parameter => parameter.Id == ParameterId.FunctionTag.ToString());
-                FunctionTag = _parameterViewModelFactory(parameter2);
-                var parameter3 = parameters.list.First(parameter => parameter.Id == ParameterId.LocationTag.ToString());
-                LocationTag = _parameterViewModelFactory(parameter3);
+                var functionTagParameter = parameters.list.First(parameter => parameter.Id == ParameterId.FunctionTag.ToString());
+                FunctionTag = _parameterViewModelFactory(functionTagParameter);
+                var locationTagParameter = parameters.list.First(parameter => parameter.Id == ParameterId.LocationTag.ToString());
+                LocationTag = _parameterViewModelFactory(locationTagParameter);
             }
             catch (Exception)
             {

@@ -248,8 +248,8 @@ namespace JALTETOR.Controls.MainNavigation {
 
       // A task with no mapped permission is disabled; otherwise it is enabled only if the user
       // holds that permission.
-      task.IsEnabled = UserModel.TaskToPermission(task.Id, out UserPermission nozzleTypePermission)
-                       && user.Permissions.Contains(nozzleTypePermission);
+      task.IsEnabled = UserModel.TaskToPermission(task.Id, out UserPermission taskPermission)
+                       && user.Permissions.Contains(taskPermission);
     }
 
     /// <summary>

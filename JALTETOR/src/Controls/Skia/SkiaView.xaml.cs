@@ -193,14 +193,14 @@ namespace JALTETOR.Controls.Skia
                 {
                     // The view location is scaled by the CanvasSize-to-Width ratio to give the
                     // recognizer canvas coordinates.
-                    var actuarPosition =
+                    var canvasPosition =
                          new SKPoint(
                             (float)(SkiaCanvasView.CanvasSize.Width * e.Location.X /
                                     SkiaCanvasView.Width),
                             (float)(SkiaCanvasView.CanvasSize.Height * e.Location.Y /
                                     SkiaCanvasView.Height));
 
-                    _touchGestureRecognizer.ProcessTouchEvent(e.Id, e.ActionType, actuarPosition);
+                    _touchGestureRecognizer.ProcessTouchEvent(e.Id, e.ActionType, canvasPosition);
                 }
                 catch
                 {

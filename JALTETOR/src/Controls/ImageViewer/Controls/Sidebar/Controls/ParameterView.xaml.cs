@@ -181,16 +181,16 @@ namespace JALTETOR.Controls.ImageViewer.Controls.Sidebar.Controls
 
         Button CreateButtonControl()
         {
-            // If the key is missing, secondaryStyle stays null and the button keeps its default
+            // If the key is missing, buttonStyle stays null and the button keeps its default
             // style.
-            Application.Current.Resources.TryGetValue("SolidPrimaryButton", out var secondaryStyle);
+            Application.Current.Resources.TryGetValue("SolidPrimaryButton", out var buttonStyle);
             var valueView = new QuavomexButton
             {
                 BindingContext = _viewModel,
                 IsEnabled = _viewModel.IsEnabled,
                 IsVisible = _viewModel.IsVisible,
                 Text = _viewModel.Name,
-                Style = (Style)secondaryStyle,
+                Style = (Style)buttonStyle,
                 StyleKey = "SolidPrimaryButton",
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 CommandParameter = 1
