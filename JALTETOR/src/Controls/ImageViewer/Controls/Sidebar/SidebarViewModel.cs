@@ -16,7 +16,7 @@ namespace JALTETOR.Controls.ImageViewer.Controls.Sidebar
 {
     public class SidebarViewModel : BaseViewModel
     {
-        private readonly Func<ParameterModel, ParameterViewModel>   _containerViewModelFactory;
+        private readonly Func<ParameterModel, ParameterViewModel>   _parameterViewModelFactory;
         private readonly ILogger<SidebarViewModel>                  _logger;
         private readonly IParameterService                          _parameterService;
         private readonly IRouter                                    _router;
@@ -96,10 +96,10 @@ namespace JALTETOR.Controls.ImageViewer.Controls.Sidebar
                                 IRouter                 router,
                                 IScreenProperties       screenProperties,
                                 Func<ParameterModel
-                                   , ParameterViewModel> containerViewModelFactory,
+                                   , ParameterViewModel> parameterViewModelFactory,
                                 ILogger<SidebarViewModel> logger = null)
         {
-            _containerViewModelFactory = containerViewModelFactory;
+            _parameterViewModelFactory = parameterViewModelFactory;
             _parameterService          = parameterService;
             _screenProperties          = screenProperties;
             _router                    = router;
@@ -181,7 +181,7 @@ namespace JALTETOR.Controls.ImageViewer.Controls.Sidebar
                                   if (tab.BasicParameters.Contains(ParameterId.All))
                                       basicParameters
                                           = parameters
-                                           .Select(parameter => _containerViewModelFactory(parameter))
+                                           .Select(parameter => _parameterViewModelFactory(parameter))
                                            .ToList();
                                   else
                                       foreach (var parameterId in tab.BasicParameters)
@@ -194,7 +194,7 @@ namespace JALTETOR.Controls.ImageViewer.Controls.Sidebar
                                               // instead of failing the whole sidebar.
                                               var parameter = parameters
                                                              .First(p => p.Id == parameterId.ToString());
-                                              basicParameters.Add(_containerViewModelFactory(parameter));
+                                              basicParameters.Add(_parameterViewModelFactory(parameter));
                                           }
                                           catch (Exception)
                                           { }
@@ -210,7 +210,7 @@ namespace JALTETOR.Controls.ImageViewer.Controls.Sidebar
                                   if (tab.AdvancedParameters.Contains(ParameterId.All))
                                       advancedParameters
                                           = parameters
-                                           .Select(parameter => _containerViewModelFactory(parameter))
+                                           .Select(parameter => _parameterViewModelFactory(parameter))
                                            .ToList();
                                   else
                                       foreach (var parameterId in tab.AdvancedParameters)
@@ -218,7 +218,7 @@ namespace JALTETOR.Controls.ImageViewer.Controls.Sidebar
                                           {
                                               var parameter = parameters
                                                              .First(p => p.Id == parameterId.ToString());
-                                              advancedParameters.Add(_containerViewModelFactory(parameter));
+                                              advancedParameters.Add(_parameterViewModelFactory(parameter));
                                           }
                                           catch (Exception)
                                           { }
