@@ -15,7 +15,7 @@ namespace JALTETOR.Controls.Skia
    public partial class SkiaView : ContentView, IDisposable
     {
         /// <summary>
-        /// These four fields are static so the nested SvgSceneRenderer can read them without an
+        /// These four fields are static so the nested BitmapSceneRenderer can read them without an
         /// instance reference, so every SkiaView instance shares one set.
         /// </summary>
         private static SKRect SkiaRectangle;
@@ -37,7 +37,7 @@ namespace JALTETOR.Controls.Skia
             // Height match the view's Width and Height compared against in the touch handler.
             SkiaCanvasView.IgnorePixelScaling = true;
        
-            _scene = new SKScene(new SvgSceneRenderer()) { MaxScale = 200, MinScale = 1f};
+            _scene = new SKScene(new BitmapSceneRenderer()) { MaxScale = 200, MinScale = 1f};
             SetSceneCenter();
 
             // Gesture recognizer for touch manipulations.
@@ -229,7 +229,7 @@ namespace JALTETOR.Controls.Skia
             _viewModel = BindingContext as ImageDataViewModel;
         }
 
-        internal class SvgSceneRenderer : ISKSceneRenderer
+        internal class BitmapSceneRenderer : ISKSceneRenderer
         {
             private SKPaint _paint = new SKPaint
             {
