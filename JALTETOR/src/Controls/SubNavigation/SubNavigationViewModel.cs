@@ -156,7 +156,7 @@ public class SubNavigationViewModel : BaseViewModel
         switch (e.PropertyName)
         {
             // Only MenuIsVisible refreshes the panel; other menu properties are ignored here.
-            case "MenuIsVisible":
+            case nameof(MenuModel.MenuIsVisible):
                 RaisePropertyChanged(() => ShowNavigation);
                 RaisePropertyChanged(() => ShowMainNavigationControls);
                 RaisePropertyChanged(() => ShowBackNavigation);

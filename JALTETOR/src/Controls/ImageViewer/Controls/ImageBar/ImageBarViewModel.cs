@@ -167,7 +167,7 @@ namespace JALTETOR.Controls.ImageViewer.Controls.ImageBar
             {
                 // Only a change of CurrentDimension touches the tabs; on any other property the
                 // tab state is left as it is.
-                case "CurrentDimension":
+                case nameof(ViewerControlModel.CurrentDimension):
                     // Tabs[1] is the CursorInfo tab by insertion order in the constructor, so that
                     // order must stay Timeline, CursorInfo, ColorRange for these indexes to hold.
                     Tabs[1].IsVisible = _viewerControlModel.CurrentDimension == DimensionId.e2D;
