@@ -15,7 +15,7 @@ namespace JALTETOR.Controls.Skia
    public partial class SkiaView : ContentView, IDisposable
     {
         /// <summary>
-        /// These four fields are static so the nested SvgSceneRenderer can read them without an
+        /// These four fields are static so the nested BitmapSceneRenderer can read them without an
         /// instance reference, so every SkiaView instance shares one set.
         /// </summary>
         private static SKRect SkiaRectangle;
@@ -37,7 +37,7 @@ namespace JALTETOR.Controls.Skia
             // Height match the view's Width and Height compared against in the touch handler.
             SkiaCanvasView.IgnorePixelScaling = true;
        
-            _scene = new SKScene(new SvgSceneRenderer()) { MaxScale = 200, MinScale = 1f};
+            _scene = new SKScene(new BitmapSceneRenderer()) { MaxScale = 200, MinScale = 1f};
             SetSceneCenter();
 
             // Gesture recognizer for touch manipulations.
@@ -168,7 +168,7 @@ namespace JALTETOR.Controls.Skia
             {
                 var deltawheel = e.WheelDelta;
                 // Using 100/110 for zooming out exactly undoes one 1.1 step.
-                var scaleFactor = deltawheel > 0 ? 1.1f : (float)100 / (float)110;
+                var scaleFactor = deltawheel > 0 ? 1.1f : 100f / 110f;
                 var actualScale = _scene.GetScale();
 
                 // Zooming out by a further division by 1.1 from here would fall below MinScale 1, so
@@ -193,14 +193,14 @@ namespace JALTETOR.Controls.Skia
                 {
                     // The view location is scaled by the CanvasSize-to-Width ratio to give the
                     // recognizer canvas coordinates.
-                    var actuarPosition =
+                    var canvasPosition =
                          new SKPoint(
                             (float)(SkiaCanvasView.CanvasSize.Width * e.Location.X /
                                     SkiaCanvasView.Width),
                             (float)(SkiaCanvasView.CanvasSize.Height * e.Location.Y /
                                     SkiaCanvasView.Height));
 
-                    _touchGestureRecognizer.ProcessTouchEvent(e.Id, e.ActionType, actuarPosition);
+                    _touchGestureRecognizer.ProcessTouchEvent(e.Id, e.ActionType, canvasPosition);
                 }
                 catch
                 {
@@ -229,7 +229,7 @@ namespace JALTETOR.Controls.Skia
             _viewModel = BindingContext as ImageDataViewModel;
         }
 
-        internal class SvgSceneRenderer : ISKSceneRenderer
+        internal class BitmapSceneRenderer : ISKSceneRenderer
         {
             private SKPaint _paint = new SKPaint
             {
