@@ -178,7 +178,7 @@ namespace JALTETOR.Pages.FirmwareUpdate
         private readonly IDeviceService _deviceService;
         private readonly IFilePicking _filePicking;
         private readonly IAppState _appState;
-        private CancellationTokenSource _imageDisplayCancellationTokenSource;
+        private CancellationTokenSource _updateStateCancellationTokenSource;
         private Utils.Files.Picking.FilePickingResult _filePickingResult;
         private bool _canSelectAFile = true;
 
@@ -350,7 +350,7 @@ namespace JALTETOR.Pages.FirmwareUpdate
             // A new source is created for each update; StopReading cancels it and drops the
             // reference, and the finally block below disposes the source this loop was started
             // with.
-            var cancellationTokenSource = this._imageDisplayCancellationTokenSource = new CancellationTokenSource();
+            var cancellationTokenSource = this._updateStateCancellationTokenSource = new CancellationTokenSource();
             var cancellationToken = cancellationTokenSource.Token;
 
             // The poll loop runs on a pool thread, so IsReading, UpdateState and the app lock are
@@ -486,8 +486,8 @@ namespace JALTETOR.Pages.FirmwareUpdate
         {
             // Cancelling ends the poll loop, whose finally block releases the app lock and resets
             // IsReading.
-            this._imageDisplayCancellationTokenSource?.Cancel();
-            this._imageDisplayCancellationTokenSource = null;
+            this._updateStateCancellationTokenSource?.Cancel();
+            this._updateStateCancellationTokenSource = null;
         }
 
         public FirmwareUpdatePageViewModel(
