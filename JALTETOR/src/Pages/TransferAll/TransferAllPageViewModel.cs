@@ -204,7 +204,7 @@ namespace JALTETOR.Pages.TransferAll
                         break;
                 }
             }
-            string dialogTitel = TranslateManager.Instance["Page_TransferAllSettings_ExportConfiguration"];
+            string dialogTitle = TranslateManager.Instance["Page_TransferAllSettings_ExportConfiguration"];
             string fileTypeName = "MINEMEX Parameter File";
             // Filter in "name|pattern" form, e.g. "MINEMEX Parameter File|*.sr3d_tof_pfc".
             string[] fileTypes = new string[] { fileTypeName + "|*.sr3d_" + deviceType + "_pfc" };
@@ -219,7 +219,7 @@ namespace JALTETOR.Pages.TransferAll
                     {DevicePlatform.Unknown, fileTypes },
                 };
 
-            FileSaveResult saveResult = await _fileSave.ChoseSaveLocationAndName(dialogTitel, CurrentPath, fileName, fileTypesDict);
+            FileSaveResult saveResult = await _fileSave.ChoseSaveLocationAndName(dialogTitle, CurrentPath, fileName, fileTypesDict);
 
             // A null result means the dialog was cancelled: no path is stored and nothing is
             // downloaded.
