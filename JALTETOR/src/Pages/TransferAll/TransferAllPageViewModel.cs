@@ -266,7 +266,7 @@ namespace JALTETOR.Pages.TransferAll
         {
             // A cancelled or failed pick ends the import silently, and the previous import result
             // stays visible.
-            bool fileSelected = await SelectFileCommandExecute();
+            bool fileSelected = await SelectFile();
             if (!fileSelected)
                 return Unit.Default;
 
@@ -298,7 +298,7 @@ namespace JALTETOR.Pages.TransferAll
 
             }
         }
-        private async Task<bool> SelectFileCommandExecute()
+        private async Task<bool> SelectFile()
         {
             try
             {
@@ -341,7 +341,7 @@ namespace JALTETOR.Pages.TransferAll
             catch (Exception exception)
             {
                 // Any picker or state-storage failure is logged and treated like a cancel.
-                _logger?.LogError(exception, "[{_function_}]", nameof(SelectFileCommandExecute));
+                _logger?.LogError(exception, "[{_function_}]", nameof(SelectFile));
                 return false;
             }
             return true;
