@@ -16,7 +16,7 @@ namespace JALTETOR.Pages.AddDevice
     public class AddDevicePageViewModel : BasePageViewModel
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)] private Model.Models.Device.DeviceModel _device;
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)] private string _ipValidErrorDescript;
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)] private string _ipValidErrorDescription;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)] private bool? _isIpAddressValid;
 
         private readonly IDeviceManagerService _deviceManagerService;
@@ -74,15 +74,15 @@ namespace JALTETOR.Pages.AddDevice
 
         public string IpValidErrorDescription
         {
-            get => _ipValidErrorDescript;
+            get => _ipValidErrorDescription;
             set
             {
-                if (string.Equals(_ipValidErrorDescript, value, StringComparison.Ordinal))
+                if (string.Equals(_ipValidErrorDescription, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                _ipValidErrorDescript = value;
+                _ipValidErrorDescription = value;
                 OnPropertyChanged();
             }
         }
