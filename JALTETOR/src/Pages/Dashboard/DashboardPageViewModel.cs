@@ -121,8 +121,8 @@ namespace JALTETOR.Pages.Dashboard
             // Filter menus depending on user permissions and device capabilities
             MainTasks = new List<IRouterElement>();
             SubTasks = new List<IRouterElement>();
-            var buf = _router.MainTaskList;
-            foreach (var element in buf)
+            var tasks = _router.MainTaskList;
+            foreach (var element in tasks)
             {
                 var image = String.Empty;
                 if (Device != null)
@@ -159,16 +159,16 @@ namespace JALTETOR.Pages.Dashboard
             // The router's own list and elements are shown after being changed in place. MainTasks
             // was just set to a new empty list, so this assignment always differs and raises the
             // change, even when the router returns the same instance as before.
-            MainTasks = buf;
+            MainTasks = tasks;
 
-            buf = _router.SubTaskList;
-            foreach (var element in buf)
+            tasks = _router.SubTaskList;
+            foreach (var element in tasks)
             {
                 SetPermissionOnTask(element);
             }
 
             // As with MainTasks, the empty list set earlier makes this assignment always notify.
-            SubTasks = buf;
+            SubTasks = tasks;
 
 	        _logger?.LogDebug("[{_function_}] - Exit", nameof(OnAppearing));
         }
