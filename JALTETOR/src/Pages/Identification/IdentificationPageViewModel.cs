@@ -104,9 +104,9 @@ namespace JALTETOR.Pages.Identification
 					{
 						// Matches on the enum member's name, so parameter Ids must equal the names
 						// exactly; a missing one shows the enum name with "n/a".
-						var kv = identParameters.FirstOrDefault(p => p.Id == id.ToString());
-						var name = kv == null ? id.ToString() : kv.Name;
-						var value = kv == null ? "n/a" : (object) kv.Value;
+						var parameter = identParameters.FirstOrDefault(p => p.Id == id.ToString());
+						var name = parameter == null ? id.ToString() : parameter.Name;
+						var value = parameter == null ? "n/a" : (object) parameter.Value;
 						Parameters.Add(new KeyValuePair<string, object>(name, value));
 					}
 					catch (Exception) { }
