@@ -106,7 +106,7 @@ namespace JALTETOR.Pages.Identification
 						// exactly; a missing one shows the enum name with "n/a".
 						var parameter = identParameters.FirstOrDefault(p => p.Id == id.ToString());
 						var name = parameter == null ? id.ToString() : parameter.Name;
-						var value = parameter == null ? "n/a" : (object) parameter.Value;
+						var value = parameter == null ? "n/a" : parameter.Value;
 						Parameters.Add(new KeyValuePair<string, object>(name, value));
 					}
 					catch (Exception) { }
