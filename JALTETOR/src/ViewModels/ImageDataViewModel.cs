@@ -533,7 +533,7 @@ namespace JALTETOR.ViewModels
             #region color the image
 
             int dataIndex = 0; /* Index for selecting color value from _colorList */
-            float tmp = max - min;
+            float range = max - min;
 
             for (int y = 0; y < image.Height; y++)
             {
@@ -580,7 +580,7 @@ namespace JALTETOR.ViewModels
                             {
                                 // Grey level scales linearly from min to max. Example: min 0, max
                                 // 1000, value 250 gives 63.
-                                var val = (byte)(255.0f * ((float)value - min) / tmp);
+                                var val = (byte)(255.0f * ((float)value - min) / range);
                                 _disparityData[dataIndex++] = val;
                                 _disparityData[dataIndex++] = val;
                                 _disparityData[dataIndex++] = val;
@@ -604,7 +604,7 @@ namespace JALTETOR.ViewModels
                             double modifier = 0;
                             // Normalised position of the pixel inside the user range. Example: min
                             // 100, max 500, value 300 gives 0.5.
-                            float val = (value - min) / tmp;    //get position between min & max
+                            float val = (value - min) / range;    //get position between min & max
 
                             int colorId;
                             int colorId2;
