@@ -580,7 +580,7 @@ namespace JALTETOR.ViewModels
                             {
                                 // Grey level scales linearly from min to max. Example: min 0, max
                                 // 1000, value 250 gives 63.
-                                var val = (byte)(255.0f * ((float)value - min) / range);
+                                var val = (byte)(255.0f * (value - min) / range);
                                 _disparityData[dataIndex++] = val;
                                 _disparityData[dataIndex++] = val;
                                 _disparityData[dataIndex++] = val;
