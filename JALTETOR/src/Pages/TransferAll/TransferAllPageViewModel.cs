@@ -204,7 +204,7 @@ namespace JALTETOR.Pages.TransferAll
                         break;
                 }
             }
-            string dialogTitel = TranslateManager.Instance["Page_TransferAllSettings_ExportConfiguration"];
+            string dialogTitle = TranslateManager.Instance["Page_TransferAllSettings_ExportConfiguration"];
             string fileTypeName = "MINEMEX Parameter File";
             // Filter in "name|pattern" form, e.g. "MINEMEX Parameter File|*.sr3d_tof_pfc".
             string[] fileTypes = new string[] { fileTypeName + "|*.sr3d_" + deviceType + "_pfc" };
@@ -219,7 +219,7 @@ namespace JALTETOR.Pages.TransferAll
                     {DevicePlatform.Unknown, fileTypes },
                 };
 
-            FileSaveResult saveResult = await _fileSave.ChoseSaveLocationAndName(dialogTitel, CurrentPath, fileName, fileTypesDict);
+            FileSaveResult saveResult = await _fileSave.ChoseSaveLocationAndName(dialogTitle, CurrentPath, fileName, fileTypesDict);
 
             // A null result means the dialog was cancelled: no path is stored and nothing is
             // downloaded.
@@ -266,7 +266,7 @@ namespace JALTETOR.Pages.TransferAll
         {
             // A cancelled or failed pick ends the import silently, and the previous import result
             // stays visible.
-            bool fileSelected = await SelectFileCommandExecute();
+            bool fileSelected = await SelectFile();
             if (!fileSelected)
                 return Unit.Default;
 
@@ -298,7 +298,7 @@ namespace JALTETOR.Pages.TransferAll
 
             }
         }
-        private async Task<bool> SelectFileCommandExecute()
+        private async Task<bool> SelectFile()
         {
             try
             {
@@ -341,7 +341,7 @@ namespace JALTETOR.Pages.TransferAll
             catch (Exception exception)
             {
                 // Any picker or state-storage failure is logged and treated like a cancel.
-                _logger?.LogError(exception, "[{_function_}]", nameof(SelectFileCommandExecute));
+                _logger?.LogError(exception, "[{_function_}]", nameof(SelectFile));
                 return false;
             }
             return true;
