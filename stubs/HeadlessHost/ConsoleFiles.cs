@@ -45,7 +45,7 @@ namespace HeadlessHost
         }
 
         /// <summary>A path (a folder keeps the proposed file name) whose folder exists; an empty answer cancels.</summary>
-        public async Task<FileSaveResult> ChoseSaveLocationAndName(string pickerTitle, string initialDirPath, string fileName,
+        public async Task<FileSaveResult> ChooseSaveLocationAndName(string pickerTitle, string initialDirPath, string fileName,
             IDictionary<DevicePlatform, IEnumerable<string>> fileTypes)
         {
             string Target(string line)

@@ -8,7 +8,7 @@ namespace JALTETOR.Utils.Xamarin.Files.Saving
     public interface IFileSave
     {
         /// <summary>Where to save, or null when the user cancels.</summary>
-        Task<FileSaveResult> ChoseSaveLocationAndName(string pickerTitle, string initialDirPath, string fileName,
+        Task<FileSaveResult> ChooseSaveLocationAndName(string pickerTitle, string initialDirPath, string fileName,
             IDictionary<DevicePlatform, IEnumerable<string>> fileTypes);
     }
 }

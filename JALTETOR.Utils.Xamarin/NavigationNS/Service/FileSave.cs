@@ -15,7 +15,7 @@ namespace JALTETOR.Utils.Xamarin.NavigationNS.Service
     /// </summary>
     public class FileSave : IFileSave
     {
-        public Task<FileSaveResult> ChoseSaveLocationAndName(string pickerTitle, string initialDirPath, string fileName,
+        public Task<FileSaveResult> ChooseSaveLocationAndName(string pickerTitle, string initialDirPath, string fileName,
             IDictionary<DevicePlatform, IEnumerable<string>> fileTypes)
         {
             var dirPath = Directory.Exists(initialDirPath)

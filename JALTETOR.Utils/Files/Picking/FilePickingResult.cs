@@ -6,13 +6,13 @@ namespace JALTETOR.Utils.Files.Picking
         {
             Path = path;
             FileName = fileName;
-            LenghtInBytes = lengthInBytes;
+            LengthInBytes = lengthInBytes;
             DirPath = dirPath;
         }
 
         public string Path { get; }
         public string FileName { get; }
-        public long LenghtInBytes { get; }
+        public long LengthInBytes { get; }
         public string DirPath { get; }
     }
 }

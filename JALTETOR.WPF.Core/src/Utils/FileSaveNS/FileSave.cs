@@ -12,7 +12,7 @@ namespace JALTETOR.WPF.Core.Utils.FileSaveNS
 {
     public class FileSave : IFileSave
     {
-        public Task<FileSaveResult> ChoseSaveLocationAndName(string pickerTitle, string initialDirPath,
+        public Task<FileSaveResult> ChooseSaveLocationAndName(string pickerTitle, string initialDirPath,
             string fileName, IDictionary<DevicePlatform, IEnumerable<string>> fileTypes)
         {
             // Only the entry keyed DevicePlatform.Unknown is used for the desktop filter; First

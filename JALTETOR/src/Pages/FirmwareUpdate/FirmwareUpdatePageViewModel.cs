@@ -315,7 +315,7 @@ namespace JALTETOR.Pages.FirmwareUpdate
                     this._filePickingResult.DirPath);
 
                 this.SelectedFileName = this._filePickingResult.Path;
-                this.SelectedFileSize = this.FormatFileSize(this._filePickingResult.LenghtInBytes);
+                this.SelectedFileSize = this.FormatFileSize(this._filePickingResult.LengthInBytes);
 
                 // The version is only shown when the first tuple item reports success; otherwise
                 // the label shows "-" as before any pick.

@@ -219,7 +219,7 @@ namespace JALTETOR.Pages.TransferAll
                     {DevicePlatform.Unknown, fileTypes },
                 };
 
-            FileSaveResult saveResult = await _fileSave.ChoseSaveLocationAndName(dialogTitle, CurrentPath, fileName, fileTypesDict);
+            FileSaveResult saveResult = await _fileSave.ChooseSaveLocationAndName(dialogTitle, CurrentPath, fileName, fileTypesDict);
 
             // A null result means the dialog was cancelled: no path is stored and nothing is
             // downloaded.
@@ -336,7 +336,7 @@ namespace JALTETOR.Pages.TransferAll
                 await _appState.PutObject<string>("PribeRoAppState_LastPathForTransferAllParameters_Key", _filePickingResult.DirPath);
 
                 SelectedFileName = _filePickingResult.Path;
-                SelectedFileSize = FormatFileSize(_filePickingResult.LenghtInBytes);
+                SelectedFileSize = FormatFileSize(_filePickingResult.LengthInBytes);
             }
             catch (Exception exception)
             {

@@ -256,7 +256,7 @@ namespace JALTETOR.Controls.ImageViewer.Controls.ImageBar.Controls.TimelineView
             // a zip filter wherever it runs.
             string[] fileTypes = new[] { "image|*.zip" };
 
-            FileSaveResult saveResult = await _fileSave.ChoseSaveLocationAndName(
+            FileSaveResult saveResult = await _fileSave.ChooseSaveLocationAndName(
                                 TranslateManager.Instance["Dialog_SaveImage_Title"],
                                 lastPath,
                                 $"Container{DateTime.Now:yyyyMMddHHmmssfff}.zip",
