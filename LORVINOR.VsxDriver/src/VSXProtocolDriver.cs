@@ -50,7 +50,7 @@ namespace LORVINOR.VsxDriver
         #endregion
         #region public properties
         /// <summary>
-        /// pr端ft, ob eine Verbindung zu einem Ger端t besteht 
+        /// prüft, ob eine Verbindung zu einem Gerät besteht 
         /// </summary>
         public bool Connected
         {
@@ -68,7 +68,7 @@ namespace LORVINOR.VsxDriver
         }
 
         /// <summary>
-        /// WaitTimeout = Wartezeit auf Antwort des Ger辰ts (in msec). 
+        /// WaitTimeout = Wartezeit auf Antwort des Geräts (in msec). 
         /// </summary>
         public int WaitTimeout { get; set; }
         /// <summary>
@@ -161,8 +161,8 @@ namespace LORVINOR.VsxDriver
         }
 
         /// <summary>
-        /// Erstellt die Liste der Ger辰te im Ethernet. 
-        /// Bei dieser Methode werden Broadcast UDP Telegramme ausgesendet. Die vorhandenen Ger辰te antworten auf dieses Telegramm. Jede IP-Adresse wird 
+        /// Erstellt die Liste der Geräte im Ethernet. 
+        /// Bei dieser Methode werden Broadcast UDP Telegramme ausgesendet. Die vorhandenen Geräte antworten auf dieses Telegramm. Jede IP-Adresse wird 
         /// in der Liste gespeichert. 
         /// </summary>
         public static async Task<(bool state, List<Device> deviceList, Error error)> UdpDeviceList()
@@ -263,7 +263,7 @@ namespace LORVINOR.VsxDriver
         private string CurrentIpAddress { get; set; }
 
         /// <summary>
-        /// bei einer TPC-Verbindung kann man mit reConnectTcpDevice ein anderes Ger辰t aus der Liste ansprechen (und Verbindung trennen!)
+        /// bei einer TPC-Verbindung kann man mit reConnectTcpDevice ein anderes Gerät aus der Liste ansprechen (und Verbindung trennen!)
         /// die zuletzt verbundene IP-Adresse kann man mit der Methode currentIpAddress abfragen
         /// connectionTimeout = (optional) Zeitueberwachung vom Senden des Verbindungswunsches bis zum Erhalt der Bestaetigung (in msec)
         /// </summary>
@@ -312,7 +312,7 @@ namespace LORVINOR.VsxDriver
         }
 
         /// <summary>
-        /// Beendet eine aktuelle Verbindung und baut eine neue mit dem angegebenen Ger辰t auf.
+        /// Beendet eine aktuelle Verbindung und baut eine neue mit dem angegebenen Gerät auf.
         /// </summary>
         public async Task<(bool state, Error error)> ReConnectTcpDevice(string ipAddress, int port = VSXPORT)
         {
@@ -323,14 +323,14 @@ namespace LORVINOR.VsxDriver
                 return result;
             }
 
-            // Neue Verkn端pfung anstossen
+            // Neue Verknüpfung anstossen
             CurrentIpAddress = ipAddress;
             _port = port;
             return await Connect(CONNECTION_TIMEOUT_MS);
         }
 
         /// <summary>
-        /// Beendet eine aktuelle Verbindung und baut eine neue mit dem angegebenen Ger辰t auf.
+        /// Beendet eine aktuelle Verbindung und baut eine neue mit dem angegebenen Gerät auf.
         /// </summary>
         public async Task<(bool state, Error error)> ReConnectSerialDevice(string serialPort, int baudrate, SerialConnectionType connectionType)
         {
@@ -614,9 +614,9 @@ namespace LORVINOR.VsxDriver
         }
 
         /// <summary>
-        /// new IP-Address: bei Gera辰ten mit W-LAN wird die ferne IP-Adresse als klassische IP-Adress 端bermittelt (Bytefolge exakt als erhalten, Bytes dabei als Unsigned Integer).
-        /// Warnung: die ?nderung der IP-Adresse sollten Sie nat端rlich nicht im W-LAN vornehmen, dort ist eine Verbindung nicht absehbar, jedenfalls nicht aus der Ferne.
-        /// Muss an der Lichtschranke manuell und von Hand ge辰ndert werden.
+        /// new IP-Address: bei Geräten mit W-LAN wird die ferne IP-Adresse als klassische IP-Adress übermittelt (Bytefolge exakt als erhalten, Bytes dabei als Unsigned Integer).
+        /// Warnung: die Änderung der IP-Adresse sollten Sie natürlich nicht im W-LAN vornehmen, dort ist eine Verbindung nicht absehbar, jedenfalls nicht aus der Ferne.
+        /// Muss an der Lichtschranke manuell und von Hand geändert werden.
         /// </summary>
         /// <param name="ipAddress">the new ip address * e.g. "192.168.0.100" </param>
         /// <param name="networkMask">the new network mask * e.g. "255.255.255.0" </param>
