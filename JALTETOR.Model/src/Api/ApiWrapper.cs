@@ -28,7 +28,7 @@ namespace JALTETOR.Model.Api
 
         private ILogger<ApiWrapper> _logger;
 
-        // 静的フィールドとしてロガーを保持（staticメソッドでロガーを使用するため）
+        // The logger is also kept in a static field, for the static methods.
         private static ILogger<ApiWrapper>? _slogger;
 
         private List<Parameter> _parameters;

@@ -4,7 +4,7 @@ using PropertyChanged;
 namespace JALTETOR.Model.Models.App
 {
     /// <summary>
-    /// AppモデルView。
+    /// The app's state model.
     /// </summary>
     public class AppModel : INotifyPropertyChanged
     {
@@ -12,7 +12,7 @@ namespace JALTETOR.Model.Models.App
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
-        /// ロック中かどうか。
+        /// Whether the app is locked.
         /// </summary>
         public bool IsLocked { get; set; }
     }
